@@ -1,0 +1,16 @@
+using System;
+using uDPI.Configuration;
+
+namespace DeviceSD1.Controls
+{
+    [Serializable]
+    public class MethodPagesDefinition : ConfigurationElement
+    {
+        public MethodPagesDefinition()
+            : base()
+        {          
+
+
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using uDPI.Common;
+using uDPI.Configuration;
+using uDPI.DataTypes;
+using uDPI.Device;
+using uDPI.Log;
+using uDPI.UI;
+
+namespace DeviceSD1.Controls
+{
+    [Serializable]
+    public class SelectDefinition : uDPI.Common.ControlDefinition
+    {      
+        #region Constructors
+        public SelectDefinition()
+        {
+        }
+        #endregion Constructors
+    }
+}

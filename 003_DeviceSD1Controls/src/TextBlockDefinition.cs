@@ -1,0 +1,17 @@
+using System;
+using uDPI.Configuration;
+using uDPI.Common;
+
+
+namespace DeviceSD1.Controls
+{
+    [Serializable]
+    public class TextBlockDefinition : WaveControlDefinition
+    {
+        public TextBlockDefinition()
+            : base()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using uDPI.Configuration;
+using uDPI.Common;
+
+namespace DeviceSD1.Controls
+{
+    [Serializable]
+    public class WaveOptionSetDefinition : WaveControlDefinition
+    {
+        public WaveOptionSetDefinition()
+            : base()
+        {
+        }
+    }
+}

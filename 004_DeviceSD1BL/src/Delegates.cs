@@ -1,0 +1,8 @@
+using uDPI.DataTypes;
+
+
+
+namespace DeviceSD1.BL
+{
+    internal delegate void    ReadResultCallback(DpiList<ReadResult> response);
+}

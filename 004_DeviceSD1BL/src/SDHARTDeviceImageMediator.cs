@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using DeviceSD1.Controls;
+
+using uDPI;
+using uDPI.UI;
+using uDPI.UI.Mediators;
+using uDPI.Data;
+using uDPI.DataTypes;
+using uDPI.Log;
+using uDPI.Common;
+using uDPI.HART;
+
+
+namespace DeviceSD1.BL
+{
+    internal class SDHARTDeviceImageMediator : WidgetMediatorBase, IWidgetMediator, IDisposable
+    {
+        public SDHARTDeviceImageMediator(string name, IWidgetController configuration, ILogger logger) : base(name, configuration, logger)
+        { }
+        #region Overrides
+
+        public override void OnPostReadAction(object source, ReadResultItemsEventArgs eventArgs)
+        {
+            base.OnPostReadAction(source, eventArgs);
+
+            if (eventArgs == null || eventArgs.Response == null) {
+                _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : eventArgs or eventArgs.Response is Null."), LogType.ERROR_LOG);
+                return;
+            }
+
+            ReadResult result = ((List<ReadResult>)eventArgs.Response).Find(uServerDR => uServerDR.IsStatusBad());
+            if (result != null){
+                _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Response status is bad."), LogType.ERROR_LOG);
+                return;
+            }
+
+            ReadResult retResult = ((List<ReadResult>)eventArgs.Response).Find(uServerDR => uServerDR.Name.Equals("Model_data"));
+            if (retResult == null || retResult.GetValue() == null){
+                _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Model_data or Model_data value is null."), LogType.ERROR_LOG);
+                return;
+            }
+
+            string retModelStr = retResult.GetValue().ToString();
+            if (retModelStr == null){
+                _Log.Error(string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Failed to convert  Model_data value {0} ", retModelStr), LogType.ERROR_LOG);
+                return;
+            }
+
+            IControl sdGP = _WidgetController.GetControl("SDGP"); 
+            IControl sdEC = _WidgetController.GetControl("SDEC");
+            IControl sdGH = _WidgetController.GetControl("SDGH"); 
+            IControl sdOX = _WidgetController.GetControl("SDOX");
+            IControl sdRI = _WidgetController.GetControl("SDRI");
+
+             if (sdGP != null && sdEC != null && sdGH != null && sdOX != null && sdRI != null)
+            {
+                switch (retModelStr)
+                {
+                    case "SD-1 (GP)":
+                        {
+                            sdGP.Visible = true;
+                            sdEC.Visible = false;
+                            sdGH.Visible = false;
+                            sdOX.Visible = false;
+                            sdRI.Visible = false;
+                        }
+                        break;
+
+                    case "SD-1 (EC)":
+                        {
+                            sdGP.Visible = false;
+                            sdEC.Visible = true;
+                            sdGH.Visible = false;
+                            sdOX.Visible = false;
+                            sdRI.Visible = false;
+                        }
+                        break;
+
+                    case "SD-1 (GH)":
+                        {
+                            sdGP.Visible = false;
+                            sdEC.Visible = false;
+                            sdGH.Visible = true;
+                            sdOX.Visible = false;
+                            sdRI.Visible = false;
+                        }
+                        break;
+
+                    case "SD-1 (OX)":
+                        {
+                            sdGP.Visible = false;
+                            sdEC.Visible = false;
+                            sdGH.Visible = false;
+                            sdOX.Visible = true;
+                            sdRI.Visible = false;
+                        }
+                        break;
+
+                    case "SD-1 (RI)":
+                        {
+                            sdGP.Visible = false;
+                            sdEC.Visible = false;
+                            sdGH.Visible = false;
+                            sdOX.Visible = false;
+                            sdRI.Visible = true;
+                        }
+                        break;
+
+                }
+
+            }
+
+        }
+        #endregion(Overrides)
+
+        #region IWidgetMediator
+
+        string IWidgetMediator.Name
+        {
+            get { return Name; }               
+        }
+
+        void IDisposable.Dispose()
+        {
+            base.Dispose();
+        }
+    }
+        #endregion(IWidgetMediator)
+
+}
