@@ -7,6 +7,7 @@ using uDPI.Common;
 using uDPI.Delegates;
 using uDPI.DataTypes;
 using uDTM.DataTypes;
+using OperationMode = uDPI.Common.OperationMode;
 
 namespace DeviceSD1.DTMBO.Jobs
 {

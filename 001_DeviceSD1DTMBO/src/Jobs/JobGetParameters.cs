@@ -8,6 +8,7 @@ using uDPI.DataTypes;
 using uDPI.Common;
 using uDPI.Delegates;
 using uDTM.DataTypes;
+using OperationMode = uDPI.Common.OperationMode;
 using FdtDataType = uDTM.DataTypes.FdtDataType;
 
 namespace DeviceSD1.DTMBO.Jobs

@@ -9,6 +9,7 @@ using uDPI.DataTypes;
 using uDPI.Common;
 using uDPI.Delegates;
 using uDTM.DataTypes;
+using OperationMode = uDPI.Common.OperationMode;
 
 namespace DeviceSD1.DTMBO.Jobs
 {

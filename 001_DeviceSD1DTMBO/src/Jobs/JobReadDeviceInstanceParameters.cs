@@ -4,6 +4,7 @@ using System.Linq;
 using uDPI.DataTypes;
 using uDTM.Common.JobManager;
 using uDTM.DataTypes;
+using OperationMode = uDPI.Common.OperationMode;
 using uDTM.Common;
 using uDPI.Common;
 using uDPI.Delegates;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using uDTM.Common;
 using uDTM.Common.JobManager;
 using uDTM.DataTypes;
+using OperationMode = uDPI.Common.OperationMode;
 using uDPI.Common;
 using uDPI.DataTypes;
 using uDPI.DataTypes.DataValues;

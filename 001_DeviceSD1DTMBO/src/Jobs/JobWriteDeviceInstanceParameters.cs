@@ -13,6 +13,7 @@ using uDTM.Common.JobManager;
 using uDTM.Common;
 
 using uDTM.DataTypes;
+using OperationMode = uDTM.DataTypes.OperationMode;
 
 namespace DeviceSD1.DTMBO.Jobs
 {

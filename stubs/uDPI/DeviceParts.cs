@@ -1,0 +1,115 @@
+// Stand-in for the parts of a uDPI device (uDPI.Device, uDPI.Configuration, uDPI.Localization):
+// its configuration, definition, container, feature and formatter managers and string resources.
+// Written from how the project calls them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using uDPI.Common;
+using uDPI.Communication;
+using uDPI.DataTypes;
+
+namespace uDPI.Configuration
+{
+    /// <summary>The variables, enumerations, print definitions and upload items of a device package.</summary>
+    public class FDADeviceConfiguration
+    {
+        internal readonly Dictionary<string, VariableDefinition> Variables = new Dictionary<string, VariableDefinition>();
+        internal readonly Dictionary<string, EnumerationDefinition> Enumerations = new Dictionary<string, EnumerationDefinition>();
+        internal readonly Dictionary<string, PrintDefinition> PrintDefinitions = new Dictionary<string, PrintDefinition>();
+        internal readonly List<string> UploadItems = new List<string>();
+
+        public VariableDefinition GetVariableDefinition(string name)
+        {
+            return name != null && Variables.TryGetValue(name, out var definition) ? definition : null;
+        }
+
+        public EnumerationDefinition GetEnumeration(string enumName)
+        {
+            return enumName != null && Enumerations.TryGetValue(enumName, out var definition) ? definition : null;
+        }
+
+        public PrintDefinition GetPrintDefinition(string id)
+        {
+            return id != null && PrintDefinitions.TryGetValue(id, out var definition) ? definition : null;
+        }
+
+        public DpiList<ReadSpecifier> GetUploadItems()
+        {
+            return new DpiList<ReadSpecifier>(UploadItems.Select(name => new ReadSpecifier(name)));
+        }
+    }
+}
+
+namespace uDPI.Localization
+{
+    public delegate void LanguageChangedDelegate(string culture);
+
+    public interface IResourceProvider
+    {
+        event LanguageChangedDelegate LanguageChanged;
+        string GetString(string key);
+        void LoadLanguageCulture(string culture);
+    }
+}
+
+namespace uDPI.Device
+{
+    public class DeviceDefinition
+    {
+        public string Name { get; set; }
+        public string VendorCode { get; set; }
+        public string DeviceModel { get; set; }
+        /// <summary>The folder the package was loaded from.</summary>
+        public string Path { get; set; }
+    }
+
+    /// <summary>The device's registry of shared instances.</summary>
+    public class DeviceContainer
+    {
+        private readonly Dictionary<Type, object> _Instances = new Dictionary<Type, object>();
+
+        public void RegisterInstanceWithLifetimeManager<T>(T instance)
+        {
+            lock (_Instances) _Instances[typeof(T)] = instance;
+        }
+
+        public T Resolve<T>() where T : class
+        {
+            lock (_Instances) return _Instances.TryGetValue(typeof(T), out var instance) ? (T)instance : null;
+        }
+    }
+
+    /// <summary>Reads the device's feature variables; includeIf expressions are matched against them.</summary>
+    public class FeatureManager
+    {
+        public event Action FeaturesReadComplete;
+
+        public void SubscribeAll(OperationMode operationMode)
+        {
+            FeaturesReadComplete?.Invoke();
+        }
+    }
+
+    /// <summary>Reads the values the package's formatters depend on.</summary>
+    public class FormatterManager
+    {
+        public event Action FormattersReadComplete;
+
+        public void SubscribeAll(OperationMode operationMode)
+        {
+            FormattersReadComplete?.Invoke();
+        }
+    }
+
+    public static class DeviceFactory
+    {
+        public static IServerDevice CreateDevice(uint languageId, string dtmName, AssemblyPackageInformation packageInformation, IOfflineCommunicationChannel offlineChannel)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
+
+namespace uDPI.Interface { internal static class NamespaceMarker { } }
+namespace uDPI.Interfaces { internal static class NamespaceMarker { } }
+namespace uDPI { internal static class NamespaceMarker { } }

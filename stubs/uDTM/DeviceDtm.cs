@@ -1,0 +1,319 @@
+// Stand-in for the uDTM framework's device DTM base (uDTMBase.DeviceDtm): the DTM the frame talks to.
+// It calls the device DTM's overrides in their natural order, turns the frame's requests into calls of
+// the business-object model, passes HART transactions to the frame's channel and keeps the instance
+// data set that the frame saves and loads.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Serialization;
+using Jigfdt.Fdt100;
+using StatusCode = uDPI.DataTypes.StatusCode;
+using uDPI.Log;
+using uDTM.Common;
+using uDTM.Common.DataContracts;
+using uDTM.Common.DtmCommunication;
+using uDTM.Core;
+using uDTM.DataTypes;
+using uDTMBase.DeviceDtm.DeviceModel;
+
+namespace uDTMBase.DeviceDtm
+{
+    public enum Protocols { HART }
+
+    public class FrameInfo
+    {
+        public string ReleaseVersion { get; set; } = "1.2.1";
+        public string GetReleaseVersion() { return ReleaseVersion; }
+    }
+
+    public class ParentDtmInfo
+    {
+        public string SystemTag { get; set; }
+    }
+
+    /// <summary>The protocol-specific part of a device DTM.</summary>
+    public class UDeviceDtmImpl
+    {
+        public UDeviceDtmImpl(Protocols protocol, ILogger log, UDeviceDtm2 owner)
+        {
+            Protocol = protocol;
+            Owner = owner;
+        }
+
+        public Protocols Protocol { get; }
+        public UDeviceDtm2 Owner { get; }
+    }
+
+    public abstract class UDeviceDtm2 : IDtm, IOnlineCommunication, IOfflineCommunication
+    {
+        protected DtmInfo _DtmInfo = new DtmInfo();
+        protected ILogger _Log;
+        protected object _DtmEvents;
+        protected Dictionary<string, IUDtmBOConnector> _ActivexMap = new Dictionary<string, IUDtmBOConnector>();
+        protected FrameInfo _FrameInfo;
+        protected ParentDtmInfo _ParentDtmnfo;
+        protected IUDeviceDtmBOModel _DeviceModel;
+        protected IFdtContainer _FdtContainer;
+        protected object _Package;
+        protected string _ChannelConfigurationFile;
+        protected FdtDtmFunctions _DtmFunctions;
+        protected UDeviceDtmImpl _DtmImpl;
+
+        private IFdtCommunication _Channel;
+        private readonly Dictionary<string, object> _DataSet = new Dictionary<string, object>();
+        private bool _Initialized;
+
+        public bool IsOnline { get; private set; }
+        public string SystemTag { get; private set; }
+
+        #region Overrides of the device DTM
+
+        protected abstract void InitializeLogger();
+        protected abstract void InitializeDtmFunctions();
+        protected abstract IUDeviceDtmBOModel CreateDeviceModel();
+        protected abstract UDeviceDtmImpl GetProtocolSpecificDeviceDtmImpln(Protocols protocol);
+        protected abstract string GetDeviceIdentificationData(string protocolId);
+
+        #endregion
+
+        #region Frame requests
+
+        public virtual bool SetEnvironment(string systemTag, IFdtContainer container)
+        {
+            SystemTag = systemTag;
+            _DtmInfo.Name = systemTag;
+            _FdtContainer = container;
+            _DtmEvents = container;
+            _FrameInfo = new FrameInfo();
+            _ParentDtmnfo = new ParentDtmInfo();
+            _DtmInfo.StateMachine = DTMState.Created;
+            InitializeLogger();
+            InitializeDtmFunctions();
+            _DeviceModel = CreateDeviceModel();
+            _DtmImpl = GetProtocolSpecificDeviceDtmImpln(Protocols.HART);
+            return _DeviceModel != null && _DtmImpl != null;
+        }
+
+        /// <summary>A new instance: the device model is initialized with an empty data set.</summary>
+        public virtual bool InitNew(string deviceType)
+        {
+            _DataSet.Clear();
+            return Initialize();
+        }
+
+        /// <summary>A saved instance: the data set comes from the saved document.</summary>
+        public virtual bool Load(string xml)
+        {
+            XDocument document;
+            try { document = XDocument.Parse(xml); }
+            catch (System.Xml.XmlException) { return false; }
+            lock (_DataSet)
+            {
+                _DataSet.Clear();
+                foreach (var item in document.Root.Elements("Item"))
+                    _DataSet[(string)item.Attribute("name")] = (string)item.Attribute("value");
+            }
+            return _Initialized || Initialize();
+        }
+
+        /// <summary>The instance data set as a document.</summary>
+        public virtual string Save()
+        {
+            lock (_DataSet)
+            {
+                var root = new XElement("DtmInstanceData", new XAttribute("systemTag", SystemTag ?? string.Empty),
+                    _DataSet.OrderBy(e => e.Key, StringComparer.Ordinal).Select(e => new XElement("Item", new XAttribute("name", e.Key), new XAttribute("value", Text(e.Value)))));
+                return new XDocument(root).ToString();
+            }
+        }
+
+        private bool Initialize()
+        {
+            var result = _DeviceModel.BeginInitialize(SystemTag, null, null);
+            _Initialized = _DeviceModel.EndInitialize(result);
+            if (_Initialized) _DtmInfo.StateMachine = DTMState.Configured;
+            return _Initialized;
+        }
+
+        public virtual bool SetCommunication(IFdtCommunication channel)
+        {
+            _Channel = channel;
+            return true;
+        }
+
+        public virtual string GetFunctions(string operationState)
+        {
+            return _DtmFunctions?.ToString();
+        }
+
+        public virtual string GetDeviceIdentificationInformation(string protocolId)
+        {
+            return GetDeviceIdentificationData(protocolId);
+        }
+
+        /// <summary>Goes online: enables the communication, then validates the connected device.</summary>
+        public virtual bool Connect()
+        {
+            if (IsOnline) return true;
+            if (_Channel == null)
+            {
+                ReportError("No communication channel is set");
+                return false;
+            }
+            if (!_DeviceModel.EndEnableCommunication(_DeviceModel.BeginEnableCommunication(null, null)))
+                return false;
+            if (!Validate())
+            {
+                _DeviceModel.EndDisableCommunication(_DeviceModel.BeginDisableCommunication(null, null));
+                return false;
+            }
+            SetOnline(true);
+            return true;
+        }
+
+        public virtual bool Validate()
+        {
+            var result = _DeviceModel.BeginValidateDevice(Guid.NewGuid(), ReportError, null, null);
+            return result != null && _DeviceModel.EndValidateDevice(result);
+        }
+
+        public virtual bool Disconnect()
+        {
+            if (!IsOnline) return true;
+            if (!PrepareToReleaseCommunication()) return false;
+            _DeviceModel.EndDisableCommunication(_DeviceModel.BeginDisableCommunication(null, null));
+            SetOnline(false);
+            return true;
+        }
+
+        private void SetOnline(bool online)
+        {
+            IsOnline = online;
+            _DtmInfo.StateMachine = online ? DTMState.Online : DTMState.Configured;
+            (_DtmEvents as IDtmEvents)?.OnOnlineStateChanged(SystemTag, online);
+            NotifyDtmEvent(EventTypes.OnlineStateChanged, online.ToString());
+        }
+
+        public virtual string GetDeviceStatus()
+        {
+            var result = _DeviceModel.BeginGetDeviceStatus(null, null);
+            return result == null ? null : _DeviceModel.EndGetDeviceStatus(result)?.ToString();
+        }
+
+        public virtual bool PrepareToRelease()
+        {
+            return true;
+        }
+
+        public virtual bool PrepareToReleaseCommunication()
+        {
+            return true;
+        }
+
+        /// <summary>Passes an event to the open user interfaces; true when none objects.</summary>
+        public bool NotifyDtmEvent(EventTypes eventType, string eventArg)
+        {
+            List<IUDtmBOConnector> connectors;
+            lock (_ActivexMap) connectors = _ActivexMap.Values.ToList();
+            bool accepted = true;
+            foreach (var connector in connectors)
+                accepted &= connector.NotifyDtmEvent(eventType, eventArg);
+            return accepted;
+        }
+
+        protected void ReportError(string message)
+        {
+            _Log?.Error(message);
+            (_DtmEvents as IDtmEvents)?.OnErrorMessage(SystemTag, message);
+        }
+
+        #endregion
+
+        #region IOnlineCommunication: HART transactions through the frame's channel
+
+        public IAsyncResult BeginTransaction(TransactionRequest transactionRequest, AsyncCallback asyncCallback, object asyncState)
+        {
+            Func<TransactionResponse> invoker = () => Transaction(transactionRequest);
+            return invoker.BeginInvoke(asyncCallback, invoker);
+        }
+
+        public TransactionResponse EndTransaction(IAsyncResult asyncResult)
+        {
+            return (asyncResult.AsyncState as Func<TransactionResponse>).EndInvoke(asyncResult);
+        }
+
+        public void CancelTransaction(IAsyncResult asyncResult)
+        {
+        }
+
+        private TransactionResponse Transaction(TransactionRequest request)
+        {
+            if (_Channel == null || !IsOnlineOrConnecting(request)) return null;
+            string response = _Channel.TransactionRequest(request.ToString());
+            if (string.IsNullOrEmpty(response)) return null;
+            using (var reader = new StringReader(response))
+                return (TransactionResponse)new XmlSerializer(typeof(TransactionResponse)).Deserialize(reader);
+        }
+
+        private bool IsOnlineOrConnecting(TransactionRequest request)
+        {
+            return request is HartTransactionRequest;
+        }
+
+        #endregion
+
+        #region IOfflineCommunication: the instance data set
+
+        public IAsyncResult BeginRead(ReadSpecifier readSpecifier, AsyncCallback asyncCallback, object asyncState)
+        {
+            Func<ReadResult> invoker = () =>
+            {
+                lock (_DataSet)
+                {
+                    if (_DataSet.TryGetValue(readSpecifier.Name, out var value))
+                        return new ReadResult { Name = readSpecifier.Name, Value = value, StatusCode = StatusCode.Good, ServerTimestamp = DateTime.Now, SourceTimestamp = DateTime.Now };
+                }
+                return new ReadResult
+                {
+                    Name = readSpecifier.Name,
+                    StatusCode = StatusCode.BadNotFound,
+                    DiagnosticInfo = new DiagnosticInfo { ErrorText = new LocalizedText { Locale = "en", Text = $"{readSpecifier.Name} has no value in the data set" } },
+                    ServerTimestamp = DateTime.Now,
+                    SourceTimestamp = DateTime.Now
+                };
+            };
+            return invoker.BeginInvoke(asyncCallback, invoker);
+        }
+
+        public ReadResult EndRead(IAsyncResult asyncResult)
+        {
+            return (asyncResult.AsyncState as Func<ReadResult>).EndInvoke(asyncResult);
+        }
+
+        public IAsyncResult BeginWrite(WriteSpecifier writeSpecifier, AsyncCallback asyncCallback, object asyncState)
+        {
+            Func<WriteResult> invoker = () =>
+            {
+                lock (_DataSet) _DataSet[writeSpecifier.Name] = writeSpecifier.Value;
+                return new WriteResult { Name = writeSpecifier.Name, ResultCode = StatusCode.Good };
+            };
+            return invoker.BeginInvoke(asyncCallback, invoker);
+        }
+
+        public WriteResult EndWrite(IAsyncResult asyncResult)
+        {
+            return (asyncResult.AsyncState as Func<WriteResult>).EndInvoke(asyncResult);
+        }
+
+        private static string Text(object value)
+        {
+            if (value is DateTime time) return time.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            return value is IFormattable formattable ? formattable.ToString(null, CultureInfo.InvariantCulture) : value?.ToString() ?? string.Empty;
+        }
+
+        #endregion
+    }
+}
