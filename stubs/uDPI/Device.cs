@@ -37,6 +37,7 @@ namespace uDPI.Device
         DeviceDefinition DeviceDefinition { get; }
         bool Initialize();
         bool IsFeatureSetMatch(string includeIf);
+        string GetFormattedText(string formatter, string value, string displayFormat);
     }
 
     public interface IServerDevice : IDeviceBase
@@ -53,6 +54,5 @@ namespace uDPI.Device
         IAsyncResult BeginDownload(Guid transactionId, Action<ProgressInfo> progress, Action<AbortMessage> abort, Action<string> error, AsyncCallback callback, object asyncState);
         bool EndDownload(IAsyncResult asyncResult);
         void CancelUploadDownload(IAsyncResult asyncResult);
-        string GetFormattedText(string formatter, string value, string displayFormat);
     }
 }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using uDPI.Common;
 using uDPI.Communication;
+using uDPI.Configuration;
 using uDPI.DataTypes;
 
 namespace uDPI.Configuration
@@ -54,13 +55,33 @@ namespace uDPI.Localization
 
 namespace uDPI.Device
 {
-    public class DeviceDefinition
+    /// <summary>The package's device: identity, languages and theme.</summary>
+    public class DeviceDefinition : ConfigurationElement
     {
-        public string Name { get; set; }
-        public string VendorCode { get; set; }
-        public string DeviceModel { get; set; }
+        [ConfigXMLField("vendorCode")] public string VendorCode { get; set; }
+        [ConfigXMLField("deviceModel")] public string DeviceModel { get; set; }
         /// <summary>The folder the package was loaded from.</summary>
         public string Path { get; set; }
+        public SupportedLanguages SupportedLanguages { get; } = new SupportedLanguages();
+        public PackageInfo PacakgeInfo { get; } = new PackageInfo();
+    }
+
+    public class PackageInfo
+    {
+        public string Theme { get; set; }
+    }
+
+    public class SupportedLanguages
+    {
+        public List<Language> Lanuguages { get; } = new List<Language>();
+    }
+
+    /// <summary>A language of the package: its LCID as code, its culture and its strings file.</summary>
+    public class Language : ConfigurationElement
+    {
+        [ConfigXMLField("code")] public string Code { get; set; }
+        [ConfigXMLField("culture")] public string Culture { get; set; }
+        [ConfigXMLField("strings")] public string Strings { get; set; }
     }
 
     /// <summary>The device's registry of shared instances.</summary>
@@ -103,9 +124,11 @@ namespace uDPI.Device
 
     public static class DeviceFactory
     {
+        /// <summary>The server device of the package in the given folder; null when the package is not there.</summary>
         public static IServerDevice CreateDevice(uint languageId, string dtmName, AssemblyPackageInformation packageInformation, IOfflineCommunicationChannel offlineChannel)
         {
-            throw new NotImplementedException();
+            var package = DevicePackage.Load(packageInformation);
+            return package == null ? null : new ServerDevice(package, languageId, offlineChannel);
         }
     }
 }

@@ -33,3 +33,13 @@ namespace uDTM.Core
         bool NotifyDtmEvent(uDTM.DataTypes.EventTypes eventType, string eventArg);
     }
 }
+
+namespace uDTM.Core
+{
+    /// <summary>The business object's side of the connection, as its user interface calls it.</summary>
+    public interface IUDtmUIConnector
+    {
+        void Read(string operationContext, string readSpecifiers, ref string readResults);
+        void Write(string operationContext, string writeSpecifiers, ref string writeResults);
+    }
+}

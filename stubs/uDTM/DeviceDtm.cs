@@ -45,9 +45,16 @@ namespace uDTMBase.DeviceDtm
 
         public Protocols Protocol { get; }
         public UDeviceDtm2 Owner { get; }
+
+        /// <summary>The protocol's response document as a transaction response.</summary>
+        public virtual TransactionResponse ReadResponse(string response)
+        {
+            using (var reader = new StringReader(response))
+                return (TransactionResponse)new XmlSerializer(typeof(TransactionResponse)).Deserialize(reader);
+        }
     }
 
-    public abstract class UDeviceDtm2 : IDtm, IOnlineCommunication, IOfflineCommunication
+    public abstract class UDeviceDtm2 : IDtm, IOnlineCommunication, IOfflineCommunication, IUDtmUIConnector
     {
         protected DtmInfo _DtmInfo = new DtmInfo();
         protected ILogger _Log;
@@ -232,6 +239,22 @@ namespace uDTMBase.DeviceDtm
 
         #endregion
 
+        #region IUDtmUIConnector
+
+        public void Read(string operationContext, string readSpecifiers, ref string readResults)
+        {
+            var result = _DeviceModel.BeginRead(operationContext, readSpecifiers, null, null);
+            readResults = result == null ? string.Empty : _DeviceModel.EndRead(result);
+        }
+
+        public void Write(string operationContext, string writeSpecifiers, ref string writeResults)
+        {
+            var result = _DeviceModel.BeginWrite(operationContext, writeSpecifiers, null, null);
+            writeResults = result == null ? string.Empty : _DeviceModel.EndWrite(result);
+        }
+
+        #endregion
+
         #region IOnlineCommunication: HART transactions through the frame's channel
 
         public IAsyncResult BeginTransaction(TransactionRequest transactionRequest, AsyncCallback asyncCallback, object asyncState)
@@ -251,16 +274,9 @@ namespace uDTMBase.DeviceDtm
 
         private TransactionResponse Transaction(TransactionRequest request)
         {
-            if (_Channel == null || !IsOnlineOrConnecting(request)) return null;
+            if (_Channel == null) return null;
             string response = _Channel.TransactionRequest(request.ToString());
-            if (string.IsNullOrEmpty(response)) return null;
-            using (var reader = new StringReader(response))
-                return (TransactionResponse)new XmlSerializer(typeof(TransactionResponse)).Deserialize(reader);
-        }
-
-        private bool IsOnlineOrConnecting(TransactionRequest request)
-        {
-            return request is HartTransactionRequest;
+            return string.IsNullOrEmpty(response) ? null : _DtmImpl.ReadResponse(response);
         }
 
         #endregion

@@ -1,10 +1,12 @@
 // Stand-in for the uDTM framework's HART part (uDTM.Hart): the device identification document and the
 // HART-specific DTM implementation. Written from how the project calls them.
 using System.Collections.Generic;
+using System.IO;
 using System.Xml.Serialization;
 using Jigfdt.Fdt100;
 using uDPI.Log;
 using uDTM.Common;
+using uDTM.Common.DataContracts;
 using uDTM.Core;
 using uDTMBase.DeviceDtm;
 using uDTMBase.DeviceDtm.DeviceModel;
@@ -60,6 +62,12 @@ namespace uDTM.Hart
             IFdtContainer fdtContainer, object package, ILogger log, UDeviceDtm2 owner)
             : base(Protocols.HART, log, owner)
         {
+        }
+
+        public override TransactionResponse ReadResponse(string response)
+        {
+            using (var reader = new StringReader(response))
+                return (TransactionResponse)new XmlSerializer(typeof(HartTransactionResponse)).Deserialize(reader);
         }
     }
 }

@@ -1,0 +1,235 @@
+// Stand-in for the FDT frame program (the start): creates the business object from its ProgId as COM
+// would, plays the frame and the HART communication channel to the device stand-in, and carries out
+// commands, one per line, printing each result.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Xml.Serialization;
+using Jigfdt.Fdt100;
+using Microsoft.Win32;
+using uDPI.Common;
+using uDPI.DataTypes;
+using uDPI.DataTypes.DataValues;
+using uDTM.Core;
+using uDTMBase.DeviceDtm;
+using HartRequest = uDTM.Common.DataContracts.HartTransactionRequest;
+
+namespace FdtFrame
+{
+    public class Frame : IFdtContainer, IDtmEvents, IFdtActiveX, IFdtCommunication
+    {
+        public const string BusinessObjectProgId = "TalvoTix-DeviceSD1.BO.V10";
+        public const string HartProtocolId = "{036D1498-387B-11D4-86E1-00E0987270B9}";
+        public const string SystemTag = "SD1";
+
+        private readonly StringBuilder _Messages = new StringBuilder();
+        private readonly Dictionary<string, Func<string[], string>> _Commands;
+
+        public Frame(string stateFile)
+        {
+            Device = new HartDevice(stateFile);
+            DtmType = FindClass(BusinessObjectProgId);
+            Dtm = (UDeviceDtm2)Activator.CreateInstance(DtmType);
+            Dtm.SetEnvironment(SystemTag, this);
+            Dtm.InitNew("SD-1");
+            Dtm.SetCommunication(this);
+            _Commands = new Dictionary<string, Func<string[], string>>
+            {
+                ["register"] = _ => Register(),
+                ["unregister"] = _ => Unregister(),
+                ["identify"] = _ => Dtm.GetDeviceIdentificationInformation(HartProtocolId),
+                ["functions"] = _ => Dtm.GetFunctions(Dtm.IsOnline ? "online" : "offline"),
+                ["connect"] = _ => Dtm.Connect() ? "connected" : "connect failed",
+                ["disconnect"] = _ => Dtm.Disconnect() ? "disconnected" : "disconnect refused",
+                ["validate"] = _ => Dtm.Validate() ? "device valid" : "device not valid",
+                ["status"] = _ => Dtm.GetDeviceStatus(),
+                ["read"] = Read,
+                ["write"] = Write,
+                ["save"] = args => Save(args),
+                ["load"] = args => Load(args),
+                ["release"] = _ => Release(),
+            };
+        }
+
+        public HartDevice Device { get; }
+        public Type DtmType { get; }
+        public UDeviceDtm2 Dtm { get; }
+        public bool Released { get; private set; }
+
+        /// <summary>The class whose ProgId is given, among the assemblies beside the frame (as COM finds it).</summary>
+        public static Type FindClass(string progId)
+        {
+            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            {
+                Type[] types;
+                try { types = Assembly.LoadFrom(file).GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                catch (BadImageFormatException) { continue; }
+                var type = types.FirstOrDefault(t => t.GetCustomAttributes(typeof(ProgIdAttribute), false).OfType<ProgIdAttribute>().Any(a => a.Value == progId));
+                if (type != null) return type;
+            }
+            throw new InvalidOperationException($"No class is registered as {progId}");
+        }
+
+        /// <summary>Carries out one command line and gives what it prints.</summary>
+        public string Execute(string line)
+        {
+            var words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return string.Empty;
+            string output;
+            if (Released) output = "The DTM is released";
+            else if (!_Commands.TryGetValue(words[0], out var command)) output = $"Unknown command '{words[0]}'. Commands: {string.Join(", ", _Commands.Keys)}";
+            else
+            {
+                try { output = command(words.Skip(1).ToArray()); }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException) { output = e.Message; }
+            }
+            lock (_Messages)
+            {
+                if (_Messages.Length > 0) output = _Messages.ToString() + output;
+                _Messages.Clear();
+            }
+            return output;
+        }
+
+        public void Run(TextReader input, TextWriter output)
+        {
+            string line;
+            while (!Released && (line = input.ReadLine()) != null)
+            {
+                output.WriteLine("> " + line);
+                output.WriteLine(Execute(line));
+            }
+        }
+
+        private OperationContext Context()
+        {
+            return new OperationContext { OperationMode = Dtm.IsOnline ? OperationMode.Online : OperationMode.Offline };
+        }
+
+        private string Read(string[] names)
+        {
+            if (names.Length == 0) return "usage: read NAME...";
+            var items = new DpiList<ReadSpecifier>(names.Select(n => new ReadSpecifier(n)));
+            string results = null;
+            ((IUDtmUIConnector)Dtm).Read(Serializer<OperationContext>.Serialize(Context(), null), Serializer<DpiList<ReadSpecifier>>.Serialize(items, null), ref results);
+            var readResults = Serializer<DpiList<ReadResult>>.Deserialize(results);
+            if (readResults == null) return "read failed";
+            return string.Join(Environment.NewLine, readResults.Select(r => r.IsStatusBad()
+                ? $"{r.Name}: {r.StatusCode} {r.DiagnosticInfo?.ErrorText?.Text}"
+                : $"{r.Name} = {Text(r.GetValue())}"));
+        }
+
+        private string Write(string[] assignments)
+        {
+            if (assignments.Length == 0 || assignments.Any(a => !a.Contains("="))) return "usage: write NAME=VALUE...";
+            var items = new DpiList<WriteSpecifier>(assignments.Select(a => a.Split(new[] { '=' }, 2))
+                .Select(p => new WriteSpecifier(p[0], new DataValue { Value = p[1] })));
+            string results = null;
+            ((IUDtmUIConnector)Dtm).Write(Serializer<OperationContext>.Serialize(Context(), null), Serializer<DpiList<WriteSpecifier>>.Serialize(items, null), ref results);
+            var writeResults = Serializer<DpiList<WriteResult>>.Deserialize(results);
+            if (writeResults == null) return "write failed";
+            return string.Join(Environment.NewLine, writeResults.Select(r => r.IsStatusBad()
+                ? $"{r.Name}: {r.StatusCode} {r.DiagnosticInfo?.ErrorText?.Text}"
+                : $"{r.Name} written"));
+        }
+
+        private static string Text(object value)
+        {
+            return value is DateTime date ? date.ToString("yyyy-MM-dd") : value is IFormattable f ? f.ToString(null, System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
+        }
+
+        private string Save(string[] args)
+        {
+            if (args.Length != 1) return "usage: save FILE";
+            File.WriteAllText(args[0], Dtm.Save());
+            return "saved to " + args[0];
+        }
+
+        private string Load(string[] args)
+        {
+            if (args.Length != 1) return "usage: load FILE";
+            return Dtm.Load(File.ReadAllText(args[0])) ? "loaded " + args[0] : "not a saved DTM instance: " + args[0];
+        }
+
+        private string Release()
+        {
+            if (Dtm.IsOnline && !Dtm.Disconnect()) return "release refused: the DTM does not release its communication";
+            if (!Dtm.PrepareToRelease()) return "release refused";
+            Released = true;
+            return "released";
+        }
+
+        #region Registration, as regasm does it
+
+        private string ClassKey => $@"CLSID\{{{DtmType.GUID.ToString().ToUpperInvariant()}}}";
+
+        private string Register()
+        {
+            using (var key = Registry.ClassesRoot.CreateSubKey(ClassKey))
+            {
+                key.SetValue("", DtmType.FullName);
+                key.CreateSubKey("ProgId").SetValue("", BusinessObjectProgId);
+                key.CreateSubKey("Implemented Categories").Close();
+            }
+            InvokeMarked(typeof(ComRegisterFunctionAttribute));
+            using (var categories = Registry.ClassesRoot.OpenSubKey(ClassKey + @"\Implemented Categories"))
+                return $"registered {BusinessObjectProgId} as {ClassKey}; categories: "
+                       + string.Join(", ", categories.GetSubKeyNames().Select(n => $"{n} {categories.OpenSubKey(n).GetValue("")}"));
+        }
+
+        private string Unregister()
+        {
+            if (Registry.ClassesRoot.OpenSubKey(ClassKey) == null) return "not registered";
+            InvokeMarked(typeof(ComUnregisterFunctionAttribute));
+            return Registry.ClassesRoot.OpenSubKey(ClassKey) == null ? "unregistered " + ClassKey : "still registered";
+        }
+
+        private void InvokeMarked(Type attribute)
+        {
+            var method = DtmType.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).First(m => m.IsDefined(attribute, false));
+            method.Invoke(null, new object[] { @"HKEY_CLASSES_ROOT\" + ClassKey });
+        }
+
+        #endregion
+
+        #region The frame's side: events, user interfaces, the HART channel
+
+        public void OnOnlineStateChanged(string systemTag, bool online) { }
+
+        public void OnProgress(string systemTag, short percent, string message, bool show)
+        {
+            if (show) Say($"progress {percent}% {message}");
+        }
+
+        public void OnErrorMessage(string systemTag, string message)
+        {
+            Say("error: " + message);
+        }
+
+        public bool CloseActiveXControlRequest(string invokeId)
+        {
+            return true;
+        }
+
+        private void Say(string message)
+        {
+            lock (_Messages) _Messages.AppendLine(message);
+        }
+
+        /// <summary>Passes one HART transaction to the device.</summary>
+        public string TransactionRequest(string request)
+        {
+            HartRequest hartRequest;
+            using (var reader = new StringReader(request))
+                hartRequest = new XmlSerializer(typeof(HartRequest)).Deserialize(reader) as HartRequest;
+            return hartRequest == null ? null : Device.Answer(hartRequest).ToString();
+        }
+
+        #endregion
+    }
+}
