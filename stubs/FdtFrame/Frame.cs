@@ -15,6 +15,8 @@ using uDPI.Common;
 using uDPI.DataTypes;
 using uDPI.DataTypes.DataValues;
 using uDTM.Core;
+using uDTM.DataTypes;
+using OperationMode = uDPI.Common.OperationMode;
 using uDTMBase.DeviceDtm;
 using HartRequest = uDTM.Common.DataContracts.HartTransactionRequest;
 
@@ -49,6 +51,15 @@ namespace FdtFrame
                 ["status"] = _ => Dtm.GetDeviceStatus(),
                 ["read"] = Read,
                 ["write"] = Write,
+                ["upload"] = _ => Dtm.Upload() ? "uploaded" : "upload failed",
+                ["download"] = _ => Dtm.Download() ? "downloaded" : "download failed",
+                ["compare"] = _ => Dtm.Compare(),
+                ["get-params"] = _ => Dtm.GetParameters("DTMMaster"),
+                ["set-params"] = args => args.Length != 1 ? "usage: set-params FILE" : Dtm.SetParameters(File.ReadAllText(args[0])) ? "parameters set" : "parameters not set",
+                ["print"] = args => args.Length != 1 || !int.TryParse(args[0], out int function) ? "usage: print FUNCTIONID" : Dtm.Print(function) ?? "nothing to print for " + args[0],
+                ["items"] = _ => Dtm.GetItemList(),
+                ["item-read"] = ReadItems,
+                ["item-write"] = WriteItems,
                 ["save"] = args => Save(args),
                 ["load"] = args => Load(args),
                 ["release"] = _ => Release(),
@@ -136,6 +147,28 @@ namespace FdtFrame
             return string.Join(Environment.NewLine, writeResults.Select(r => r.IsStatusBad()
                 ? $"{r.Name}: {r.StatusCode} {r.DiagnosticInfo?.ErrorText?.Text}"
                 : $"{r.Name} written"));
+        }
+
+        private string ReadItems(string[] ids)
+        {
+            if (ids.Length == 0) return "usage: item-read ID...";
+            var selection = new DtmItemSelectionList();
+            selection.DtmItemSelections.AddRange(ids.Select(id => new DtmItemSelection { Id = id }));
+            return Dtm.ReadItems(selection.ToString()) ?? "item-read failed";
+        }
+
+        private string WriteItems(string[] assignments)
+        {
+            if (assignments.Length == 0 || assignments.Any(a => !a.Contains("="))) return "usage: item-write ID=VALUE...";
+            // The item list tells each item's data type, as a frame learns it.
+            var types = Serializer<DtmItemInfoList>.Deserialize(Dtm.GetItemList())?.DtmItemInfo.ToDictionary(i => i.Id, i => i.DataType) ?? new Dictionary<string, FdtDataType>();
+            var list = new DtmItemList { DtmItem = new List<DtmItem>() };
+            foreach (var pair in assignments.Select(a => a.Split(new[] { '=' }, 2)))
+            {
+                if (!types.TryGetValue(pair[0], out var dataType)) dataType = FdtDataType.VisibleString;
+                list.DtmItem.Add(new DtmItem { Id = pair[0], Variant = Variant.GetVariant(dataType, pair[1]) });
+            }
+            return Dtm.WriteItems(list.ToString()) ?? "item-write failed";
         }
 
         private static string Text(object value)

@@ -248,7 +248,7 @@ namespace uDTM.DataTypes
         public List<DocumentVariables> ChildDocumentVariables { get; set; }
     }
 
-    public enum CompareStatusFlag { equal, notEqual, notCompared }
+    public enum CompareStatusFlag { notEqual, equal, notCompared }
     public enum CommunicationErrorsEnum { hardwareError, noDevice, timeout, abort }
 
     public class StatusInformation { public List<EnumeratorEntry> EnumeratorEntries { get; set; } }

@@ -11,12 +11,14 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Jigfdt.Fdt100;
 using StatusCode = uDPI.DataTypes.StatusCode;
+using uDPI.Common;
 using uDPI.Log;
 using uDTM.Common;
 using uDTM.Common.DataContracts;
 using uDTM.Common.DtmCommunication;
 using uDTM.Core;
 using uDTM.DataTypes;
+using OperationMode = uDTM.DataTypes.OperationMode;
 using uDTMBase.DeviceDtm.DeviceModel;
 
 namespace uDTMBase.DeviceDtm
@@ -208,6 +210,105 @@ namespace uDTMBase.DeviceDtm
         {
             var result = _DeviceModel.BeginGetDeviceStatus(null, null);
             return result == null ? null : _DeviceModel.EndGetDeviceStatus(result)?.ToString();
+        }
+
+        /// <summary>Reads every upload item from the device into the data set.</summary>
+        public virtual bool Upload()
+        {
+            bool result = Transfer(_DeviceModel.BeginUploadRequest(Guid.NewGuid(), Progress, Abort, ReportError, null, null), _DeviceModel.EndUploadRequest);
+            NotifyDtmEvent(EventTypes.OnUploadFinished, result.ToString());
+            return result;
+        }
+
+        /// <summary>Writes the data set's upload items to the device.</summary>
+        public virtual bool Download()
+        {
+            return Transfer(_DeviceModel.BeginDownloadRequest(Guid.NewGuid(), Progress, Abort, ReportError, null, null), _DeviceModel.EndDownloadRequest);
+        }
+
+        private IAsyncResult _Transfer;
+
+        private bool Transfer(IAsyncResult transfer, Func<IAsyncResult, bool> end)
+        {
+            if (transfer == null) return false;
+            _Transfer = transfer;
+            try { return end(transfer); }
+            finally { _Transfer = null; }
+        }
+
+        /// <summary>Cancels the running upload or download.</summary>
+        public virtual void CancelTransfer()
+        {
+            var transfer = _Transfer;
+            if (transfer != null) _DeviceModel.CancelUploadDownloadOperation(transfer);
+        }
+
+        public virtual string Compare()
+        {
+            var result = _DeviceModel.BeginOnlineCompare(Progress, Abort, null, null);
+            return result == null ? null : _DeviceModel.EndOnlineCompare(result)?.ToString();
+        }
+
+        public virtual string GetParameters(string applicationDomain)
+        {
+            var result = _DeviceModel.BeginGetParameters(applicationDomain, null, null);
+            return result == null ? null : _DeviceModel.EndGetParameters(result)?.ToString();
+        }
+
+        public virtual bool SetParameters(string dtmVariables)
+        {
+            var variables = Serializer<DtmVariables>.Deserialize(dtmVariables);
+            if (variables == null)
+            {
+                ReportError("Not a parameter document");
+                return false;
+            }
+            var result = _DeviceModel.BeginSetParameters(variables, ReportError, null, null);
+            return result != null && _DeviceModel.EndSetParameters(result);
+        }
+
+        /// <summary>The documentation of a function: its print definition's values, online or from the data set.</summary>
+        public virtual string Print(int functionId)
+        {
+            var result = _DeviceModel.BeginPrint(functionId, IsOnline ? OperationMode.Online : OperationMode.Offline, Progress, Abort, ReportError, null, null);
+            return result == null ? null : _DeviceModel.EndPrint(result)?.ToString();
+        }
+
+        /// <summary>The single data items: of the device when online, of the instance when not.</summary>
+        public virtual string GetItemList()
+        {
+            var result = IsOnline ? _DeviceModel.BeginGetSingleDeviceDataItemList(null, null) : _DeviceModel.BeginGetSingleInstanceItemList(null, null);
+            var list = result == null ? null : IsOnline ? _DeviceModel.EndGetSingleDeviceDataItemList(result) : _DeviceModel.EndGetSingleInstanceItemList(result);
+            return list?.ToString();
+        }
+
+        public virtual string ReadItems(string dtmItemSelectionList)
+        {
+            var selection = Serializer<DtmItemSelectionList>.Deserialize(dtmItemSelectionList);
+            if (selection == null) return null;
+            var result = IsOnline ? _DeviceModel.BeginSingleDeviceDataRead(selection, null, null) : _DeviceModel.BeginSingleInstanceRead(selection, null, null);
+            var items = result == null ? null : IsOnline ? _DeviceModel.EndSingleDeviceDataRead(result) : _DeviceModel.EndSingleInstanceRead(result);
+            return items?.ToString();
+        }
+
+        public virtual string WriteItems(string dtmItemList)
+        {
+            var list = Serializer<DtmItemList>.Deserialize(dtmItemList);
+            if (list == null) return null;
+            var mode = IsOnline ? OperationMode.Online : OperationMode.Offline;
+            var result = IsOnline ? _DeviceModel.BeginSingleDeviceDataWrite(mode, list, null, null) : _DeviceModel.BeginSingleInstanceWrite(mode, list, null, null);
+            var items = result == null ? null : IsOnline ? _DeviceModel.EndSingleDeviceDataWrite(result) : _DeviceModel.EndSingleInstanceWrite(result);
+            return items?.ToString();
+        }
+
+        private void Progress(ProgressInfo progress)
+        {
+            (_DtmEvents as IDtmEvents)?.OnProgress(SystemTag, progress.PercentComplete, progress.Message, true);
+        }
+
+        private void Abort(AbortMessage message)
+        {
+            ReportError(message.Details);
         }
 
         public virtual bool PrepareToRelease()

@@ -205,7 +205,7 @@ namespace DeviceSD1.DTMBO.Jobs
                         {
                             RangeType lowerRange = new RangeType();
                             RangeType upperRange = new RangeType();
-                            lowerRange.NumberData = upperRange.NumberData = new NumberData();
+                            lowerRange.NumberData = new NumberData(); upperRange.NumberData = new NumberData();
                             var lowerLimitResult = readResponse.Where(R => R.Name.Equals(variableDefinition.LowerLimit)).FirstOrDefault();
                             if (lowerLimitResult != null && lowerLimitResult.GetValue() != null)
                             {

@@ -84,7 +84,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
                 var id = dtmItemSelection.Id;
                 var timeStamp = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
-                string outputId = (_ExportItemMap == null ? null : _ExportItemMap[id]);
+                string outputId = (_ExportItemMap == null || !_ExportItemMap.ContainsKey(id) ? null : _ExportItemMap[id]);
 
                 var result = _Device?.FDADeviceConfiguration?.GetVariableDefinition(outputId);
                 if (result == null)
@@ -97,7 +97,8 @@ namespace DeviceSD1.DTMBO.Jobs
                                              ItemErrorDescriptionEnum.NotFound,
                                              null
                                  ));
-
+                    if (dtmItemList.DtmItem.Count == _DtmSelectionItemIDs.DtmItemSelections.Count)
+                        (_AsyncResult as AsyncOperation<object>).Complete(dtmItemList);
                     continue;
                 }
                 //Preaparation of readspecifier for reading the parameters from device
@@ -119,6 +120,8 @@ namespace DeviceSD1.DTMBO.Jobs
                                                ItemErrorDescriptionEnum.NotFound,
                                                null
                                     ));
+                        if (dtmItemList.DtmItem.Count == _DtmSelectionItemIDs.DtmItemSelections.Count)
+                            (_AsyncResult as AsyncOperation<object>).Complete(dtmItemList);
                         return;
                     }
 

@@ -65,7 +65,7 @@ namespace DeviceSD1.DTMBO.Jobs
                 {
                     string variableId = iterator.Id;
                     DateTime stamp = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
-                    string name = _ExportItemMap[variableId];
+                    string name = _ExportItemMap.ContainsKey(variableId) ? _ExportItemMap[variableId] : null;
                     VariableDefinition varDefinition = _Device.FDADeviceConfiguration.GetVariableDefinition(name);
 
                     if (varDefinition == null)
