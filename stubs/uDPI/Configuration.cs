@@ -35,6 +35,16 @@ namespace uDPI.Configuration
         {
             return Children.FirstOrDefault(child => child.Name == name);
         }
+
+        // Used by the user interface (the controls library's definitions).
+        [ConfigXMLField("type")] public string Type { get; set; }
+        [ConfigXMLField("typeOf")] public string TypeOf { get; set; }
+        [ConfigXMLField("label")] public string Label { get; set; }
+
+        public bool ContainsElement(string name)
+        {
+            return GetElement(name) != null;
+        }
     }
 }
 
@@ -61,6 +71,11 @@ namespace uDPI.Common
         [ConfigXMLField("typeOf")] public string TypeOf { get; set; }
         [ConfigXMLField("formatter")] public string Formatter { get; set; }
         [ConfigXMLField("displayFormat")] public string DisplayFormat { get; set; }
+
+        // Used by the user interface (the controls library's data items).
+        [ConfigXMLField("dynamicPrecision")] public string DynamicPrecision { get; set; }
+        [ConfigXMLField("isEditable")] public bool IsEditable { get; set; }
+        [ConfigXMLField("isSort")] public bool IsSort { get; set; }
     }
 
     [Serializable] public class EnumVariableDefinition : VariableDefinition { }
@@ -70,7 +85,21 @@ namespace uDPI.Common
     [Serializable] public class PVUnitVariableDefinition : VariableDefinition { }
 
     [Serializable]
-    public class EnumerationDefinition : ConfigurationElement { }
+    public class EnumerationDefinition : ConfigurationElement
+    {
+        // Used by the user interface (the controls library's enumerated data items).
+        [ConfigXMLField("rememberableItem")] public string RememberableItem { get; set; }
+
+        public EnumItemDefinition GetItemMatchingName(string name)
+        {
+            return Children.OfType<EnumItemDefinition>().FirstOrDefault(item => item.Name == name);
+        }
+
+        public EnumItemDefinition GetItemMatchingValue(string value)
+        {
+            return Children.OfType<EnumItemDefinition>().FirstOrDefault(item => item.Value == value);
+        }
+    }
 
     [Serializable] public class ConditionalEnumerationDefinition : EnumerationDefinition { }
     [Serializable] public class EnumGroupDefinition : ConfigurationElement { }
@@ -81,6 +110,12 @@ namespace uDPI.Common
         [ConfigXMLField("value")] public string Value { get; set; }
         [ConfigXMLField("label")] public string Label { get; set; }
         [ConfigXMLField("includeIf")] public string IncludeIf { get; set; }
+
+        // Used by the user interface (the controls library's enumerated data items).
+        [ConfigXMLField("specialEnumName")] public string SpecialEnumName { get; set; }
+        [ConfigXMLField("prefixLabel")] public string PrefixLabel { get; set; }
+        [ConfigXMLField("delimiter")] public string Delimiter { get; set; }
+        [ConfigXMLField("visible")] public bool Visible { get; set; } = true;
     }
 
     [Serializable]

@@ -71,6 +71,7 @@ namespace uDPI.DataTypes
         public object GetValue() { return Value?.Value; }
         public bool IsStatusBad() { return StatusCodes.IsBad(StatusCode); }
         public bool IsStatusGood() { return StatusCodes.IsGood(StatusCode); }
+        public bool IsStatusWarning() { return StatusCodes.IsUncertain(StatusCode); }
     }
 
     [Serializable]
@@ -81,6 +82,7 @@ namespace uDPI.DataTypes
         public string Name { get; set; }
         public string Path { get; set; }
         public DataValue Value { get; set; }
+        public object GetValue() { return Value?.Value; }
     }
 
     [Serializable]
@@ -96,12 +98,14 @@ namespace uDPI.DataTypes
         public DiagnosticInformation DiagnosticInfo { get; set; }
         public bool IsStatusBad() { return StatusCodes.IsBad(StatusCode); }
         public bool IsStatusGood() { return StatusCodes.IsGood(StatusCode); }
+        public bool IsStatusWarning() { return StatusCodes.IsUncertain(StatusCode); }
     }
 
     public static class StatusCodes
     {
         public static bool IsBad(StatusCode code) { return ((uint)code & 0x80000000) != 0; }
         public static bool IsGood(StatusCode code) { return ((uint)code & 0xC0000000) == 0; }
+        public static bool IsUncertain(StatusCode code) { return ((uint)code & 0xC0000000) == 0x40000000; }
     }
 
     public class CommunicationError

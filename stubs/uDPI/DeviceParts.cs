@@ -61,6 +61,15 @@ namespace uDPI.Device
         public string DeviceModel { get; set; }
         /// <summary>The folder the package was loaded from.</summary>
         public string Path { get; set; }
+
+        // Used by the user interface (the project spells it PacakgeInfo).
+        public PackageInfo PacakgeInfo { get; set; }
+    }
+
+    /// <summary>What the package says of itself that the user interface reads.</summary>
+    public class PackageInfo
+    {
+        public string Theme { get; set; }
     }
 
     /// <summary>The device's registry of shared instances.</summary>
@@ -84,6 +93,11 @@ namespace uDPI.Device
     {
         public event Action FeaturesReadComplete;
 
+        // Used by the user interface: a widget subscribes the names it depends on.
+        private readonly Subscriptions _Subscriptions = new Subscriptions();
+        public string Subscribe(List<string> names) { return _Subscriptions.Add(names); }
+        public void Unsubscribe(string subscriptionId) { _Subscriptions.Remove(subscriptionId); }
+
         public void SubscribeAll(OperationMode operationMode)
         {
             FeaturesReadComplete?.Invoke();
@@ -94,6 +108,11 @@ namespace uDPI.Device
     public class FormatterManager
     {
         public event Action FormattersReadComplete;
+
+        // Used by the user interface: a widget subscribes the names it depends on.
+        private readonly Subscriptions _Subscriptions = new Subscriptions();
+        public string Subscribe(List<string> names) { return _Subscriptions.Add(names); }
+        public void Unsubscribe(string subscriptionId) { _Subscriptions.Remove(subscriptionId); }
 
         public void SubscribeAll(OperationMode operationMode)
         {

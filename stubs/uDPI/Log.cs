@@ -3,7 +3,7 @@ using System;
 
 namespace uDPI.Log
 {
-    public enum LogType { Default, Logtype, GUI, FileAndEvtLog, VerboseLog }
+    public enum LogType { Default, Logtype, GUI, FileAndEvtLog, VerboseLog, FileOnly, FILE, FileAndConsole, FileAndEvent, FileAndServer, API, ERROR_LOG, EXCEPTION }
 
     public interface ILogger
     {
