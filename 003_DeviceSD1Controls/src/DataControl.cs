@@ -122,7 +122,7 @@ namespace DeviceSD1.Controls
                 if (dataItem != null)
                 {
                     string formaterForUnit = this.GetUnitFormatterType();
-                    string dItemFormattedText = dataItem.GetFormatedText();
+                    dataItem.GetFormatedText();
                     if (this.Device != null && !string.IsNullOrEmpty(dataItem.Text) && !string.IsNullOrEmpty(formaterForUnit))
                     {
                         unitText = this.Device.GetFormattedText(formaterForUnit, dataItem.Text, string.Empty);

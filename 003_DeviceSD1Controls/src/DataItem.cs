@@ -313,7 +313,7 @@ namespace DeviceSD1.Controls
                 _Log.Error("DataItem::GetWritableValue:Failed to get the writable values, Definition is null for requested item", LogType.FileAndConsole);
                 return null;
             }
-            DataValues.DataValue dataValue = DataValues.DataValue.GetDataValue(DPIUtility.GetDataType(_Definition.DataType), this.Value);
+            uDPI.DataTypes.DataValues.DataValue dataValue = uDPI.DataTypes.DataValues.DataValue.GetDataValue(DPIUtility.GetDataType(_Definition.DataType), this.Value);
            
           return new WriteSpecifier(_Definition.Name,dataValue);
 

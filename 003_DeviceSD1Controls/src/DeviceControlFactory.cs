@@ -3,7 +3,6 @@ namespace DeviceSD1.Controls
     using uDPI.UI;
     using System.Windows.Controls;
     using uDPI.Log;
-    using DeviceSD1.Common;
     using System.Collections.Generic;
     using uDPI.Device;
     using uDPI.Common;

@@ -200,7 +200,7 @@ namespace DeviceSD1.Controls
             //build column definitions
             for (int i = 0; i < gridDefinition.ColumnCount; i++)
             {
-                ColumnDefinition col = new ColumnDefinition();
+                System.Windows.Controls.ColumnDefinition col = new System.Windows.Controls.ColumnDefinition();
 
                 if (Definition.Width == -1)
                     col.Width = new GridLength(1, GridUnitType.Star);
@@ -211,7 +211,7 @@ namespace DeviceSD1.Controls
 
 
             //build row definitions and form layout
-            RowDefinition rowDefn = new RowDefinition();
+            System.Windows.Controls.RowDefinition rowDefn = new System.Windows.Controls.RowDefinition();
             rowDefn.Height = new GridLength(1, GridUnitType.Auto);
 
             this.RowDefinitions.Add(rowDefn);
@@ -220,7 +220,7 @@ namespace DeviceSD1.Controls
             // iterate through the children of container
             foreach (IConfigurationElement configElementChild in gridDefinition.Children)
             {
-                var childControlDefinition = (Control)configElementChild;
+                var childControlDefinition = (ControlDefinition)configElementChild;
                 if (childControlDefinition == null)
                 {
                     Logger.Error(string.Format("GridLayout::AddControl: Failed to create control for the definition {0} ", gridDefinition.Name), LogType.FileOnly);
@@ -263,7 +263,7 @@ namespace DeviceSD1.Controls
 
                 if (childControlDefinition.IsLast)
                 {
-                    RowDefinition rowDefn1 = new RowDefinition();
+                    System.Windows.Controls.RowDefinition rowDefn1 = new System.Windows.Controls.RowDefinition();
                     rowDefn1.Height = new GridLength(1, GridUnitType.Auto);
                     RowDefinitions.Add(rowDefn1);
                     row = row + 1;

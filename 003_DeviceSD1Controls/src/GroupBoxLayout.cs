@@ -194,7 +194,7 @@ namespace DeviceSD1.Controls
                 this.Header = headerObject;
             }
 
-            var containerDefinition = layout.Children.FirstOrDefault() as Control;
+            var containerDefinition = layout.Children.FirstOrDefault() as ControlDefinition;
             if (containerDefinition == null)
             {
                 Logger.Error("GroupBoxLayout::BuildLayout: Failed to build GroupBox Layout. Children control definition is null", LogType.FileOnly);

@@ -12,8 +12,6 @@ using System.IO;
 
 namespace DeviceSD1.Controls
 {
-    public delegate void CloseMethodOverlayEventHandler(object sender);
-
     public partial class MethodOverlayWidget : UserControl
     {
         #region Attributes

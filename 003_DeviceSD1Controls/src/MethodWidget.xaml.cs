@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using WidgetControl = uDPI.UI.Widget;
 using uDPI.UI;
 using uDPI.Common;
 using uDPI.Device;

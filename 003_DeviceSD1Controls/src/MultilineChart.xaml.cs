@@ -21,7 +21,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using ChartDirector;
 using DeviceSD1.Controls;
-using DeviceSD1.Device;
 using uDPI;
 using uDPI.Configuration;
 using uDPI.DataTypes;
@@ -376,7 +375,7 @@ namespace DeviceSD1.Controls
             {
                 Title.Text = obj.Label;
             }
-            Title.Font = new Font("Arial Bold", 10, FontStyle.Bold);
+            Title.Font = new Font("Arial Bold", 10, System.Drawing.FontStyle.Bold);
             if (Device != null)
             {
                 // Going offline empties all buffers through this handler; Dispose removes the
@@ -704,7 +703,7 @@ namespace DeviceSD1.Controls
         {
             // Each radio-button handler acts only when its own button becomes checked, since
             // unchecking the previously selected button raises the same event.
-            if ((sender as RadioButton).Checked)
+            if ((sender as System.Windows.Forms.RadioButton).Checked)
             {
                 //when the pan button is pressed, dragging the mouse scrolls the chart
                 chartViewer.MouseUsage = WinChartMouseUsage.ScrollOnDrag;
@@ -727,7 +726,7 @@ namespace DeviceSD1.Controls
         /// <param name="e">The EventArgs</param>
         private void OnZoomInBtnCheckedChanged(object sender, EventArgs e)
         {
-            RadioButton objButton = sender as RadioButton;
+            System.Windows.Forms.RadioButton objButton = sender as System.Windows.Forms.RadioButton;
             // In zoom-in mode the mouse narrows the x range, bounded by the ZoomInWidthLimit set
             // in InitChartViewer.
             if (objButton != null && objButton.Checked)
@@ -750,7 +749,7 @@ namespace DeviceSD1.Controls
         /// <param name="e">The EventArgs</param>
         private void OnZoomOutBtnCheckedChanged(object sender, EventArgs e)
         {
-            RadioButton objButton = sender as RadioButton;
+            System.Windows.Forms.RadioButton objButton = sender as System.Windows.Forms.RadioButton;
             // Zoom-out keeps zoom and scroll horizontal, so mouse zooming never changes the y
             // window set by SetYAxisLimit.
             if (objButton != null && objButton.Checked)
@@ -773,7 +772,7 @@ namespace DeviceSD1.Controls
         /// <param name="e">The EventArgs</param>
         private void OnHomeBtnCheckedChanged(object sender, EventArgs e)
         {
-            RadioButton objButton = sender as RadioButton;
+            System.Windows.Forms.RadioButton objButton = sender as System.Windows.Forms.RadioButton;
             if (objButton != null && objButton.Checked)
             {
                 // The home button returns the mouse to the default mode and jumps back to the

@@ -9,8 +9,6 @@ using uDPI.Log;
 
 namespace DeviceSD1.Controls
 {
-    public delegate void CloseOverlayEventHandler(object sender);
-
     public partial class OverlayPopup : UserControl
     {
         #region Attributes      

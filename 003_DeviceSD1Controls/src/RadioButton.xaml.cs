@@ -6,7 +6,6 @@ using uDPI.Common;
 using uDPI.Device;
 using uDPI.Log;
 using uDPI.SystemServices;
-using DeviceSD1.Core.PreviewManager;
 using System.Windows.Input;
 using uDPI.Localization;
 using System.Windows.Media;

@@ -347,7 +347,7 @@ namespace DeviceSD1.Controls
                     {
                         EnumDataitem.RemoveAllEnumItems();
                         EnumDataitem.RefreshEnumItems();
-                        EnumDataitem.SetManualValue(EnumDataitem.Enumeration[0].Value, writeValue:false);
+                        EnumDataitem.SetManualValue(EnumDataitem.Enumeration[0].Value, setHot:false);
                     }
                 });
         }
