@@ -57,10 +57,13 @@ namespace uDPI.UI
         void Close();
     }
 
+    /// <summary>The child widgets of a widget; disposing it disposes them.</summary>
     public class UIWidgetCollection : List<IWidget>, IDisposable
     {
         public void Dispose()
         {
+            foreach (var widget in ToArray())
+                widget?.Dispose();
             Clear();
         }
     }
@@ -128,7 +131,6 @@ namespace uDPI.UI
         void OnBack();
         void OnCancel(LoadCancelCallback callback);
         void OnFinish();
-        void WidgetClosing();
         void GetFlow(GenericCallback callback);
     }
 
