@@ -105,6 +105,11 @@ namespace uDPI.Device
     {
         public event Action FeaturesReadComplete;
 
+        // Used by the user interface: a widget subscribes the names it depends on.
+        private readonly Subscriptions _Subscriptions = new Subscriptions();
+        public string Subscribe(List<string> names) { return _Subscriptions.Add(names); }
+        public void Unsubscribe(string subscriptionId) { _Subscriptions.Remove(subscriptionId); }
+
         public void SubscribeAll(OperationMode operationMode)
         {
             FeaturesReadComplete?.Invoke();
@@ -115,6 +120,11 @@ namespace uDPI.Device
     public class FormatterManager
     {
         public event Action FormattersReadComplete;
+
+        // Used by the user interface: a widget subscribes the names it depends on.
+        private readonly Subscriptions _Subscriptions = new Subscriptions();
+        public string Subscribe(List<string> names) { return _Subscriptions.Add(names); }
+        public void Unsubscribe(string subscriptionId) { _Subscriptions.Remove(subscriptionId); }
 
         public void SubscribeAll(OperationMode operationMode)
         {
