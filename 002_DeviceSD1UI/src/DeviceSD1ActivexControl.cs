@@ -27,7 +27,7 @@ namespace DeviceSD1.UI
 {
     [ComVisible(true)]
     [Guid("7cb997d0-06fe-4234-920d-75d92b6ed3d7")]
-    [ProgId("Altevio Brinevo-DeviceSD1.UI.V10")]
+    [ProgId("TalvoTix-DeviceSD1.UI.V10")]
     [ClassInterface(ClassInterfaceType.None)]
     public class DeviceSD1ActivexControl : UserControl, Jigfdt.Fdt100.IDtmActiveXControl
     {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Controls;
+using ProgressBar = System.Windows.Controls.ProgressBar;
 using System.Windows.Threading;
 
 using DeviceSD1.Controls;

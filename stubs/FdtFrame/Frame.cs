@@ -22,7 +22,7 @@ using HartRequest = uDTM.Common.DataContracts.HartTransactionRequest;
 
 namespace FdtFrame
 {
-    public class Frame : IFdtContainer, IDtmEvents, IFdtActiveX, IFdtCommunication
+    public class Frame : IFdtContainer, IDtmEvents, IFdtActiveX, IFdtDialog, IDtmAuditTrailEvents, IFdtCommunication
     {
         public const string BusinessObjectProgId = "TalvoTix-DeviceSD1.BO.V10";
         public const string HartProtocolId = "{036D1498-387B-11D4-86E1-00E0987270B9}";
@@ -60,6 +60,8 @@ namespace FdtFrame
                 ["items"] = _ => Dtm.GetItemList(),
                 ["item-read"] = ReadItems,
                 ["item-write"] = WriteItems,
+                ["open"] = Open,
+                ["language"] = args => args.Length == 1 && uint.TryParse(args[0], out uint lcid) ? (Dtm.SetLanguage(lcid) ? "language " + lcid : "language " + lcid + " not taken by the user interface") : "usage: language LCID",
                 ["save"] = args => Save(args),
                 ["load"] = args => Load(args),
                 ["release"] = _ => Release(),
@@ -67,12 +69,29 @@ namespace FdtFrame
         }
 
         public HartDevice Device { get; }
+
+        /// <summary>What the frame answers the DTM's dialogs: a result name.</summary>
+        public string DialogAnswer { get; set; } = "Ok";
+
+        /// <summary>The user interfaces open, by invoke id.</summary>
+        public Dictionary<string, IDtmActiveXControl> Controls { get; } = new Dictionary<string, IDtmActiveXControl>();
         public Type DtmType { get; }
         public UDeviceDtm2 Dtm { get; }
         public bool Released { get; private set; }
 
         /// <summary>The class whose ProgId is given, among the assemblies beside the frame (as COM finds it).</summary>
         public static Type FindClass(string progId)
+        {
+            lock (Classes)
+            {
+                if (!Classes.TryGetValue(progId, out var type)) Classes[progId] = type = FindClassInFolder(progId);
+                return type;
+            }
+        }
+
+        private static readonly Dictionary<string, Type> Classes = new Dictionary<string, Type>();
+
+        private static Type FindClassInFolder(string progId)
         {
             foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
             {
@@ -176,6 +195,33 @@ namespace FdtFrame
             return value is DateTime date ? date.ToString("yyyy-MM-dd") : value is IFormattable f ? f.ToString(null, System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
         }
 
+        /// <summary>Invokes a function's user interface: the control the DTM names, initialized with the DTM, in a window.</summary>
+        private string Open(string[] args)
+        {
+            if (args.Length != 1) return "usage: open FUNCTIONID";
+            string progId = Dtm.GetActiveXProgId(args[0]);
+            if (progId == null) return "function " + args[0] + " has no user interface";
+            string invokeId = Guid.NewGuid().ToString();
+            string step = "creating " + progId;
+            try
+            {
+                var control = (IDtmActiveXControl)Activator.CreateInstance(FindClass(progId));
+                step = "initializing " + progId;
+                if (!control.Init(invokeId, $"<FDT><FunctionCall functionId=\"{args[0]}\" /></FDT>", Dtm)) return "the user interface refused function " + args[0];
+                Controls[invokeId] = control;
+                step = "showing " + progId;
+                var window = new System.Windows.Forms.Form { Text = args[0] };
+                window.Controls.Add((System.Windows.Forms.Control)control);
+                window.Show();
+                return $"opened function {args[0]} as {invokeId}";
+            }
+            catch (Exception e)
+            {
+                var cause = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+                return $"open {args[0]} stopped while {step}: {cause.GetType().Name}: {cause.Message}";
+            }
+        }
+
         private string Save(string[] args)
         {
             if (args.Length != 1) return "usage: save FILE";
@@ -246,7 +292,21 @@ namespace FdtFrame
 
         public bool CloseActiveXControlRequest(string invokeId)
         {
-            return true;
+            if (!Controls.TryGetValue(invokeId, out var control)) return false;
+            Controls.Remove(invokeId);
+            Say("closed " + invokeId);
+            return control.PrepareToRelease();
+        }
+
+        public string UserDialog(string systemTag, string userMessage)
+        {
+            Say("dialog: " + userMessage + Environment.NewLine + "answer: " + DialogAnswer);
+            return DialogAnswer;
+        }
+
+        public void OnAuditTrailEvent(string systemTag, string auditTrailEvent)
+        {
+            Say("audit trail: " + auditTrailEvent);
         }
 
         private void Say(string message)

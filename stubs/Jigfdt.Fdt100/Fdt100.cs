@@ -22,6 +22,18 @@ namespace Jigfdt.Fdt100
         void OnErrorMessage(string systemTag, string message);
     }
 
+    /// <summary>The frame's dialogs: it shows a user message document and answers with the chosen result.</summary>
+    public interface IFdtDialog
+    {
+        string UserDialog(string systemTag, string userMessage);
+    }
+
+    /// <summary>The frame's audit trail.</summary>
+    public interface IDtmAuditTrailEvents
+    {
+        void OnAuditTrailEvent(string systemTag, string auditTrailEvent);
+    }
+
     /// <summary>The frame's host for the DTM's user interfaces.</summary>
     public interface IFdtActiveX
     {

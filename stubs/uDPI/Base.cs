@@ -73,6 +73,20 @@ namespace uDPI.DataTypes
         public ParameterDescription AfterChange { get; set; }
     }
 
+    public class FunctionNotication : AuditTrailNotification
+    {
+        public string Name { get; set; }
+        public string Descriptor { get; set; }
+    }
+
+    public class FunctionStartNotification : FunctionNotication { }
+
+    public class FunctionEndNotification : FunctionNotication
+    {
+        public string ExecutionResult { get; set; }
+        public string FailureInfo { get; set; }
+    }
+
     public class ParameterDescription
     {
         public ParameterDescription(string name, string value, string description)
@@ -89,6 +103,7 @@ namespace uDPI.DataTypes.DataValues
 {
     public class ByteValue : DataValue
     {
+        public ByteValue() { }
         public ByteValue(byte value) { Value = value; }
     }
 }

@@ -50,6 +50,8 @@ namespace uDPI.Device
         void NotifyAuditTrailEvents(DpiList<AuditTrailNotification> notifications, string additionalDescription, bool isOnlineNotification);
         MessageBoxResult ShowMessageBox(string text, string caption, MessageButtons buttons, MessageType type);
         MessageBoxResult ShowMessageBox(string text, string caption, MessageButtons buttons, MessageType type, MessageBoxResult defaultResult);
+        void OnOnlineStateChange(bool online);
+        MessageBoxResult ShowMessageBox(string text);
         void AddWidget(IWidgetController widget);
         void RemoveWidget(IWidgetController widget);
         void RefreshWidgets();
@@ -109,6 +111,20 @@ namespace uDPI.Interfaces
     {
         event ShowPopupDelegate ShowPopup;
         event ShowMethodDelegate ShowMethod;
+        void Read(OperationContext context, DpiList<ReadSpecifier> itemsToRead, out DpiList<ReadResult> readResults);
+        void Write(OperationContext context, DpiList<WriteSpecifier> itemsToWrite, out DpiList<WriteResult> resultCollection);
+        void NotifyAuditTrailEvents(DpiList<AuditTrailNotification> auditTrailNotifications, string additionalDescription, bool isOnlineNotification);
+        MessageBoxResult ShowMessageBox(string messageBoxText);
+        MessageBoxResult ShowMessageBox(string messageBoxText, string caption);
+        MessageBoxResult ShowMessageBox(string messageBoxText, string caption, MessageButtons button);
+        MessageBoxResult ShowMessageBox(string messageBoxText, string caption, MessageButtons button, MessageType messageType);
+        MessageBoxResult ShowMessageBox(string messageBoxText, string caption, MessageButtons button, MessageType messageType, MessageBoxResult defaultResult);
+        Guid ShowProgress(string message, CancelEventHandler cancelCallback);
+        void UpdateProgress(ProgressInfo progressInfo);
+        void EndShowProgress(ProgressInfo progressInfo);
+        void LaunchPopup(string popupName);
+        void LaunchMethod(string methodName);
+        bool IsObserver();
     }
 }
 
@@ -116,4 +132,5 @@ namespace uDPI.Delegates
 {
     public delegate void ShowPopupDelegate(string popupName);
     public delegate void ShowMethodDelegate(string methodName);
+    public delegate void CancelEventHandler(Guid progressId);
 }

@@ -141,6 +141,7 @@ namespace uDPI.DataTypes.DataValues
 
     /// <summary>A value typed by its variable's data type.</summary>
     [Serializable]
+    [System.Xml.Serialization.XmlInclude(typeof(ByteValue))]
     public class DataValue
     {
         public object Value { get; set; }

@@ -140,6 +140,12 @@ namespace uDPI.Device
             var package = DevicePackage.Load(packageInformation);
             return package == null ? null : new ServerDevice(package, languageId, offlineChannel);
         }
+
+        /// <summary>The client device of the package in the given folder, reading and writing through the frame's user interface.</summary>
+        public static IClientDevice CreateDevice(uint languageId, string dtmName, AssemblyPackageInformation packageInformation, uDPI.Interfaces.IFrameUi frameUi)
+        {
+            return null;
+        }
     }
 }
 

@@ -39,7 +39,27 @@ namespace uDTM.Core
     /// <summary>The business object's side of the connection, as its user interface calls it.</summary>
     public interface IUDtmUIConnector
     {
+        string OnActiveXInit(string invokeId, string functionCall, IUDtmBOConnector boConnector, out Jigfdt.Fdt100.IFdtContainer fdtContainer, out int mode);
+        void OnActiveXRelease(string invokeId);
+        string GetDtmInfo();
+        string ShowUserDialog(string userMessage);
+        void DisplayProgressBar(short percent, string message, bool isShow);
+        void LogAuditTrailEvent(string auditTrailEvent);
         void Read(string operationContext, string readSpecifiers, ref string readResults);
         void Write(string operationContext, string writeSpecifiers, ref string writeResults);
     }
 }
+
+namespace uDTMBase.Common
+{
+    /// <summary>Hands a loaded view to the user interface that shows it.</summary>
+    public delegate void LoadViewCallback(object view);
+}
+
+namespace uDTMBase.DeviceDtm.DeviceModel
+{
+    /// <summary>The user-interface model of a device DTM.</summary>
+    public interface IUDeviceDtmUIModel { }
+}
+
+namespace uDTMBase.DeviceDtm.DeviceDtmModel { internal static class NamespaceMarker { } }

@@ -206,6 +206,13 @@ namespace uDTMBase.DeviceDtm
             NotifyDtmEvent(EventTypes.OnlineStateChanged, online.ToString());
         }
 
+        /// <summary>The frame's language changed: the open user interfaces follow it.</summary>
+        public virtual bool SetLanguage(uint languageId)
+        {
+            _DtmInfo.LanguageID = languageId;
+            return NotifyDtmEvent(EventTypes.LanguageChanged, languageId.ToString());
+        }
+
         public virtual string GetDeviceStatus()
         {
             var result = _DeviceModel.BeginGetDeviceStatus(null, null);
@@ -341,6 +348,62 @@ namespace uDTMBase.DeviceDtm
         #endregion
 
         #region IUDtmUIConnector
+
+        /// <summary>The ProgId of the user interface that shows a function; null when the function has none.</summary>
+        public virtual string GetActiveXProgId(string functionCall)
+        {
+            return FindFunction(functionCall)?.HasGUI == BooleanType.True ? _DtmInfo.ActivexProgId : null;
+        }
+
+        /// <summary>Records an opened user interface and tells it the menu of the invoked function.</summary>
+        public string OnActiveXInit(string invokeId, string functionCall, IUDtmBOConnector boConnector, out IFdtContainer fdtContainer, out int mode)
+        {
+            lock (_ActivexMap) _ActivexMap[invokeId] = boConnector;
+            fdtContainer = _FdtContainer;
+            mode = (int)(IsOnline ? uDPI.Common.OperationMode.Online : uDPI.Common.OperationMode.Offline);
+            return FindFunction(functionCall)?.Name;
+        }
+
+        public void OnActiveXRelease(string invokeId)
+        {
+            lock (_ActivexMap) _ActivexMap.Remove(invokeId);
+        }
+
+        /// <summary>The function a function call names: its id, alone or as the functionId attribute of a document.</summary>
+        private Function FindFunction(string functionCall)
+        {
+            string id = functionCall?.Trim();
+            if (id != null && id.StartsWith("<"))
+            {
+                try { id = XDocument.Parse(id).Descendants().Select(e => (string)e.Attribute("functionId")).FirstOrDefault(v => v != null); }
+                catch (System.Xml.XmlException) { return null; }
+            }
+            if (!int.TryParse(id, out int functionId) || _DtmFunctions?.Functions == null) return null;
+            var functions = _DtmFunctions.Functions;
+            return (functions.FunctionList ?? new List<Function>())
+                .Concat((functions.StandardFunctionsList ?? new List<StandardFunctions>()).SelectMany(f => f.FunctionList))
+                .FirstOrDefault(f => f.FunctionId == functionId);
+        }
+
+        public string GetDtmInfo()
+        {
+            return Serializer<DtmInfo>.Serialize(_DtmInfo, null);
+        }
+
+        public string ShowUserDialog(string userMessage)
+        {
+            return (_DtmEvents as IFdtDialog)?.UserDialog(SystemTag, userMessage);
+        }
+
+        public void DisplayProgressBar(short percent, string message, bool isShow)
+        {
+            (_DtmEvents as IDtmEvents)?.OnProgress(SystemTag, percent, message, isShow);
+        }
+
+        public void LogAuditTrailEvent(string auditTrailEvent)
+        {
+            (_DtmEvents as IDtmAuditTrailEvents)?.OnAuditTrailEvent(SystemTag, auditTrailEvent);
+        }
 
         public void Read(string operationContext, string readSpecifiers, ref string readResults)
         {
