@@ -30,7 +30,7 @@ namespace DeviceSD1.Controls
         /// GifSourceChanged; the default empty string never triggers the callback.
         /// </summary>
         public static readonly DependencyProperty GifSourceProperty =
-            DependencyProperty.Register("GifImageControl", typeof(string), typeof(AnimatedImageControl), new UIPropertyMetadata(string.Empty, GifSourceChanged));
+            DependencyProperty.Register("GifSource", typeof(string), typeof(AnimatedImageControl), new UIPropertyMetadata(string.Empty, GifSourceChanged));
         /// <summary>
         /// The animation drives this property, and each new value routes through ChangingFrameIndex
         /// to swap the displayed frame.

@@ -79,6 +79,7 @@ namespace DeviceSD1.Controls
             get { return _Enabled; }
             set
             {
+                _Enabled = value;
                 // Setting IsEnabled from another thread would throw, so the setter runs on the
                 // dispatcher instead; Dispatcher.Invoke blocks until the UI thread has applied the
                 // value.
@@ -102,6 +103,7 @@ namespace DeviceSD1.Controls
             get { return _Visible; }
             set
             {
+                _Visible = value;
                 if (!Dispatcher.CheckAccess())
                 {
                     Dispatcher.Invoke(new Action(() =>

@@ -82,6 +82,7 @@ namespace DeviceSD1.Controls
                 IControl ctrl = element as IControl;
                 ctrl.Definition = controlDefinition;
                 ctrl.Device = device;
+                ctrl.Logger = _Log;
                 (element as IWidget).Mode = operationMode;
                 IWidget widget = element as IWidget;
                 widget.Initialize();

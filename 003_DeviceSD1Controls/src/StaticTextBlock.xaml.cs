@@ -75,15 +75,17 @@ namespace DeviceSD1.Controls
             get { return _Enabled; }
             set
             {
+                this._Enabled = value;
+
                 if (!Dispatcher.CheckAccess())
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        _Enabled = value;
+                        this.IsEnabled = value;
                     }));
                     return;
                 }
-                _Enabled = value;
+                this.IsEnabled = value;
             }
         }
 
