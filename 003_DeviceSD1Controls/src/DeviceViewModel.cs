@@ -90,6 +90,9 @@ namespace DeviceSD1.Controls
         //Mode of the widget
         private string _Mode;
 
+        // Header control.
+        private object _HeaderContent;
+
         #endregion Private Variable
 
          #region Public Properties
@@ -198,7 +201,7 @@ namespace DeviceSD1.Controls
             set
             {
                 this._MenuList = value;
-                OnPropertyChanged("Layout");
+                OnPropertyChanged("MenuList");
             }
         }
 
@@ -230,6 +233,7 @@ namespace DeviceSD1.Controls
             set
             {
                 _DeviceViewEnabled = value;
+                OnPropertyChanged("DeviceViewEnabled");
             }
         }
 
@@ -275,6 +279,7 @@ namespace DeviceSD1.Controls
             set
             {
                 _OvelayEnable = value;
+                OnPropertyChanged("OvelayEnable");
             }
         }
 
@@ -343,7 +348,18 @@ namespace DeviceSD1.Controls
         /// <summary>
         /// Gets or sets header control.
         /// </summary>
-        public object HeaderContent { get; set; }
+        public object HeaderContent
+        {
+            get
+            {
+                return _HeaderContent;
+            }
+            set
+            {
+                _HeaderContent = value;
+                OnPropertyChanged("HeaderContent");
+            }
+        }
 
 
 

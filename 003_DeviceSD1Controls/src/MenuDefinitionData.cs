@@ -205,7 +205,11 @@ namespace DeviceSD1.Controls
         public bool IsLauncher
         {
             get { return _IsLauncher; }
-            set { _IsLauncher = value; }
+            set
+            {
+                _IsLauncher = value;
+                OnPropertyChanged("IsLauncher");
+            }
         }
 
         public bool IsMenuItem { get; set; }
