@@ -239,6 +239,7 @@ namespace DeviceSD1.Controls
                 this.txtblock.Text = this.Device.ResourceProvider.GetString(this.DataItem.Definition.Label);
             }
             this.DataItem.Status = IOStatus.Unknown;
+            Device.ResourceProvider.LanguageChanged += OnLanguageChanged;
         }
 
         private void OnLanguageChanged(string culture)

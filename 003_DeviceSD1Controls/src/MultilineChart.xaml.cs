@@ -382,6 +382,10 @@ namespace DeviceSD1.Controls
                 // subscription again.
                 Device.OnlineStateChangedEvent += Device_OnlineStateChangedEvent;
             }
+            // A data-context change or a system time change also empties the buffers; Dispose
+            // removes both handlers.
+            DataContextChanged += OnDataContextChanged;
+            Microsoft.Win32.SystemEvents.TimeChanged += SystemEventsTimeChanged;
             
             // The definition's limit item names are handed to the base class; OnDataItemRead later
             // parses LowerLimitDataItemValue and UpperLimitDataItemValue for every sample.
@@ -1662,9 +1666,10 @@ namespace DeviceSD1.Controls
                     WindowsFormHost1 = null;
                 }
 
-                // Detaches the data-context and online-state handlers so neither resets buffers
-                // after disposal.
+                // Detaches the data-context, time-change and online-state handlers so none resets
+                // buffers after disposal.
                 DataContextChanged -= OnDataContextChanged;
+                Microsoft.Win32.SystemEvents.TimeChanged -= SystemEventsTimeChanged;
                 if (Device != null)
                 {
                     Device.OnlineStateChangedEvent -= Device_OnlineStateChangedEvent;
