@@ -98,6 +98,7 @@ namespace DeviceSD1.Controls
             widget.EnableCloseWidget = true;
             this.popupContent.Content = widget;
             widget.Launch();
+            widget.ActivateWidget();
             title = def.Label;
             this.SetTitle(title);
         }

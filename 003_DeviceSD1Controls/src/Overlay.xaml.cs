@@ -247,7 +247,6 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            DataContext = this;
             InitializeIcon();
 
             if (string.IsNullOrEmpty(widgetName))
@@ -293,12 +292,13 @@ namespace DeviceSD1.Controls
             else
             {
                 _SelectedLauncher = new TabControlWidget() { Device = _Device };
+                _SelectedLauncher.SelectionChanged += _SelectedLauncher.OnTabWidgetSelectionChanged;
                 _SelectedLauncher.AddWidget(widget);
             }
 
             _SelectedLauncher.SelectionChanged += OnWidgetSelectionChanged;
             _SelectedLauncher.WidgetHotStateChanged += OnWidgetHotStateChanged;
-
+            DataContext = this;
 
             InitializeTitle(widgetDefinition.Label);
             SetButtonEnableStatus();

@@ -78,7 +78,7 @@ namespace DeviceSD1.Controls {
     {
     }
 
-    private void OnTabWidgetSelectionChanged(object sender, SelectionChangedEventArgs e){
+    internal void OnTabWidgetSelectionChanged(object sender, SelectionChangedEventArgs e){
       if (e.Source is TabControl) {
         UpdateActiveWidget();
       }
