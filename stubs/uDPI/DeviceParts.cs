@@ -144,7 +144,8 @@ namespace uDPI.Device
         /// <summary>The client device of the package in the given folder, reading and writing through the frame's user interface.</summary>
         public static IClientDevice CreateDevice(uint languageId, string dtmName, AssemblyPackageInformation packageInformation, uDPI.Interfaces.IFrameUi frameUi)
         {
-            return null;
+            var package = DevicePackage.Load(packageInformation);
+            return package == null ? null : new ClientDevice(package, languageId, dtmName, frameUi);
         }
     }
 }

@@ -1,5 +1,7 @@
-// Stand-in for the uDPI framework's logging contract (uDPI.Log), written from how the project calls it.
+// Stand-in for the uDPI framework's logging contract (uDPI.Log), written from how the project calls it, and the
+// client device's logger: lines appended to a file named after the DTM.
 using System;
+using System.IO;
 
 namespace uDPI.Log
 {
@@ -13,5 +15,41 @@ namespace uDPI.Log
         void Error(string message, LogType logType = LogType.Default);
         void Fatal(string message, LogType logType = LogType.Default);
         void Exception(string message, Exception exception, LogType logType = LogType.Default);
+    }
+
+    /// <summary>Writes each line to "NAME.log" (the name without the characters a file name cannot hold) in the
+    /// local application data's uDPI folder.</summary>
+    internal class FileLogger : ILogger
+    {
+        private static readonly object _FileLock = new object();
+        private readonly string _FilePath;
+
+        public FileLogger(string name)
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "uDPI");
+            name = string.Concat((name ?? string.Empty).Split(Path.GetInvalidFileNameChars()));
+            _FilePath = Path.Combine(folder, (name.Length == 0 ? "uDPI" : name) + ".log");
+        }
+
+        public void Debug(string message, LogType logType = LogType.Default) { Write("DEBUG", message); }
+        public void Info(string message, LogType logType = LogType.Default) { Write("INFO", message); }
+        public void Warning(string message, LogType logType = LogType.Default) { Write("WARN", message); }
+        public void Error(string message, LogType logType = LogType.Default) { Write("ERROR", message); }
+        public void Fatal(string message, LogType logType = LogType.Default) { Write("FATAL", message); }
+        public void Exception(string message, Exception exception, LogType logType = LogType.Default) { Write("ERROR", message + " " + exception); }
+
+        private void Write(string level, string message)
+        {
+            try
+            {
+                lock (_FileLock)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(_FilePath));
+                    File.AppendAllText(_FilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}{Environment.NewLine}");
+                }
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
+        }
     }
 }

@@ -15,7 +15,7 @@ using uDPI.Localization;
 namespace uDPI.Device
 {
     /// <summary>A device package: an assembly whose embedded resources are its files, named by file name.</summary>
-    internal class DevicePackage
+    internal class DevicePackage : IDPIPackage
     {
         public const string ConfigurationFile = "DeviceConfiguration.xml";
 
@@ -60,11 +60,29 @@ namespace uDPI.Device
         {
             foreach (var assembly in assemblies.Concat(OwnAssembly))
             {
-                var types = assembly.GetTypes().Where(t => typeof(IConfigurationElement).IsAssignableFrom(t) && !t.IsAbstract).ToList();
-                var type = types.FirstOrDefault(t => t.Name == tag + "Definition") ?? types.FirstOrDefault(t => t.Name == tag);
+                // Only the types of the tag's names are looked at: an assembly may hold types that cannot be loaded here.
+                var types = LoadableTypes(assembly).Where(t => t.Name == tag + "Definition" || t.Name == tag).ToList();
+                var type = Definition(types.Where(t => t.Name == tag + "Definition")) ?? Definition(types.Where(t => t.Name == tag));
                 if (type != null) return type;
             }
             return typeof(ConfigurationElement);
+        }
+
+        private static Type Definition(IEnumerable<Type> types)
+        {
+            return types.FirstOrDefault(t => typeof(IConfigurationElement).IsAssignableFrom(t) && !t.IsAbstract);
+        }
+
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
 
         public static IConfigurationElement Build(XElement element, Func<string, Type> resolve)

@@ -40,7 +40,10 @@ namespace uDPI.Device
         public DeviceDefinition DeviceDefinition { get; private set; }
 
         /// <summary>Assemblies whose definition classes the configuration's tags may name.</summary>
-        protected virtual IEnumerable<Assembly> DefinitionAssemblies => Enumerable.Empty<Assembly>();
+        protected virtual IEnumerable<Assembly> DefinitionAssemblies(XElement configuration)
+        {
+            return Enumerable.Empty<Assembly>();
+        }
 
         /// <summary>The configuration sections this device reads.</summary>
         protected virtual bool ReadsSection(string name)
@@ -52,7 +55,7 @@ namespace uDPI.Device
         {
             var document = _Package.GetXml(DevicePackage.ConfigurationFile);
             if (document == null) return false;
-            var assemblies = DefinitionAssemblies.ToList();
+            var assemblies = DefinitionAssemblies(document.Root).ToList();
             var typeCache = new Dictionary<string, Type>();
             Func<string, Type> resolve = tag =>
             {
@@ -74,7 +77,7 @@ namespace uDPI.Device
                     configuration.UploadItems.AddRange(element.Children.Select(c => c.Name));
                 else
                     Collect(element, configuration);
-                OnSectionRead(section.Name.LocalName, element);
+                OnSectionRead(section, element);
             }
             if (DeviceDefinition == null) return false;
             FDADeviceConfiguration = configuration;
@@ -84,7 +87,7 @@ namespace uDPI.Device
             return true;
         }
 
-        protected virtual void OnSectionRead(string name, IConfigurationElement section) { }
+        protected virtual void OnSectionRead(XElement section, IConfigurationElement element) { }
 
         private static void Collect(IConfigurationElement element, FDADeviceConfiguration configuration)
         {
