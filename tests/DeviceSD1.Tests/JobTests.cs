@@ -113,10 +113,16 @@ namespace DeviceSD1.Tests
 
             public GatedChannel(Frame frame) { _Frame = frame; }
 
+            private int _Count;
+
+            /// <summary>Holds the second transaction, when the upload is surely under way, until released.</summary>
             public string TransactionRequest(string request)
             {
-                Entered.Set();
-                Release.Wait();
+                if (Interlocked.Increment(ref _Count) == 2)
+                {
+                    Entered.Set();
+                    Release.Wait();
+                }
                 return _Frame.TransactionRequest(request);
             }
         }
