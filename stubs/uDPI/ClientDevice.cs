@@ -125,7 +125,7 @@ namespace uDPI.Device
         public ClientDevice(DevicePackage package, uint languageId, string dtmName, IFrameUi frameUi) : base(package, languageId)
         {
             FrameUi = frameUi;
-            Logger = new FileLogger(dtmName);
+            Logger = new FileLogger(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "uDPI"), dtmName);
             TypeLoader = new TypeLoader(package.Folder);
         }
 

@@ -18,18 +18,18 @@ namespace uDPI.Log
     }
 
     /// <summary>Writes each line to "NAME.log" (the name without the characters a file name cannot hold) in the
-    /// local application data's uDPI folder.</summary>
-    internal class FileLogger : ILogger
+    /// folder it is given.</summary>
+    public class FileLogger : ILogger
     {
         private static readonly object _FileLock = new object();
-        private readonly string _FilePath;
 
-        public FileLogger(string name)
+        public FileLogger(string folder, string name)
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "uDPI");
             name = string.Concat((name ?? string.Empty).Split(Path.GetInvalidFileNameChars()));
-            _FilePath = Path.Combine(folder, (name.Length == 0 ? "uDPI" : name) + ".log");
+            FilePath = Path.Combine(folder, (name.Length == 0 ? "uDPI" : name) + ".log");
         }
+
+        public string FilePath { get; }
 
         public void Debug(string message, LogType logType = LogType.Default) { Write("DEBUG", message); }
         public void Info(string message, LogType logType = LogType.Default) { Write("INFO", message); }
@@ -44,8 +44,8 @@ namespace uDPI.Log
             {
                 lock (_FileLock)
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(_FilePath));
-                    File.AppendAllText(_FilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}{Environment.NewLine}");
+                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+                    File.AppendAllText(FilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}{Environment.NewLine}");
                 }
             }
             catch (IOException) { }

@@ -48,39 +48,11 @@ namespace uDTM.Common
     }
 
     /// <summary>Writes log lines to a file in the folder it is given.</summary>
-    public class Logger : ILogger
+    public class Logger : FileLogger
     {
-        private static readonly object _FileLock = new object();
-
         public Logger(string appName, string logFolder, string logConfigFile) : this(appName, logFolder) { }
 
-        public Logger(string name, string path)
-        {
-            FilePath = Path.Combine(string.IsNullOrEmpty(path) ? Path.GetTempPath() : path, name + ".log");
-        }
-
-        public string FilePath { get; }
-
-        public void Debug(string message, LogType logType = LogType.Default) { Write("DEBUG", message); }
-        public void Info(string message, LogType logType = LogType.Default) { Write("INFO", message); }
-        public void Warning(string message, LogType logType = LogType.Default) { Write("WARN", message); }
-        public void Error(string message, LogType logType = LogType.Default) { Write("ERROR", message); }
-        public void Fatal(string message, LogType logType = LogType.Default) { Write("FATAL", message); }
-        public void Exception(string message, Exception exception, LogType logType = LogType.Default) { Write("ERROR", message + " " + exception); }
-
-        private void Write(string level, string message)
-        {
-            try
-            {
-                lock (_FileLock)
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                    File.AppendAllText(FilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {level} {message}{System.Environment.NewLine}");
-                }
-            }
-            catch (IOException) { }
-            catch (UnauthorizedAccessException) { }
-        }
+        public Logger(string name, string path) : base(string.IsNullOrEmpty(path) ? Path.GetTempPath() : path, name) { }
     }
 
     /// <summary>An asynchronous operation identified by the job it runs.</summary>
