@@ -214,6 +214,9 @@ namespace uDPI.Device
         public FeatureManager FeatureManager { get; } = new FeatureManager();
         public FormatterManager FormatterManager { get; } = new FormatterManager();
 
+        /// <summary>The offline channel registered in the container, else the one the device was created with.</summary>
+        private IOfflineCommunicationChannel OfflineChannel => Container.Resolve<ICommunicationChannel>() as IOfflineCommunicationChannel ?? _OfflineChannel;
+
         public bool EnableCommunication(IOnlineCommunicationChannel channel)
         {
             _OnlineChannel = channel;
@@ -256,7 +259,7 @@ namespace uDPI.Device
             if (variable == null) return BadRead(name, StatusCode.BadNotFound, $"{name} is not a variable of the device");
             if (IsLocal(variable)) return ReadLocal(variable);
             if (!online)
-                return _OfflineChannel.EndRead(_OfflineChannel.BeginRead(new ReadSpecifier(name), null, null))
+                return OfflineChannel.EndRead(OfflineChannel.BeginRead(new ReadSpecifier(name), null, null))
                        ?? BadRead(name, StatusCode.BadNotFound, $"{name} has no offline value");
             var response = Transact(HartCommands.ReadVariable, IdBytes(variable), out string error);
             if (response == null) return BadRead(name, StatusCode.BadCommunicationError, error);
@@ -278,7 +281,7 @@ namespace uDPI.Device
             if (converted == null && error != null) return BadWrite(name, StatusCode.BadTypeMismatch, error);
             if (IsLocal(variable)) return WriteLocal(variable, converted);
             if (!online)
-                return _OfflineChannel.EndWrite(_OfflineChannel.BeginWrite(new WriteSpecifier(name, converted), null, null))
+                return OfflineChannel.EndWrite(OfflineChannel.BeginWrite(new WriteSpecifier(name, converted), null, null))
                        ?? BadWrite(name, StatusCode.BadNotFound, $"{name} could not be written offline");
             var data = IdBytes(variable).Concat(HartValueCodec.Encode(DPIUtility.GetDataType(variable.DataType), converted.Value)).ToArray();
             return Transact(HartCommands.WriteVariable, data, out error) == null
