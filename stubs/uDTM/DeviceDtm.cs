@@ -284,8 +284,9 @@ namespace uDTMBase.DeviceDtm
         /// <summary>The single data items: of the device when online, of the instance when not.</summary>
         public virtual string GetItemList()
         {
-            var result = IsOnline ? _DeviceModel.BeginGetSingleDeviceDataItemList(null, null) : _DeviceModel.BeginGetSingleInstanceItemList(null, null);
-            var list = result == null ? null : IsOnline ? _DeviceModel.EndGetSingleDeviceDataItemList(result) : _DeviceModel.EndGetSingleInstanceItemList(result);
+            bool online = IsOnline;
+            var result = online ? _DeviceModel.BeginGetSingleDeviceDataItemList(null, null) : _DeviceModel.BeginGetSingleInstanceItemList(null, null);
+            var list = result == null ? null : online ? _DeviceModel.EndGetSingleDeviceDataItemList(result) : _DeviceModel.EndGetSingleInstanceItemList(result);
             return list?.ToString();
         }
 
@@ -293,8 +294,9 @@ namespace uDTMBase.DeviceDtm
         {
             var selection = Serializer<DtmItemSelectionList>.Deserialize(dtmItemSelectionList);
             if (selection == null) return null;
-            var result = IsOnline ? _DeviceModel.BeginSingleDeviceDataRead(selection, null, null) : _DeviceModel.BeginSingleInstanceRead(selection, null, null);
-            var items = result == null ? null : IsOnline ? _DeviceModel.EndSingleDeviceDataRead(result) : _DeviceModel.EndSingleInstanceRead(result);
+            bool online = IsOnline;
+            var result = online ? _DeviceModel.BeginSingleDeviceDataRead(selection, null, null) : _DeviceModel.BeginSingleInstanceRead(selection, null, null);
+            var items = result == null ? null : online ? _DeviceModel.EndSingleDeviceDataRead(result) : _DeviceModel.EndSingleInstanceRead(result);
             return items?.ToString();
         }
 
@@ -302,9 +304,10 @@ namespace uDTMBase.DeviceDtm
         {
             var list = Serializer<DtmItemList>.Deserialize(dtmItemList);
             if (list == null) return null;
-            var mode = IsOnline ? OperationMode.Online : OperationMode.Offline;
-            var result = IsOnline ? _DeviceModel.BeginSingleDeviceDataWrite(mode, list, null, null) : _DeviceModel.BeginSingleInstanceWrite(mode, list, null, null);
-            var items = result == null ? null : IsOnline ? _DeviceModel.EndSingleDeviceDataWrite(result) : _DeviceModel.EndSingleInstanceWrite(result);
+            bool online = IsOnline;
+            var mode = online ? OperationMode.Online : OperationMode.Offline;
+            var result = online ? _DeviceModel.BeginSingleDeviceDataWrite(mode, list, null, null) : _DeviceModel.BeginSingleInstanceWrite(mode, list, null, null);
+            var items = result == null ? null : online ? _DeviceModel.EndSingleDeviceDataWrite(result) : _DeviceModel.EndSingleInstanceWrite(result);
             return items?.ToString();
         }
 
