@@ -90,11 +90,11 @@ namespace DeviceSD1.Controls
                                                         if (definition == null)
                                                             return;
 
-                                                        ReadResult enumItem = readResponse.Find(R => R.Name.Equals(definition.SpecialEnumName));
+                                                        ReadResult enumItem = readCompleted.Find(R => R.Name.Equals(definition.SpecialEnumName));
                                                         if (enumItem != null)
                                                         {
                                                             object specialData = enumItem.GetValue();
-                                                            ReadResult parentEnumItem = readResponse.Find(R => R.Name.Equals(definition.Name));
+                                                            ReadResult parentEnumItem = readCompleted.Find(R => R.Name.Equals(definition.Name));
 
                                                             if (parentEnumItem == null || parentEnumItem.GetValue() == null)
                                                             {

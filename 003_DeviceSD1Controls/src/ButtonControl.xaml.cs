@@ -74,7 +74,7 @@ namespace DeviceSD1.Controls
         private void OnLanguageChanged(string culture)
         {
             ApplyLabels();
-            SetToolTip();
+            SetTooltip();
         }
 
         private void SetTooltip()

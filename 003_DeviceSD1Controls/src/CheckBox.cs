@@ -145,11 +145,7 @@ namespace DeviceSD1.Controls {
                 return CheckBoxText.IsChecked.Value;
             }
 
-            this.Dispatcher.Invoke(new Action(() =>
-            {
-                IsChecked();
-            }));
-            return false;
+            return this.Dispatcher.Invoke(() => IsChecked());
         }
 
         /// <summary>

@@ -75,6 +75,7 @@ namespace DeviceSD1.Controls
                 if (resultInt32 == 0)
                 {
                     _Text = "None";
+                    return;
                 }
                 DateTime dt1 = new DateTime(1996, 1, 1);
                 DateTime dt = new DateTime(timeSpan.Ticks);

@@ -444,7 +444,7 @@ namespace DeviceSD1.Controls
             {
                 e.Handled = true;
             }
-            else if (Keyboard.Modifiers == ModifierKeys.Control && Keyboard.Modifiers == ModifierKeys.Shift && e.Key == Key.Tab)
+            else if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift) && e.Key == Key.Tab)
             {
                 e.Handled = true;
             }

@@ -129,7 +129,7 @@ namespace DeviceSD1.Controls
             if (Enumeration == null || Value == null)
                 return;
 
-            var displayItem = Enumeration.Where(E => E.Value == Value).FirstOrDefault();
+            var displayItem = Enumeration.Where(E => (E.Value).ToString().Equals(Value.ToString())).FirstOrDefault();
 
             _Text = displayItem == null ? Value.ToString() : displayItem.Text;
 

@@ -131,11 +131,7 @@ namespace DeviceSD1.Controls
             }
             else
             {
-                Dispatcher.Invoke(() =>
-                {
-                    this.IsChecked();
-                });
-                return false;
+                return Dispatcher.Invoke(() => this.IsChecked());
             }
         }
 
@@ -326,7 +322,7 @@ namespace DeviceSD1.Controls
                     this.txtblock.Background = new SolidColorBrush(Colors.Yellow);
 
                     DataItem.Status = IOStatus.OutofSync;
-                    StatusImage.ToolTip = Visibility.Visible;
+                    StatusImage.Visibility = Visibility.Visible;
                     StatusImage.ToolTip = "Value Changed";
                 }
                 else
@@ -338,7 +334,7 @@ namespace DeviceSD1.Controls
                         this.txtblock.Background = null;
 
                         DataItem.Status = IOStatus.Deterministic;
-                        StatusImage.ToolTip = Visibility.Visible;
+                        StatusImage.Visibility = Visibility.Visible;
                         StatusImage.ToolTip = "Dynamic Value";
                     }
                     else

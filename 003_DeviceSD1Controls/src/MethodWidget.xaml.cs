@@ -318,7 +318,7 @@ namespace DeviceSD1.Controls
 
         public void AddFirst(string pageName)
         {
-            PageNode page = GetPageNode(pageName);
+            PageNode page = CreatePageNode(pageName);
             if (page == null)
             {
                 Logger.Error(string.Format("MethodWidget::AddFirst:Failed to create page node for {0}. Page Node is null", pageName), LogType.FileAndServer);

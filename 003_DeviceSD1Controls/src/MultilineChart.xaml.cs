@@ -838,11 +838,11 @@ namespace DeviceSD1.Controls
             // layers are added to the chart object currently held in _XYChart.
             _BottomFillAreaLimit = _XYChart.yAxis().getMinValue();
             _TopFillAreaLimit = _XYChart.yAxis().getMaxValue();
-            //created a variable for ChartItemDefinition to identify the backgroundcolor
-            ChartItemDefinition definition = Definition as ChartItemDefinition;
+            //created a variable for ChartControlDefinition to identify the backgroundcolor
+            ChartControlDefinition definition = Definition as ChartControlDefinition;
             if (definition == null)
             {
-                _Log.Error("MultiLineChart :: OnMouseUp : Failed to fire MouseUp Event. Failed to typecast to ChartItemDefinition from Control Definition", LogType.FileOnly);
+                _Log.Error("MultiLineChart :: OnMouseUp : Failed to fire MouseUp Event. Failed to typecast to ChartControlDefinition from Control Definition", LogType.FileOnly);
                 return;
             }
             int backColorBottom = -1;

@@ -416,12 +416,12 @@ namespace DeviceSD1.Controls
 
             widget.Controller.WriteHotItemsAsync(Priorities.HostService, (WriteResponse) =>
             {
+                _NoOfWidgetsBeingWritten--;
                 if (WriteResponse == null)
                 {
                     _Log.Error(string.Format("Overlay::WriteWidgetItem: Failed to write widget items for {0}. Write response is Null", widget));
                     return;
                 }
-                _NoOfWidgetsBeingWritten--;
                 
                 if (widget != null && widget.Controller != null)
                 {

@@ -351,13 +351,12 @@ namespace DeviceSD1.Controls
         {
             if (!Dispatcher.CheckAccess())
             {
-                Dispatcher.Invoke(new Action(() => { IsChecked(); }));
+                return Dispatcher.Invoke(() => IsChecked());
             }
             else
             {
                 return radiobutton.IsChecked.Value; 
             }
-            return false;
         }
         /// <summary>
         /// SetDataEnabled

@@ -950,7 +950,7 @@ namespace DeviceSD1.Controls
                 {
                     if (child != null && child.Controller != null)
                     {
-                        child.Controller.RefreshControls();
+                        child.Controller.RefreshFormattedValue();
                     }
                 }
             }

@@ -87,8 +87,8 @@ namespace DeviceSD1.BL
                     return;
                 }
 
-                dataItem.IsHot = false;
                 dataItem.DeviceValue = dataItem.UserValue = true;
+                dataItem.IsHot = false;
                 dataItem.Status = IOStatus.StatusGood;
 
             }
@@ -151,8 +151,8 @@ namespace DeviceSD1.BL
                 return;
             }
 
-            dataItem.IsHot = false;
             dataItem.DeviceValue = dataItem.UserValue = false;
+            dataItem.IsHot = false;
             dataItem.Status = IOStatus.StatusGood;
 
         }

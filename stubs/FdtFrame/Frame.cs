@@ -282,7 +282,7 @@ namespace FdtFrame
 
         public void OnProgress(string systemTag, short percent, string message, bool show)
         {
-            if (show) Say($"progress {percent}% {message}");
+            Say(show ? $"progress {percent}% {message}" : "progress ended");
         }
 
         public void OnErrorMessage(string systemTag, string message)

@@ -82,7 +82,7 @@ namespace uDPI.Common
     [Serializable] public class ConditionalEnumVariableDefinition : VariableDefinition { }
     [Serializable] public class FixedUnitVariableDefinition : VariableDefinition { }
     [Serializable] public class SpecialUnitVariableDefinition : VariableDefinition { }
-    [Serializable] public class PVUnitVariableDefinition : VariableDefinition { }
+    [Serializable] public class PVUnitVariableDefinition : EnumVariableDefinition { }
 
     [Serializable]
     public class EnumerationDefinition : ConfigurationElement

@@ -92,6 +92,7 @@ namespace uDPI.UI
         IDataItem GetOrCreateBindableDataItem(string itemName);
         void RefreshWidgetItems();
         void RefreshControls();
+        void RefreshFormattedValue();
         void ShowControlHelp(string controlName);
         void ShowControlLabel(string controlName);
         bool ExecuteEvent(string eventName);

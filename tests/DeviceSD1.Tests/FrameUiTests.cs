@@ -42,11 +42,13 @@ namespace DeviceSD1.Tests
             _FrameUi.UpdateProgress(new ProgressInfo { PercentComplete = 90, TransactionId = Guid.NewGuid(), Message = "other" });
             _FrameUi.NotifyAuditTrailEvents(new DpiList<AuditTrailNotification> { new ParameterChangeNotification {
                 BeforeChange = new ParameterDescription("tag", "SD1", ""), AfterChange = new ParameterDescription("tag", "TANK1", "") } }, "Apply", true);
+            _FrameUi.EndShowProgress(new ProgressInfo { PercentComplete = 100, TransactionId = id });
             var shown = _Frame.Execute("status");
             Assert.Contains("progress 0% Writing", shown);
             Assert.Contains("progress 40% tag", shown);
             Assert.DoesNotContain("other", shown);
             Assert.Contains("Name: tag &amp; Value: TANK1", shown);
+            Assert.Contains("progress ended", shown);
         }
 
         [Fact]

@@ -72,6 +72,7 @@ namespace DeviceSD1.Tests
             var frame = Uploaded();
             var parameters = frame.Execute("get-params");
             Assert.Contains("<Number>SD1</Number>", parameters);
+            Assert.Contains("<EnumeratorEntry Index=\"139\" Name=\"ppm\" />", parameters);
             var file = Path.GetTempFileName();
             File.WriteAllText(file, parameters.Replace("<Number>SD1</Number>", "<Number>PARAM</Number>"));
             Assert.Equal("parameters set", frame.Execute("set-params " + file));

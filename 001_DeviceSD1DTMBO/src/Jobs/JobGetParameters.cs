@@ -307,7 +307,7 @@ namespace DeviceSD1.DTMBO.Jobs
             foreach (var childConfigElem in enumeration.Children)
             {
                 EnumItemDefinition childItemDef = (EnumItemDefinition)childConfigElem;
-                enumeratorItems.Add(Convert.ToUInt32(childItemDef.Value), enumeration.Name);
+                enumeratorItems.Add(Convert.ToUInt32(childItemDef.Value), childItemDef.Name);
             }
             return enumeratorItems;
         }

@@ -187,7 +187,8 @@ namespace DeviceSD1.DTMBO.Jobs
                             if (odInstanceParameter == null)
                             {
                                 onlineCompareResult.CompareResult.StatusFlag = CompareStatusFlag.notCompared;
-                                break;
+                                ((AsyncOperation<object>)_AsyncResult).Complete(onlineCompareResult);
+                                return;
                             }
                             String odInstanceValue = String.Empty;
                             String dtmInstanceValue = String.Empty;

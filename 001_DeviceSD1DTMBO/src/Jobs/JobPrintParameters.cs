@@ -431,7 +431,7 @@ namespace DeviceSD1.DTMBO.Jobs
                         return;
                     }
                     //1.Get the Enum definition for this unit variable
-                    var unitText = GetUnitText(unitItemDefn.Name, unitCode);
+                    var unitText = GetUnitText(variableDefinition.Name, unitCode);
                     documentVariable.Unit.EnumeratorVariable.Variable.EnumeratorEntry = new Reports.EnumeratorEntry { Name = _Device.ResourceProvider.GetString(unitText), Index = _Index };
                 }
                 else

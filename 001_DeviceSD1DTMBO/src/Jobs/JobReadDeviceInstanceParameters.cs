@@ -242,7 +242,7 @@ namespace DeviceSD1.DTMBO.Jobs
                 var def = element as EnumItemDefinition;
                 var item = new EnumeratorEntry()
                 {
-                    Name = enumDefinition.Name,
+                    Name = def.Name,
                     Index = Convert.ToUInt32(def.Value)
                 };
                 if (def.Value.Equals(value.ToString()))

@@ -269,7 +269,7 @@ namespace DeviceSD1.DTMBO.Jobs
             foreach (uDPI.Configuration.IConfigurationElement iterator in enumDefinition.Children)
             {
                 EnumItemDefinition enumItem = (EnumItemDefinition)iterator;
-                EnumeratorEntry entry = new EnumeratorEntry() { Name = enumDefinition.Name, Index = Convert.ToUInt32(enumItem.Value) };
+                EnumeratorEntry entry = new EnumeratorEntry() { Name = enumItem.Name, Index = Convert.ToUInt32(enumItem.Value) };
                 if (enumItem.Value.Equals(value.ToString()))
                 {
                     variable.Variable.EnumeratorEntry = entry;
