@@ -278,7 +278,7 @@ namespace uDPI.Device
             var variable = FDADeviceConfiguration.GetVariableDefinition(name);
             if (variable == null) return BadWrite(name, StatusCode.BadNotFound, $"{name} is not a variable of the device");
             var converted = Convert(variable, value, out string error);
-            if (converted == null && error != null) return BadWrite(name, StatusCode.BadTypeMismatch, error);
+            if (converted?.Value == null) return BadWrite(name, StatusCode.BadTypeMismatch, error ?? $"No value was given for {name}");
             if (IsLocal(variable)) return WriteLocal(variable, converted);
             if (!online)
                 return OfflineChannel.EndWrite(OfflineChannel.BeginWrite(new WriteSpecifier(name, converted), null, null))

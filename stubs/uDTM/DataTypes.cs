@@ -20,16 +20,18 @@ namespace uDTM.DataTypes
 
     public enum StatusFlag { ok, failure, Valid, Failed }
 
-    /// <summary>The FDT data types, in the three vocabularies the project uses.</summary>
+    /// <summary>The FDT data types, in the three vocabularies the project uses; a short name is the same data
+    /// type as its D_ counterpart.</summary>
     public enum FdtDataType
     {
-        BINARY, UNSIGNED, INTEGER, FLOAT, DOUBLE, STRING, PACKED, TIME, DURATION, DATE, DATE_AND_TIME, BITFIELD,
         Enumerator, D_BOOLEAN, D_DOUBLE, D_FLOAT, D_INTEGER, D_UNSIGNED, Index, BitEnumerator, D_VISIBLESTRING,
         D_OCTETSTRING, Password, Filename, DateDiagnostic, D_TIME, D_TIME_AND_DATE, TimePical, D_OCTETSTRING_FIXED,
         Bitstring, Structure, D_UNICODESTRING,
         UnsignedInt, SignedInt, Float, FdtFloat, FdtDouble, FdtDoubleWithUnits, Enum, BitEnum, VisibleString,
         FdtVisibleStringWithUnits, Double, Bit, PackedAscii, Time_Value, FdtDate, FdtTime, OctetString,
-        EnvelopedOctetString, Enumeration
+        EnvelopedOctetString, Enumeration,
+        BINARY = D_BOOLEAN, UNSIGNED = D_UNSIGNED, INTEGER = D_INTEGER, FLOAT = D_FLOAT, DOUBLE = D_DOUBLE, STRING = D_VISIBLESTRING,
+        PACKED = D_OCTETSTRING, TIME = D_TIME, DURATION = D_TIME, DATE = D_TIME_AND_DATE, DATE_AND_TIME = D_TIME_AND_DATE, BITFIELD = Bitstring
     }
 
     public static class FdtDataTypeExtension
@@ -58,18 +60,18 @@ namespace uDTM.DataTypes
             {
                 case FdtDataType.Enumerator: case FdtDataType.Enum: case FdtDataType.Enumeration: return FdtDataType.Enum;
                 case FdtDataType.BitEnumerator: case FdtDataType.BitEnum: return FdtDataType.BitEnum;
-                case FdtDataType.FLOAT: case FdtDataType.D_FLOAT: case FdtDataType.Float: case FdtDataType.FdtFloat: return FdtDataType.Float;
-                case FdtDataType.DOUBLE: case FdtDataType.D_DOUBLE: case FdtDataType.FdtDouble: case FdtDataType.FdtDoubleWithUnits: return FdtDataType.FdtDouble;
-                case FdtDataType.INTEGER: case FdtDataType.D_INTEGER: case FdtDataType.SignedInt: return FdtDataType.SignedInt;
-                case FdtDataType.BINARY: case FdtDataType.UNSIGNED: case FdtDataType.BITFIELD: case FdtDataType.D_BOOLEAN:
+                case FdtDataType.D_FLOAT: case FdtDataType.Float: case FdtDataType.FdtFloat: return FdtDataType.Float;
+                case FdtDataType.D_DOUBLE: case FdtDataType.FdtDouble: case FdtDataType.FdtDoubleWithUnits: return FdtDataType.FdtDouble;
+                case FdtDataType.D_INTEGER: case FdtDataType.SignedInt: return FdtDataType.SignedInt;
+                case FdtDataType.D_BOOLEAN:
                 case FdtDataType.D_UNSIGNED: case FdtDataType.Index: case FdtDataType.UnsignedInt: return FdtDataType.UnsignedInt;
-                case FdtDataType.STRING: case FdtDataType.D_VISIBLESTRING: case FdtDataType.Password: case FdtDataType.Filename:
+                case FdtDataType.D_VISIBLESTRING: case FdtDataType.Password: case FdtDataType.Filename:
                 case FdtDataType.DateDiagnostic: case FdtDataType.D_UNICODESTRING: case FdtDataType.VisibleString:
                 case FdtDataType.FdtVisibleStringWithUnits: case FdtDataType.Double: case FdtDataType.Bit: return FdtDataType.VisibleString;
-                case FdtDataType.PACKED: case FdtDataType.PackedAscii: return FdtDataType.PackedAscii;
+                case FdtDataType.PackedAscii: return FdtDataType.PackedAscii;
                 case FdtDataType.Time_Value: return FdtDataType.Time_Value;
-                case FdtDataType.DATE: case FdtDataType.DATE_AND_TIME: case FdtDataType.D_TIME_AND_DATE: case FdtDataType.FdtDate: return FdtDataType.FdtDate;
-                case FdtDataType.TIME: case FdtDataType.DURATION: case FdtDataType.D_TIME: case FdtDataType.TimePical: case FdtDataType.FdtTime: return FdtDataType.FdtTime;
+                case FdtDataType.D_TIME_AND_DATE: case FdtDataType.FdtDate: return FdtDataType.FdtDate;
+                case FdtDataType.D_TIME: case FdtDataType.TimePical: case FdtDataType.FdtTime: return FdtDataType.FdtTime;
                 default: return FdtDataType.OctetString;
             }
         }

@@ -71,10 +71,11 @@ namespace DeviceSD1.Tests
         {
             var frame = Uploaded();
             var parameters = frame.Execute("get-params");
-            Assert.Contains("<Number>SD1</Number>", parameters);
+            Assert.Contains("Name=\"tag\"><SemanticInformation><SemanticInformationApplicationDomain=\"DTMMaster\"SemanticId=\"tag\"/></SemanticInformation><Value><VariantDataType=\"VisibleString\"><StringData><String>SD1</String>",
+                parameters.Replace(" ", "").Replace(Environment.NewLine, ""));
             Assert.Contains("<EnumeratorEntry Index=\"139\" Name=\"ppm\" />", parameters);
             var file = Path.GetTempFileName();
-            File.WriteAllText(file, parameters.Replace("<Number>SD1</Number>", "<Number>PARAM</Number>"));
+            File.WriteAllText(file, parameters.Replace("<String>SD1</String>", "<String>PARAM</String>"));
             Assert.Equal("parameters set", frame.Execute("set-params " + file));
             frame.Execute("disconnect");
             Assert.Equal("tag = PARAM", frame.Execute("read tag"));
@@ -104,6 +105,16 @@ namespace DeviceSD1.Tests
             Assert.Contains("QualityBits=\"GOOD\"", frame.Execute("item-write 6=ITEM"));
             Assert.Equal("ITEM", frame.Device[6]);
             Assert.Contains("ErrorText=\"Item not found\"", frame.Execute("item-read 99"));
+        }
+
+        [Fact]
+        public void AnItemWriteOfAValueTheItemCannotHoldIsRefused()
+        {
+            var frame = new Frame(StateFile);
+            frame.Execute("connect");
+            var before = frame.Device[1];
+            Assert.Contains("QualityBits=\"BAD\"", frame.Execute("item-write 1=ABC"));
+            Assert.Equal(before, frame.Device[1]);
         }
 
         private class GatedChannel : IFdtCommunication
