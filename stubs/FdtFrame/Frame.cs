@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using System.Xml.Serialization;
 using Jigfdt.Fdt100;
 using Microsoft.Win32;
@@ -61,6 +62,7 @@ namespace FdtFrame
                 ["item-read"] = ReadItems,
                 ["item-write"] = WriteItems,
                 ["open"] = Open,
+                ["answer"] = Answer,
                 ["language"] = args => args.Length == 1 && uint.TryParse(args[0], out uint lcid) ? (Dtm.SetLanguage(lcid) ? "language " + lcid : "language " + lcid + " not taken by the user interface") : "usage: language LCID",
                 ["save"] = args => Save(args),
                 ["load"] = args => Load(args),
@@ -70,8 +72,8 @@ namespace FdtFrame
 
         public HartDevice Device { get; }
 
-        /// <summary>What the frame answers the DTM's dialogs: a result name.</summary>
-        public string DialogAnswer { get; set; } = "Ok";
+        /// <summary>What the frame answers the DTM's dialogs: a result name; until set, each dialog's default button.</summary>
+        public string DialogAnswer { get; set; }
 
         /// <summary>The user interfaces open, by invoke id.</summary>
         public Dictionary<string, IDtmActiveXControl> Controls { get; } = new Dictionary<string, IDtmActiveXControl>();
@@ -195,31 +197,64 @@ namespace FdtFrame
             return value is DateTime date ? date.ToString("yyyy-MM-dd") : value is IFormattable f ? f.ToString(null, System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
         }
 
-        /// <summary>Invokes a function's user interface: the control the DTM names, initialized with the DTM, in a window.</summary>
+        /// <summary>Invokes a function's user interface as a frame does: on a UI thread of its own (STA, with a message
+        /// loop), the control the DTM names is created, initialized with the DTM and shown in a window.</summary>
         private string Open(string[] args)
         {
             if (args.Length != 1) return "usage: open FUNCTIONID";
             string progId = Dtm.GetActiveXProgId(args[0]);
             if (progId == null) return "function " + args[0] + " has no user interface";
+            string result = null;
+            var shown = new ManualResetEvent(false);
+            var thread = new Thread(() =>
+            {
+                var window = Show(args[0], progId, out result);
+                shown.Set();
+                if (window != null) System.Windows.Forms.Application.Run(window);
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            shown.WaitOne();
+            return result;
+        }
+
+        /// <summary>On the UI thread: the control, initialized and shown in a window; null when it is not shown.</summary>
+        private System.Windows.Forms.Form Show(string functionId, string progId, out string result)
+        {
             string invokeId = Guid.NewGuid().ToString();
             string step = "creating " + progId;
             try
             {
                 var control = (IDtmActiveXControl)Activator.CreateInstance(FindClass(progId));
                 step = "initializing " + progId;
-                if (!control.Init(invokeId, $"<FDT><FunctionCall functionId=\"{args[0]}\" /></FDT>", Dtm)) return "the user interface refused function " + args[0];
-                Controls[invokeId] = control;
+                if (!control.Init(invokeId, $"<FDT><FunctionCall functionId=\"{functionId}\" /></FDT>", Dtm))
+                {
+                    result = "the user interface refused function " + functionId;
+                    return null;
+                }
+                lock (Controls) Controls[invokeId] = control;
                 step = "showing " + progId;
-                var window = new System.Windows.Forms.Form { Text = args[0] };
+                var window = new System.Windows.Forms.Form { Text = functionId };
                 window.Controls.Add((System.Windows.Forms.Control)control);
                 window.Show();
-                return $"opened function {args[0]} as {invokeId}";
+                result = $"opened function {functionId} as {invokeId}";
+                return window;
             }
             catch (Exception e)
             {
                 var cause = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-                return $"open {args[0]} stopped while {step}: {cause.GetType().Name}: {cause.Message}";
+                result = $"open {functionId} stopped while {step}: {cause.GetType().Name}: {cause.Message}";
+                return null;
             }
+        }
+
+        /// <summary>Sets the answer to the dialogs that follow: a MessageBoxResult name.</summary>
+        private string Answer(string[] args)
+        {
+            string name = args.Length == 1 ? Enum.GetNames(typeof(MessageBoxResult)).FirstOrDefault(n => n.Equals(args[0], StringComparison.OrdinalIgnoreCase)) : null;
+            if (name == null) return "usage: answer RESULT (" + string.Join(", ", Enum.GetNames(typeof(MessageBoxResult))) + ")";
+            DialogAnswer = name;
+            return "dialogs answered " + name;
         }
 
         private string Save(string[] args)
@@ -237,8 +272,9 @@ namespace FdtFrame
 
         private string Release()
         {
-            if (Dtm.IsOnline && !Dtm.Disconnect()) return "release refused: the DTM does not release its communication";
+            // The DTM closes its user interfaces first: while one is open, it does not release communication.
             if (!Dtm.PrepareToRelease()) return "release refused";
+            if (Dtm.IsOnline && !Dtm.Disconnect()) return "release refused: the DTM does not release its communication";
             Released = true;
             return "released";
         }
@@ -290,18 +326,39 @@ namespace FdtFrame
             Say("error: " + message);
         }
 
+        /// <summary>Asks the control, on its UI thread, to prepare to release; when it accepts, closes its window,
+        /// which disposes the window and the control.</summary>
         public bool CloseActiveXControlRequest(string invokeId)
         {
-            if (!Controls.TryGetValue(invokeId, out var control)) return false;
-            Controls.Remove(invokeId);
+            IDtmActiveXControl control;
+            lock (Controls)
+                if (!Controls.TryGetValue(invokeId, out control)) return false;
+            var window = ((System.Windows.Forms.Control)control).FindForm();
+            bool closed = (bool)window.Invoke((Func<bool>)(() =>
+            {
+                if (!control.PrepareToRelease()) return false;
+                window.Close();
+                return true;
+            }));
+            if (!closed) return false;
+            lock (Controls) Controls.Remove(invokeId);
             Say("closed " + invokeId);
-            return control.PrepareToRelease();
+            return true;
         }
 
         public string UserDialog(string systemTag, string userMessage)
         {
-            Say("dialog: " + userMessage + Environment.NewLine + "answer: " + DialogAnswer);
-            return DialogAnswer;
+            string answer = DialogAnswer ?? DefaultButton(userMessage);
+            Say("dialog: " + userMessage + Environment.NewLine + "answer: " + answer);
+            return answer;
+        }
+
+        /// <summary>The default button a user message names, when it is one of its buttons; else Ok.</summary>
+        private static string DefaultButton(string userMessage)
+        {
+            var message = Serializer<FDTUserMessage>.Deserialize(userMessage);
+            string name = message?.MessageDefault.ToString();
+            return name != null && message.MessageButtons.ToString().IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0 ? name : MessageBoxResult.Ok.ToString();
         }
 
         public void OnAuditTrailEvent(string systemTag, string auditTrailEvent)
