@@ -93,13 +93,13 @@ namespace DeviceSD1.UI
         #region Public Methods
         public void NotifyAuditTrailEvents(DpiList<AuditTrailNotification> auditTrailNotifications, String additionalDescription, Boolean isOnlineNotification)
         {
-            FdtAuditTrail fdtAuditTrailEvent = new FdtAuditTrail();
-            AuditTrailEvent auditTrailEvent = new AuditTrailEvent();
-            auditTrailEvent.Descriptor = additionalDescription;
             foreach (AuditTrailNotification auditTrailNotification in auditTrailNotifications)
             {
                 if (null != auditTrailNotification)
                 {
+                    FdtAuditTrail fdtAuditTrailEvent = new FdtAuditTrail();
+                    AuditTrailEvent auditTrailEvent = new AuditTrailEvent();
+                    auditTrailEvent.Descriptor = additionalDescription;
                     AuditTrailVariableEvent auditTrailVariableEvent = null;
                     AuditTrailFunctionEvent auditTrailFunctionEvent = null;
                     if (auditTrailNotification is ParameterChangeNotification)
@@ -130,19 +130,19 @@ namespace DeviceSD1.UI
                         }
                         auditTrailEvent.AuditTrailFunctionEvent = auditTrailFunctionEvent;
                     }
-                }
-            }
-            fdtAuditTrailEvent.AuditTrailEvent = auditTrailEvent;
+                    fdtAuditTrailEvent.AuditTrailEvent = auditTrailEvent;
 
-            string auditTrailInfo = fdtAuditTrailEvent.ToString();
-            if (String.IsNullOrEmpty(auditTrailInfo))
-            {
-                _Log.Error("DeviceDtmSD1FrameUi::NotifyAuditTrailEvents:Unable to invoke audit trail event, failed to serialize the fdtAuditTrailEvent", LogType.VerboseLog);
-                return;
-            }
-            else
-            {
-                _UDtmUIConnector?.LogAuditTrailEvent(auditTrailInfo);
+                    string auditTrailInfo = fdtAuditTrailEvent.ToString();
+                    if (String.IsNullOrEmpty(auditTrailInfo))
+                    {
+                        _Log.Error("DeviceDtmSD1FrameUi::NotifyAuditTrailEvents:Unable to invoke audit trail event, failed to serialize the fdtAuditTrailEvent", LogType.VerboseLog);
+                        return;
+                    }
+                    else
+                    {
+                        _UDtmUIConnector?.LogAuditTrailEvent(auditTrailInfo);
+                    }
+                }
             }
         }
 

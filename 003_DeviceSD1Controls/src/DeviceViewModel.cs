@@ -93,6 +93,13 @@ namespace DeviceSD1.Controls
         // Header control.
         private object _HeaderContent;
 
+        // Button contents.
+        private string _ApplyBtnContent;
+
+        private string _ApplyAllBtnContent;
+
+        private string _CancelBtnContent;
+
         #endregion Private Variable
 
          #region Public Properties
@@ -318,17 +325,50 @@ namespace DeviceSD1.Controls
         /// <summary>
         /// Gets/sets Apply button content.
         /// </summary>
-        public string ApplyBtnContent { get; set; }
+        public string ApplyBtnContent
+        {
+            get
+            {
+                return _ApplyBtnContent;
+            }
+            set
+            {
+                _ApplyBtnContent = value;
+                OnPropertyChanged("ApplyBtnContent");
+            }
+        }
 
         /// <summary>
         /// Gets/sets Apply All button content.
         /// </summary>
-        public string ApplyAllBtnContent { get; set; }
+        public string ApplyAllBtnContent
+        {
+            get
+            {
+                return _ApplyAllBtnContent;
+            }
+            set
+            {
+                _ApplyAllBtnContent = value;
+                OnPropertyChanged("ApplyAllBtnContent");
+            }
+        }
 
         /// <summary>
         /// Gets/sets Close button content.
         /// </summary>
-        public string CancelBtnContent { get; set; }
+        public string CancelBtnContent
+        {
+            get
+            {
+                return _CancelBtnContent;
+            }
+            set
+            {
+                _CancelBtnContent = value;
+                OnPropertyChanged("CancelBtnContent");
+            }
+        }
 
         /// <summary>
         /// Gets/sets widget to launcher map.
@@ -456,6 +496,7 @@ namespace DeviceSD1.Controls
                 widget = this._WidgetSetLauncherMap[selectedMenu.Name] as TabControlWidget;
                 widget.Initialize();
                 widget.RefreshTabItems();
+                widget.ActiveWidget?.ActivateWidget();
             }
             else
             {

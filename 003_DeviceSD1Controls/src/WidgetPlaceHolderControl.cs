@@ -38,6 +38,7 @@ namespace DeviceSD1.Controls
           if(widget!=null)
           {
               this.Items.Add(widget);
+              widget.ActivateWidget();
           }
         }
 

@@ -72,25 +72,15 @@ namespace DeviceSD1.BL
                     if (controlzero.Dispatcher.CheckAccess() == true)
                     {
                         controlzero.txtblock.Background = Brushes.Transparent;
+                        SetStatus();
                     }
                     else
                         controlzero.Dispatcher.BeginInvoke(new System.Action(() =>
                         {
                             controlzero.txtblock.Background = Brushes.Transparent;
+                            SetStatus();
                         }));
                 }
-
-                DataItem dataItem = _WidgetController.BindableItemCollection["zero_span_bit"] as DataItem;
-                if (dataItem == null)
-                {
-                    _Log.Error("ZeroInitializationMediator::OnPostWriteAction:Failed get zero_span_bit data item.", LogType.ERROR_LOG);
-                    return;
-                }
-
-                dataItem.DeviceValue = dataItem.UserValue = true;
-                dataItem.IsHot = false;
-                dataItem.Status = IOStatus.StatusGood;
-
             }
             else //if false
             {
@@ -134,6 +124,20 @@ namespace DeviceSD1.BL
                 }
             }
 
+        }
+
+        private void SetStatus()
+        {
+            DataItem dataItem = _WidgetController.BindableItemCollection["zero_span_bit"] as DataItem;
+            if (dataItem == null)
+            {
+                _Log.Error("ZeroInitializationMediator::OnPostWriteAction:Failed get zero_span_bit data item.", LogType.ERROR_LOG);
+                return;
+            }
+
+            dataItem.DeviceValue = dataItem.UserValue = true;
+            dataItem.IsHot = false;
+            dataItem.Status = IOStatus.StatusGood;
         }
 
         private void ClearStatus()

@@ -260,7 +260,12 @@ namespace uDPI.Device
             return DeviceOperation.Run(_ =>
             {
                 DpiList<ReadResult> results = null;
-                if (FrameUi != null) FrameUi.Read(context, itemsToRead, out results);
+                if (FrameUi != null)
+                {
+                    var progressId = FrameUi.ShowProgress("Reading", null);
+                    FrameUi.Read(context, itemsToRead, out results);
+                    FrameUi.EndShowProgress(new ProgressInfo { PercentComplete = 100, TransactionId = progressId });
+                }
                 readCallback?.Invoke(results);
             }, callback, asyncState);
         }
@@ -270,7 +275,12 @@ namespace uDPI.Device
             return DeviceOperation.Run(_ =>
             {
                 DpiList<WriteResult> results = null;
-                if (FrameUi != null) FrameUi.Write(context, itemsToWrite, out results);
+                if (FrameUi != null)
+                {
+                    var progressId = FrameUi.ShowProgress("Writing", null);
+                    FrameUi.Write(context, itemsToWrite, out results);
+                    FrameUi.EndShowProgress(new ProgressInfo { PercentComplete = 100, TransactionId = progressId });
+                }
                 writeCallback?.Invoke(results);
             }, callback, asyncState);
         }

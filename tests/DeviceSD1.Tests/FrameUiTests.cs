@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using DeviceSD1.UI;
 using FdtFrame;
 using Jigfdt.Fdt100;
@@ -49,6 +50,18 @@ namespace DeviceSD1.Tests
             Assert.DoesNotContain("other", shown);
             Assert.Contains("Name: tag &amp; Value: TANK1", shown);
             Assert.Contains("progress ended", shown);
+        }
+
+        [Fact]
+        public void EveryChangeOfAnApplyIsLoggedInTheAuditTrail()
+        {
+            _FrameUi.NotifyAuditTrailEvents(new DpiList<AuditTrailNotification> {
+                new ParameterChangeNotification { BeforeChange = new ParameterDescription("tag", "SD1", ""), AfterChange = new ParameterDescription("tag", "TANK1", "") },
+                new ParameterChangeNotification { BeforeChange = new ParameterDescription("mainte_data", "0", ""), AfterChange = new ParameterDescription("mainte_data", "1", "") } }, "Apply", true);
+            var shown = _Frame.Execute("status");
+            Assert.Equal(2, Regex.Matches(shown, "Descriptor=\"Apply\"").Count);
+            Assert.Contains("Name: tag &amp; Value: TANK1", shown);
+            Assert.Contains("Name: mainte_data &amp; Value: 1", shown);
         }
 
         [Fact]
