@@ -252,7 +252,7 @@ namespace uDPI.Device
 
         public string GetFormattedText(string formatter, object value, string format)
         {
-            return GetFormattedText(formatter, System.Convert.ToString(value, CultureInfo.InvariantCulture), format);
+            return base.GetFormattedText(formatter, System.Convert.ToString(value, CultureInfo.InvariantCulture), format);
         }
 
         public IAsyncResult Read(OperationContext context, DpiList<ReadSpecifier> itemsToRead, DeviceReadCallback readCallback, AsyncCallback callback = null, object asyncState = null)

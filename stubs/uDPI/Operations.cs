@@ -34,4 +34,33 @@ namespace uDPI.UI
 
         public void Dispose() { }
     }
+
+    /// <summary>Asks the frame's user interface to show the popup widget the operation is named after.</summary>
+    public class LaunchPopupOperation : IOperation
+    {
+        private readonly OperationDefinition _Definition;
+        private readonly IWidgetController _Controller;
+        private readonly ILogger _Log;
+
+        public LaunchPopupOperation(OperationDefinition definition, IWidgetController controller, ILogger logger)
+        {
+            _Definition = definition;
+            _Controller = controller;
+            _Log = logger;
+        }
+
+        public bool Execute()
+        {
+            var frameUi = _Controller?.Device?.FrameUi;
+            if (frameUi == null)
+            {
+                _Log?.Error($"LaunchPopupOperation::Execute: no frame user interface to launch {_Definition.Name}");
+                return false;
+            }
+            frameUi.LaunchPopup(_Definition.Name);
+            return true;
+        }
+
+        public void Dispose() { }
+    }
 }

@@ -123,8 +123,12 @@ namespace uDPI.Device
             return string.IsNullOrEmpty(includeIf);
         }
 
+        /// <summary>The value as its formatter shows it: a formatter named after an enumeration of the package gives
+        /// the text of the entry of that value; any other gives a number in the display format, else the value.</summary>
         public string GetFormattedText(string formatter, string value, string displayFormat)
         {
+            var entry = FDADeviceConfiguration?.GetEnumeration(formatter)?.GetItemMatchingValue(value);
+            if (entry != null) return ResourceProvider.GetString(entry.Label);
             if (!string.IsNullOrEmpty(displayFormat) && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number))
                 return number.ToString(displayFormat, CultureInfo.InvariantCulture);
             return value;

@@ -8,6 +8,7 @@ using DeviceSD1.UI;
 using FdtFrame;
 using uDPI.Common;
 using uDPI.Configuration;
+using uDPI.DataTypes;
 using uDPI.Device;
 using uDPI.Interfaces;
 using uDPI.UI;
@@ -41,7 +42,7 @@ namespace DeviceSD1.Tests
             var ui = device.UIConfiguration;
             return Functions.Select(ui.GetMenuGroupDefinition).Concat<IConfigurationElement>(new IConfigurationElement[]
             {
-                ui.GetSection("widgetSection"), ui.GetWidgetDefinition("HeaderWidget"), ui.GetWidgetDefinition("ZeroSpanMethod")
+                ui.GetSection("widgetSection"), ui.GetWidgetDefinition("HeaderWidget"), ui.GetWidgetDefinition("ZeroSpanMethod"), ui.GetWidgetDefinition("HartSettingsPopup")
             }).SelectMany(All);
         }
 
@@ -139,6 +140,58 @@ namespace DeviceSD1.Tests
             var pages = (MethodPagesDefinition)device.UIConfiguration.GetWidgetDefinition(launched).Children[0];
             var page = Activator.CreateInstance(device.TypeLoader.LoadType(((MethodPageDefinition)pages.GetElement("ZeroSpanPage")).Type), _Log);
             Assert.IsAssignableFrom<MethodPage>(page);
+        }
+
+        [Fact]
+        public void TheHartSettingsButtonLaunchesThePopupWhoseFieldsAreVariablesOfTheDevice()
+        {
+            var frame = new Frame(Path.Combine(Folder, "device.state"));
+            var frameUi = new DeviceSD1FrameUi((IUDtmUIConnector)frame.Dtm, _Log);
+            string launched = null;
+            frameUi.ShowPopup += name => launched = name;
+            frame.Execute("connect");
+            var device = Device(frameUi: frameUi);
+            var widget = Widget(device, "Output", "OutputWidget");
+            var controller = new WidgetController(device, _Log) { Definition = widget };
+
+            Assert.Contains(widget.View.Children.Single().Children, control => control is ButtonDefinition button && button.Action == "HartSettings");
+            Assert.True(controller.ExecuteEvent("HartSettings"));
+
+            Assert.Equal("HartSettingsPopup", launched);
+            var fields = ((WidgetDefinition)device.UIConfiguration.GetWidgetDefinition(launched)).View.Children.Single().Children.Cast<ControlDefinition>().ToList();
+            Assert.NotEmpty(fields);
+            Assert.All(fields, field => Assert.NotNull(device.FDADeviceConfiguration.GetVariableDefinition(Assert.IsType<LineTextDefinition>(field).DataItem)));
+        }
+
+        [Fact]
+        public void TheTrendWidgetShowsTheStatusItemsWhichTheDeviceAnswersAsBooleans()
+        {
+            var frame = new Frame(Path.Combine(Folder, "device.state"));
+            var frameUi = new DeviceSD1FrameUi((IUDtmUIConnector)frame.Dtm, _Log);
+            frame.Execute("connect");
+            var layout = (StackLayoutDefinition)Widget(Device(), "ProcessValues", "TrendWidget").View.Children.Single();
+
+            var status = layout.Children.OfType<StackLayoutDefinition>().Single().Children.Select(control => Assert.IsType<TrendStatusImageDefinition>(control).DataItem).ToList();
+
+            Assert.Equal(new[] { "rom_error", "eeprom_error", "ram_error", "sensor_abnormalities", "full_scale_over", "gas_alarm", "initial_clear", "inhibit_setting", "alarm_test", "maintenance_mode" }, status);
+            frameUi.Read(new OperationContext { OperationMode = OperationMode.Online }, new DpiList<ReadSpecifier>(status.Select(name => new ReadSpecifier(name))), out var read);
+            Assert.All(read, result => Assert.True(bool.TryParse(result.GetValue()?.ToString(), out _), result.Name));
+        }
+
+        [Fact]
+        public void AnEnumeratedVariablesFormattedTextIsItsEntrysText()
+        {
+            var device = Device();
+            Func<string, object, string> text = (name, value) =>
+            {
+                var variable = device.FDADeviceConfiguration.GetVariableDefinition(name);
+                return device.GetFormattedText(variable.Formatter, value, variable.DisplayFormat);
+            };
+
+            Assert.Equal("Successful", text("zero_result_data", 0));
+            Assert.Equal("Not performed", text("span_result_data", 2));
+            Assert.Equal("Off", text("maintenance_mode", false));
+            Assert.Equal("On", text("maintenance_mode", true));
         }
 
         [Fact]
