@@ -57,7 +57,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            Text.Text = Definition.Label;
+            Text.Text = Device.ResourceProvider.GetString(Definition.Label);
 
             SetTextAlignment();
 
