@@ -2,6 +2,7 @@
 // it (an EventSubscription's Event holds Operations, each a type name the widget controller creates with the
 // operation's definition, the controller and a logger, then Executes).
 using uDPI.Configuration;
+using uDPI.Interfaces;
 using uDPI.Log;
 
 namespace uDPI.UI
@@ -25,42 +26,24 @@ namespace uDPI.UI
             var frameUi = _Controller?.Device?.FrameUi;
             if (frameUi == null)
             {
-                _Log?.Error($"LaunchMethodOperation::Execute: no frame user interface to launch {_Definition.Name}");
+                _Log?.Error($"{GetType().Name}::Execute: no frame user interface to launch {_Definition.Name}");
                 return false;
             }
-            frameUi.LaunchMethod(_Definition.Name);
+            Launch(frameUi, _Definition.Name);
             return true;
         }
+
+        protected virtual void Launch(IFrameUi frameUi, string name) { frameUi.LaunchMethod(name); }
 
         public void Dispose() { }
     }
 
     /// <summary>Asks the frame's user interface to show the popup widget the operation is named after.</summary>
-    public class LaunchPopupOperation : IOperation
+    public class LaunchPopupOperation : LaunchMethodOperation
     {
-        private readonly OperationDefinition _Definition;
-        private readonly IWidgetController _Controller;
-        private readonly ILogger _Log;
-
         public LaunchPopupOperation(OperationDefinition definition, IWidgetController controller, ILogger logger)
-        {
-            _Definition = definition;
-            _Controller = controller;
-            _Log = logger;
-        }
+            : base(definition, controller, logger) { }
 
-        public bool Execute()
-        {
-            var frameUi = _Controller?.Device?.FrameUi;
-            if (frameUi == null)
-            {
-                _Log?.Error($"LaunchPopupOperation::Execute: no frame user interface to launch {_Definition.Name}");
-                return false;
-            }
-            frameUi.LaunchPopup(_Definition.Name);
-            return true;
-        }
-
-        public void Dispose() { }
+        protected override void Launch(IFrameUi frameUi, string name) { frameUi.LaunchPopup(name); }
     }
 }
