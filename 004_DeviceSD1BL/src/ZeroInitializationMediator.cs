@@ -72,13 +72,13 @@ namespace DeviceSD1.BL
                     if (controlzero.Dispatcher.CheckAccess() == true)
                     {
                         controlzero.txtblock.Background = Brushes.Transparent;
-                        SetStatus();
+                        SetStatus(true);
                     }
                     else
                         controlzero.Dispatcher.BeginInvoke(new System.Action(() =>
                         {
                             controlzero.txtblock.Background = Brushes.Transparent;
-                            SetStatus();
+                            SetStatus(true);
                         }));
                 }
             }
@@ -113,34 +113,20 @@ namespace DeviceSD1.BL
                     if (controlzero.Dispatcher.CheckAccess() == true)
                     {
                         controlzero.txtblock.Background = Brushes.Transparent;
-                        ClearStatus();
+                        SetStatus(false);
                     }
                     else
                         controlzero.Dispatcher.BeginInvoke(new System.Action(() =>
                         {
                             controlzero.txtblock.Background = Brushes.Transparent;
-                            ClearStatus();
+                            SetStatus(false);
                         }));
                 }
             }
 
         }
 
-        private void SetStatus()
-        {
-            DataItem dataItem = _WidgetController.BindableItemCollection["zero_span_bit"] as DataItem;
-            if (dataItem == null)
-            {
-                _Log.Error("ZeroInitializationMediator::OnPostWriteAction:Failed get zero_span_bit data item.", LogType.ERROR_LOG);
-                return;
-            }
-
-            dataItem.DeviceValue = dataItem.UserValue = true;
-            dataItem.IsHot = false;
-            dataItem.Status = IOStatus.StatusGood;
-        }
-
-        private void ClearStatus()
+        private void SetStatus(bool value)
         {
             if (_WidgetController == null)
             {
@@ -155,7 +141,7 @@ namespace DeviceSD1.BL
                 return;
             }
 
-            dataItem.DeviceValue = dataItem.UserValue = false;
+            dataItem.DeviceValue = dataItem.UserValue = value;
             dataItem.IsHot = false;
             dataItem.Status = IOStatus.StatusGood;
 
