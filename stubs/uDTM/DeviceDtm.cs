@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Jigfdt.Fdt100;
@@ -73,6 +74,7 @@ namespace uDTMBase.DeviceDtm
 
         private IFdtCommunication _Channel;
         private readonly Dictionary<string, object> _DataSet = new Dictionary<string, object>();
+        private readonly Dictionary<string, SynchronizationContext> _UiThreads = new Dictionary<string, SynchronizationContext>();
         private bool _Initialized;
 
         public bool IsOnline { get; private set; }
@@ -331,14 +333,21 @@ namespace uDTMBase.DeviceDtm
             return true;
         }
 
-        /// <summary>Passes an event to the open user interfaces; true when none objects.</summary>
+        /// <summary>Passes an event to the open user interfaces, each on the thread that opened it, as the frame's
+        /// apartment marshals a call to an open control; true when none objects.</summary>
         public bool NotifyDtmEvent(EventTypes eventType, string eventArg)
         {
-            List<IUDtmBOConnector> connectors;
-            lock (_ActivexMap) connectors = _ActivexMap.Values.ToList();
+            List<KeyValuePair<IUDtmBOConnector, SynchronizationContext>> connectors;
+            lock (_ActivexMap) connectors = _ActivexMap.Select(e => new KeyValuePair<IUDtmBOConnector, SynchronizationContext>(e.Value, _UiThreads[e.Key])).ToList();
             bool accepted = true;
             foreach (var connector in connectors)
-                accepted &= connector.NotifyDtmEvent(eventType, eventArg);
+            {
+                bool result = false;
+                SendOrPostCallback notify = _ => result = connector.Key.NotifyDtmEvent(eventType, eventArg);
+                if (connector.Value == null) notify(null);
+                else connector.Value.Send(notify, null);
+                accepted &= result;
+            }
             return accepted;
         }
 
@@ -361,7 +370,11 @@ namespace uDTMBase.DeviceDtm
         /// <summary>Records an opened user interface and tells it the menu of the invoked function.</summary>
         public string OnActiveXInit(string invokeId, string functionCall, IUDtmBOConnector boConnector, out IFdtContainer fdtContainer, out int mode)
         {
-            lock (_ActivexMap) _ActivexMap[invokeId] = boConnector;
+            lock (_ActivexMap)
+            {
+                _ActivexMap[invokeId] = boConnector;
+                _UiThreads[invokeId] = SynchronizationContext.Current;
+            }
             fdtContainer = _FdtContainer;
             mode = (int)(IsOnline ? uDPI.Common.OperationMode.Online : uDPI.Common.OperationMode.Offline);
             return FindFunction(functionCall)?.Name;
@@ -369,7 +382,11 @@ namespace uDTMBase.DeviceDtm
 
         public void OnActiveXRelease(string invokeId)
         {
-            lock (_ActivexMap) _ActivexMap.Remove(invokeId);
+            lock (_ActivexMap)
+            {
+                _ActivexMap.Remove(invokeId);
+                _UiThreads.Remove(invokeId);
+            }
         }
 
         /// <summary>The function a function call names: its id, alone or as the functionId attribute of a document.</summary>

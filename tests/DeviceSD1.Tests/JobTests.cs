@@ -93,6 +93,7 @@ namespace DeviceSD1.Tests
             Assert.Contains("<DocumentVariables Name=\"Identification\">", document);
             Assert.Contains("<DocumentVariable Name=\"Tag\" Descriptor=\"Tag\" Display=\"SD1\" StatusFlag=\"Valid\" />", document);
             Assert.Contains("<LowerRange><NumberData><Number>0</Number>", frame.Execute("print 100").Replace(" ", "").Replace(Environment.NewLine, ""));
+            Assert.Contains("<DocumentVariable Name=\"Device status\" Descriptor=\"Device status\" Display=\"Good\"", frame.Execute("print 102"));
         }
 
         [Fact]
