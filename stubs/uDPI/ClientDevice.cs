@@ -260,12 +260,7 @@ namespace uDPI.Device
             return DeviceOperation.Run(_ =>
             {
                 DpiList<ReadResult> results = null;
-                if (FrameUi != null)
-                {
-                    var progressId = FrameUi.ShowProgress("Reading", null);
-                    FrameUi.Read(context, itemsToRead, out results);
-                    FrameUi.EndShowProgress(new ProgressInfo { PercentComplete = 100, TransactionId = progressId });
-                }
+                if (FrameUi != null) WithProgress("Reading", () => FrameUi.Read(context, itemsToRead, out results));
                 readCallback?.Invoke(results);
             }, callback, asyncState);
         }
@@ -275,14 +270,17 @@ namespace uDPI.Device
             return DeviceOperation.Run(_ =>
             {
                 DpiList<WriteResult> results = null;
-                if (FrameUi != null)
-                {
-                    var progressId = FrameUi.ShowProgress("Writing", null);
-                    FrameUi.Write(context, itemsToWrite, out results);
-                    FrameUi.EndShowProgress(new ProgressInfo { PercentComplete = 100, TransactionId = progressId });
-                }
+                if (FrameUi != null) WithProgress("Writing", () => FrameUi.Write(context, itemsToWrite, out results));
                 writeCallback?.Invoke(results);
             }, callback, asyncState);
+        }
+
+        /// <summary>Runs a read or write of the frame's user interface between the progress it shows and its end.</summary>
+        private void WithProgress(string message, Action transfer)
+        {
+            var progressId = FrameUi.ShowProgress(message, null);
+            transfer();
+            FrameUi.EndShowProgress(new ProgressInfo { PercentComplete = 100, TransactionId = progressId });
         }
 
         public void NotifyAuditTrailEvents(DpiList<AuditTrailNotification> notifications, string additionalDescription, bool isOnlineNotification)

@@ -337,15 +337,15 @@ namespace uDTMBase.DeviceDtm
         /// apartment marshals a call to an open control; true when none objects.</summary>
         public bool NotifyDtmEvent(EventTypes eventType, string eventArg)
         {
-            List<KeyValuePair<IUDtmBOConnector, SynchronizationContext>> connectors;
-            lock (_ActivexMap) connectors = _ActivexMap.Select(e => new KeyValuePair<IUDtmBOConnector, SynchronizationContext>(e.Value, _UiThreads[e.Key])).ToList();
+            List<(IUDtmBOConnector Connector, SynchronizationContext UiThread)> connectors;
+            lock (_ActivexMap) connectors = _ActivexMap.Select(e => (e.Value, _UiThreads[e.Key])).ToList();
             bool accepted = true;
-            foreach (var connector in connectors)
+            foreach (var (connector, uiThread) in connectors)
             {
                 bool result = false;
-                SendOrPostCallback notify = _ => result = connector.Key.NotifyDtmEvent(eventType, eventArg);
-                if (connector.Value == null) notify(null);
-                else connector.Value.Send(notify, null);
+                SendOrPostCallback notify = _ => result = connector.NotifyDtmEvent(eventType, eventArg);
+                if (uiThread == null) notify(null);
+                else uiThread.Send(notify, null);
                 accepted &= result;
             }
             return accepted;

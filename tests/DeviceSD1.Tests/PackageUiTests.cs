@@ -32,6 +32,14 @@ namespace DeviceSD1.Tests
             return device;
         }
 
+        /// <summary>The frame user interface of a frame stand-in connected to the device.</summary>
+        private DeviceSD1FrameUi ConnectedFrameUi()
+        {
+            var frame = new Frame(Path.Combine(Folder, "device.state"));
+            frame.Execute("connect");
+            return new DeviceSD1FrameUi((IUDtmUIConnector)frame.Dtm, _Log);
+        }
+
         private static IEnumerable<IConfigurationElement> All(IConfigurationElement element)
         {
             return new[] { element }.Concat(element.Children.SelectMany(All));
@@ -126,11 +134,9 @@ namespace DeviceSD1.Tests
         [Fact]
         public void TheZeroSpanButtonLaunchesTheMethodWhosePageRunsIt()
         {
-            var frame = new Frame(Path.Combine(Folder, "device.state"));
-            var frameUi = new DeviceSD1FrameUi((IUDtmUIConnector)frame.Dtm, _Log);
+            var frameUi = ConnectedFrameUi();
             string launched = null;
             frameUi.ShowMethod += name => launched = name;
-            frame.Execute("connect");
             var device = Device(frameUi: frameUi);
             var controller = new WidgetController(device, _Log) { Definition = Widget(device, "Maintenance", "ZeroSpanWidget") };
 
@@ -145,11 +151,9 @@ namespace DeviceSD1.Tests
         [Fact]
         public void TheHartSettingsButtonLaunchesThePopupWhoseFieldsAreVariablesOfTheDevice()
         {
-            var frame = new Frame(Path.Combine(Folder, "device.state"));
-            var frameUi = new DeviceSD1FrameUi((IUDtmUIConnector)frame.Dtm, _Log);
+            var frameUi = ConnectedFrameUi();
             string launched = null;
             frameUi.ShowPopup += name => launched = name;
-            frame.Execute("connect");
             var device = Device(frameUi: frameUi);
             var widget = Widget(device, "Output", "OutputWidget");
             var controller = new WidgetController(device, _Log) { Definition = widget };
@@ -166,9 +170,7 @@ namespace DeviceSD1.Tests
         [Fact]
         public void TheTrendWidgetShowsTheStatusItemsWhichTheDeviceAnswersAsBooleans()
         {
-            var frame = new Frame(Path.Combine(Folder, "device.state"));
-            var frameUi = new DeviceSD1FrameUi((IUDtmUIConnector)frame.Dtm, _Log);
-            frame.Execute("connect");
+            var frameUi = ConnectedFrameUi();
             var layout = (StackLayoutDefinition)Widget(Device(), "ProcessValues", "TrendWidget").View.Children.Single();
 
             var status = layout.Children.OfType<StackLayoutDefinition>().Single().Children.Select(control => Assert.IsType<TrendStatusImageDefinition>(control).DataItem).ToList();
