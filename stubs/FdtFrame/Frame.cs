@@ -236,6 +236,13 @@ namespace FdtFrame
                 step = "showing " + progId;
                 var window = new System.Windows.Forms.Form { Text = functionId };
                 window.Controls.Add((System.Windows.Forms.Control)control);
+                // However the window closes, the control is asked first; the window closes only when it accepts.
+                window.FormClosing += (sender, e) => e.Cancel = !control.PrepareToRelease();
+                window.FormClosed += (sender, e) =>
+                {
+                    lock (Controls) Controls.Remove(invokeId);
+                    Say("closed " + invokeId);
+                };
                 window.Show();
                 result = $"opened function {functionId} as {invokeId}";
                 return window;
@@ -326,24 +333,15 @@ namespace FdtFrame
             Say("error: " + message);
         }
 
-        /// <summary>Asks the control, on its UI thread, to prepare to release; when it accepts, closes its window,
-        /// which disposes the window and the control.</summary>
+        /// <summary>Closes the control's window on its UI thread, which asks the control first; true when it closed.</summary>
         public bool CloseActiveXControlRequest(string invokeId)
         {
             IDtmActiveXControl control;
             lock (Controls)
                 if (!Controls.TryGetValue(invokeId, out control)) return false;
             var window = ((System.Windows.Forms.Control)control).FindForm();
-            bool closed = (bool)window.Invoke((Func<bool>)(() =>
-            {
-                if (!control.PrepareToRelease()) return false;
-                window.Close();
-                return true;
-            }));
-            if (!closed) return false;
-            lock (Controls) Controls.Remove(invokeId);
-            Say("closed " + invokeId);
-            return true;
+            window.Invoke((Action)window.Close);
+            lock (Controls) return !Controls.ContainsKey(invokeId);
         }
 
         public string UserDialog(string systemTag, string userMessage)
