@@ -9,6 +9,7 @@ using System.Windows;
 
 using System.Runtime.Remoting;
 using System.Windows.Interop;
+using System.Windows.Threading;
 
 using DeviceSD1.Controls;
 
@@ -105,6 +106,7 @@ namespace DeviceSD1.UI
             _UIDeviceModel.OperationMode = _OpreationMode;
 
 
+            DispatcherFrame loadFrame = new DispatcherFrame();
             IAsyncResult asyncResult = _UIDeviceModel.BeginLoadDeviceUI(invokeId, _DtmInfo, menu, (view) =>
             {
                 if (view == null)
@@ -124,13 +126,15 @@ namespace DeviceSD1.UI
             },
             callback =>
             {
+                loadFrame.Continue = false;
             }, null);
 
-            asyncResult.AsyncWaitHandle.WaitOne();
+            // the view is built on this thread's dispatcher: keep it running until the load ends
+            Dispatcher.PushFrame(loadFrame);
 
             result = _UIDeviceModel.EndLoadDeviceUI(asyncResult);
 
-            return true;
+            return result;
         }
 
 

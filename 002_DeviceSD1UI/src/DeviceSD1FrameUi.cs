@@ -166,12 +166,12 @@ namespace DeviceSD1.UI
                 return MessageBoxResult.Error;
             }
             string messageResult = this._UDtmUIConnector.ShowUserDialog(messageBox);
-            object Result = Enum.Parse(typeof(MessageBoxResult), messageResult);
-            if (Result == null)
+            MessageBoxResult Result;
+            if (!Enum.TryParse(messageResult, out Result))
             {
                 Result = MessageBoxResult.Error;
             }
-            return (MessageBoxResult)Result;
+            return Result;
         }
 
         public MessageBoxResult ShowMessageBox(String messageBoxText, String caption)
@@ -199,12 +199,12 @@ namespace DeviceSD1.UI
             {
                 return MessageBoxResult.Error;
             }
-            object Result = Enum.Parse(typeof(MessageBoxResult), messageResult);
-            if (Result == null)
+            MessageBoxResult Result;
+            if (!Enum.TryParse(messageResult, out Result))
             {
                 Result = MessageBoxResult.Error;
             }
-            return (MessageBoxResult)Result;
+            return Result;
         }
 
         public MessageBoxResult ShowMessageBox(String messageBoxText, String caption, uDPI.Common.MessageButtons button)
@@ -260,12 +260,12 @@ namespace DeviceSD1.UI
                 return MessageBoxResult.Error;
             }
             string messageResult = _UDtmUIConnector.ShowUserDialog(messageBox);
-            object Result = Enum.Parse(typeof(MessageBoxResult), messageResult);
-            if (Result == null)
+            MessageBoxResult Result;
+            if (!Enum.TryParse(messageResult, out Result))
             {
                 Result = MessageBoxResult.Error;
             }
-            return (MessageBoxResult)Result;
+            return Result;
         }
 
         public MessageBoxResult ShowMessageBox(String messageBoxText, String caption, uDPI.Common.MessageButtons button, uDPI.Common.MessageType messageType, MessageBoxResult defaultResult)
@@ -294,12 +294,12 @@ namespace DeviceSD1.UI
                 return defaultResult;
             }
             string messageResult = _UDtmUIConnector.ShowUserDialog(messageBox);
-            object Result = Enum.Parse(typeof(MessageBoxResult), messageResult);
-            if (Result == null)
+            MessageBoxResult Result;
+            if (!Enum.TryParse(messageResult, out Result))
             {
                 Result = MessageBoxResult.Error;
             }
-            return (MessageBoxResult)Result;
+            return Result;
         }
 
         public Guid ShowProgress(String message, CancelEventHandler cancelCallback)

@@ -117,7 +117,7 @@ namespace DeviceSD1.UI
             {
                 bool result = false;
          
-                _ProgressBar.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+                _ProgressBar.Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() =>
                 {
                     // Intialize the Device object for the requestd invokeId
                     IntializeDevice(dtmInfo);

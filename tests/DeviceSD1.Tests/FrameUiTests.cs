@@ -36,6 +36,19 @@ namespace DeviceSD1.Tests
         }
 
         [Fact]
+        public void ADialogAnswerThatNamesNoResultGivesError()
+        {
+            foreach (var answer in new[] { "", "Later" })
+            {
+                _Frame.DialogAnswer = answer;
+                Assert.Equal(MessageBoxResult.Error, _FrameUi.ShowMessageBox("Apply?"));
+                Assert.Equal(MessageBoxResult.Error, _FrameUi.ShowMessageBox("Apply?", "SD-1"));
+                Assert.Equal(MessageBoxResult.Error, _FrameUi.ShowMessageBox("Apply?", "SD-1", MessageButtons.YesNo, MessageType.Question));
+                Assert.Equal(MessageBoxResult.Error, _FrameUi.ShowMessageBox("Apply?", "SD-1", MessageButtons.YesNo, MessageType.Question, MessageBoxResult.Yes));
+            }
+        }
+
+        [Fact]
         public void ProgressAndAuditTrailReachTheFrame()
         {
             var id = _FrameUi.ShowProgress("Writing", null);
