@@ -112,7 +112,7 @@ namespace DeviceSD1.Controls
             // Tooltip texts are resource keys looked up through the controller's resource
             // provider. The data item's own definition description is preferred over the control
             // definition's, and with neither description no tooltip is set.
-            if(DataItem.Definition != null && !string.IsNullOrEmpty(DataItem.Definition.Description))
+            if(DataItem != null && DataItem.Definition != null && !string.IsNullOrEmpty(DataItem.Definition.Description))
             {
                 DateText.ToolTip = Controller.ResourceProvider.GetString(DataItem.Definition.Description);
                 return;
@@ -373,10 +373,9 @@ namespace DeviceSD1.Controls
             // A cleared selection or a missing data item changes nothing, including the status.
             if (DataItem == null || !selectedDate.HasValue) { return; }
             var selectedTime = ((DateDataItem)DataItem).GetCurrentDataItem();
-            // The block runs unless the date recorded on the item is DateTime.MinValue and the
-            // picked date equals it; in that case the else branch records the pick as the current
-            // date.
-            if (selectedTime != DateTime.MinValue || selectedDate != selectedTime)
+            // The block runs when a date is recorded on the item and the picked date differs from
+            // it; otherwise the else branch records the pick as the current date.
+            if (selectedTime != DateTime.MinValue && selectedDate != selectedTime)
             {
                 // When no device value has been read yet but a user value exists, a new pick
                 // becomes the user value directly.
@@ -414,11 +413,11 @@ namespace DeviceSD1.Controls
                     DataItem.Status = uDPI.Common.IOStatus.IN;
                 }
 
-                // A pick that differs from the recorded date clears the hot flag and passes the
+                // A pick that differs from the recorded date marks the item hot and passes the
                 // picker text on as the user's change.
                 if (selectedDate.HasValue && selectedDate != selectedTime)
                 {
-                    DataItem.IsHot = false;
+                    DataItem.IsHot = true;
                     DataItem.SetUserChangedValue(DateText.Text);
                 }
                 // While the item's value still differs from the device value, the picked date is
