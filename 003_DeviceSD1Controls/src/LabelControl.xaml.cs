@@ -131,12 +131,12 @@ namespace DeviceSD1.Controls
             Grid.SetRow(Unit, 0);
         }
         /// <summary>
-        /// Shows all three text blocks, which also undoes the ShowUnit collapse made earlier in
+        /// Shows the caption and the value; the unit keeps the ShowUnit visibility set earlier in
         /// Initialize.
         /// </summary>
         private void SetPlainStyle()
         {
-            Unit.Visibility = Text.Visibility = Label.Visibility = System.Windows.Visibility.Visible;
+            Text.Visibility = Label.Visibility = System.Windows.Visibility.Visible;
         }
 
 
@@ -145,7 +145,7 @@ namespace DeviceSD1.Controls
             if (disposable)
             {
                 
-                if (Device.ResourceProvider != null)
+                if (Device != null && Device.ResourceProvider != null)
                 {
                     // A new delegate for the same method and instance compares equal, so this
                     // removes the earlier subscription.
