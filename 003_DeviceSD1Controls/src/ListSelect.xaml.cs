@@ -78,7 +78,8 @@ namespace DeviceSD1.Controls
             ApplyControlState();
             DataContext = this;
 
-            DataItem.Status = IOStatus.Available;
+            if (null != DataItem)
+                DataItem.Status = IOStatus.Available;
             Listbox.IsTabStop = true; // Setting to true so that the items will tab
             if (Device.ResourceProvider != null)
                 Device.ResourceProvider.LanguageChanged += new LanguageChangedDelegate(OnLanguageChanged);
@@ -225,7 +226,7 @@ namespace DeviceSD1.Controls
             VariableDefinition def = Device.FDADeviceConfiguration.GetVariableDefinition(Definition.Name);
 
             if (null != Definition)
-                labelText = !string.IsNullOrEmpty(Definition.Label) ? Definition.Label : DataItem.Definition.Label;
+                labelText = !string.IsNullOrEmpty(Definition.Label) ? Definition.Label : (null != DataItem ? DataItem.Definition.Label : string.Empty);
             else if (null != def && !string.IsNullOrEmpty(def.Label))
                 labelText = def.Label;
 
@@ -263,7 +264,7 @@ namespace DeviceSD1.Controls
                 if (null == container)
                 {
                     _Log.Error(string.Format("ListSelect :: UpdateListItems: Failed to get EnumItem {0} item from listbox. ListBox item is Null", name));
-                    return;
+                    continue;
                 }
 
                 if (null == DataItem || null == DataItem.DeviceValue)
@@ -409,7 +410,7 @@ namespace DeviceSD1.Controls
                 Listbox.PreviewKeyDown -= new KeyEventHandler(OnListBoxPreviewKeyDown);
                 Listbox.PreviewMouseDown -= new MouseButtonEventHandler(OnListBoxPreviewMouseDown);
 
-                if (null != Device.ResourceProvider)
+                if (null != Device && null != Device.ResourceProvider)
                     Device.ResourceProvider.LanguageChanged -= new LanguageChangedDelegate(OnLanguageChanged);
 
                 if (null != ListGrid)
