@@ -127,7 +127,7 @@ namespace DeviceSD1.Controls
                 Controller.ShowControlLabel(Controller.ResourceProvider.GetString(DataItem.Definition.Label));
             }
             DataItem.PropertyChanged += OnDataItemPropertyChanged;
-            if (Definition.Visible)
+            if (!Definition.Visible)
             {
                 radiobutton.Visibility = Definition.Visible ? Visibility.Visible : Visibility.Collapsed;
                 StatusImage.Visibility = Definition.Visible ? Visibility.Visible : Visibility.Collapsed;
