@@ -136,7 +136,7 @@ namespace DeviceSD1.Controls
         {
             if (this.Dispatcher.CheckAccess())
             {
-                Combo.IsReadOnly = IsEditable;
+                Combo.IsReadOnly = !IsEditable;
             }
             else
             {
