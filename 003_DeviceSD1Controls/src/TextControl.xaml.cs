@@ -694,7 +694,7 @@ namespace DeviceSD1.Controls
             {
                 this.Text.ToolTip = this.Controller.ResourceProvider.GetString(this.Definition.Description);
             }
-            else if (!string.IsNullOrEmpty(this.DataItem.Definition.Description))
+            else if (this.Controller != null && this.Controller.ResourceProvider != null && !string.IsNullOrEmpty(this.DataItem.Definition.Description))
             {
                 this.Text.ToolTip = this.Controller.ResourceProvider.GetString(this.DataItem.Definition.Description);
             }
@@ -1037,8 +1037,8 @@ namespace DeviceSD1.Controls
                 return validCharacter;
             }
 
-            int num = 0;
-            if (int.TryParse(this.Text.Text.Insert(caretIndex, text), out num))
+            long num = 0;
+            if (long.TryParse(this.Text.Text.Insert(caretIndex, text), out num))
             {
                 if (num == 0)
                 {
@@ -1246,7 +1246,7 @@ namespace DeviceSD1.Controls
                     this.DataItem.PropertyChanged -= new PropertyChangedEventHandler(this.OnTextDataItemPropertyChanged);
                 }
 
-                if (this.Device.ResourceProvider != null)
+                if (this.Device != null && this.Device.ResourceProvider != null)
                 {
                     this.Device.ResourceProvider.LanguageChanged -= new LanguageChangedDelegate(this.OnLanguageChanged);
                 }
