@@ -158,7 +158,6 @@ namespace DeviceSD1.Controls
 
         private void OnClick(object sender, RoutedEventArgs e)
         {
-            IsEnabled = false;
             if (Definition == null)
             {
                 _Log.Error("ButtonControl:: OnClick : Button click event failed. Definition is Null");
@@ -186,8 +185,15 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            Controller.ExecuteEvent(objButtonCtrlDefinition.Action);
-            IsEnabled = true;
+            IsEnabled = false;
+            try
+            {
+                Controller.ExecuteEvent(objButtonCtrlDefinition.Action);
+            }
+            finally
+            {
+                IsEnabled = true;
+            }
         }
 
         private void ApplyLabels()
@@ -204,7 +210,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            VariableDefinition varDef = Device.FDADeviceConfiguration.GetVariableDefinition(Definition.Name);
+            VariableDefinition varDef = Device.FDADeviceConfiguration?.GetVariableDefinition(Definition.Name);
             if (varDef != null && !string.IsNullOrEmpty(varDef.Label))
             {
                 btn.Content = Controller.ResourceProvider.GetString(varDef.Label);
