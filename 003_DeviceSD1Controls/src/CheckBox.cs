@@ -289,7 +289,7 @@ namespace DeviceSD1.Controls {
             if (!string.IsNullOrEmpty(Definition.Label))
             {
                 // The control definition's label key wins, and the data item definition's label is
-                // the fallback; OnLanguageChanged re-reads only Definition.Label.
+                // the fallback; OnLanguageChanged re-reads the same key.
                 txtblock.Text = Device.ResourceProvider.GetString(Definition.Label);
             }
             else if (DataItem.Definition != null)
@@ -358,8 +358,8 @@ namespace DeviceSD1.Controls {
                 return;
             }
 
-            // Only the control definition's label key is looked up again in the new language.
-            txtblock.Text = Device.ResourceProvider.GetString(Definition.Label);
+            // The label key Initialize chose is looked up again in the new language.
+            txtblock.Text = Device.ResourceProvider.GetString(!string.IsNullOrEmpty(Definition.Label) || DataItem?.Definition == null ? Definition.Label : DataItem.Definition.Label);
         }
 
         /// <summary>
