@@ -269,7 +269,7 @@ namespace DeviceSD1.Controls
         /// </summary>
         protected object FirstSourceDataItemValue
         {
-            // OnDataItemRead parses this value for every sample in the fill phase; while it is
+            // OnDataItemRead parses this value for every sample; while it is
             // null or not numeric, that method returns before storing anything.
             get { return _FirstSourceDataItemValue; }
             set
@@ -1001,15 +1001,21 @@ namespace DeviceSD1.Controls
                             _Log.Error(string.Format("MultilineChart::OnDataItemRead: Data Timer event failed. DataItem {0} value {1} is not able to convert to double type", DataItem.Name, DataItem.DeviceValue), LogType.FileOnly);
                             return;
                         }
+                        if (LowerLimitDataItemValue == null || !double.TryParse(LowerLimitDataItemValue.ToString(), out _LowerLimit)
+                            || UpperLimitDataItemValue == null || !double.TryParse(UpperLimitDataItemValue.ToString(), out _UpperLimit)
+                            || FirstSourceDataItemValue == null || !double.TryParse(FirstSourceDataItemValue.ToString(), out _FirstValue))
+                        {
+                            _Log.Error(string.Format("MultilineChart::OnDataItemRead: Data Timer event failed. DataItem {0} limit or source value is not able to convert to double type", DataItem.Name), LogType.FileOnly);
+                            return;
+                        }
                         ShiftYAxisDataPoints(_DataSeriesA, _DataValue);
+                        // The limit and source values are parsed again as in the fill phase; the
+                        // timestamps shift in step so indices stay aligned.
+                        ShiftYAxisDataPoints(_DataSeriesC, _LowerLimit);                    
+                        ShiftYAxisDataPoints(_DataSeriesB, _UpperLimit);
+                        ShiftYAxisDataPoints(_DataSeriesD, _FirstValue);
+                        ShiftXAxisDataPoints(_TimeStamps, _NextDataTime);
                     }
-                    // Only the main value is parsed again here, so the limit and source series are
-                    // shifted with the values last parsed in the fill phase; the timestamps shift
-                    // in step so indices stay aligned.
-                    ShiftYAxisDataPoints(_DataSeriesC, _LowerLimit);                    
-                    ShiftYAxisDataPoints(_DataSeriesB, _UpperLimit);
-                    ShiftYAxisDataPoints(_DataSeriesD, _FirstValue);
-                    ShiftXAxisDataPoints(_TimeStamps, _NextDataTime);
                 }
 
                 // Advances the slot time by exactly one second regardless of when the read
