@@ -160,7 +160,7 @@ namespace DeviceSD1.Controls
             // once the first frame is shown and the animation has started.
             using (Stream ImageStream = this.Device.Package.GetFileStream(newSource))
             {
-                _Decoder = new GifBitmapDecoder(ImageStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                _Decoder = new GifBitmapDecoder(ImageStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                 if (_Decoder != null)
                 {
                     // The image must hold at least one frame, because frame 0 is shown before the

@@ -475,7 +475,7 @@ namespace DeviceSD1.Controls
                 {
                     BitmapImage imageSource = new BitmapImage();
                     imageSource.BeginInit();
-                    imageSource.CacheOption = BitmapCacheOption.None;
+                    imageSource.CacheOption = BitmapCacheOption.OnLoad;
                     imageSource.StreamSource = stream;
                     imageSource.EndInit();
                     imageSource.Freeze();

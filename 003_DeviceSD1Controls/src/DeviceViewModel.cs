@@ -618,7 +618,7 @@ namespace DeviceSD1.Controls
                 {
                     BitmapImage bitmap = new BitmapImage();
                     bitmap.BeginInit();
-                    bitmap.CacheOption = BitmapCacheOption.None;
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     bitmap.StreamSource = imageStream;
                     bitmap.EndInit();
                     bitmap.Freeze();

@@ -271,9 +271,9 @@ namespace DeviceSD1.Controls
             {
                 if (reader != null)
                 {
-                    // The bitmap is created from the package stream before the using block closes
-                    // it.
-                    this.Source = BitmapFrame.Create(reader);
+                    // The bitmap is loaded in full from the package stream before the using block
+                    // closes it.
+                    this.Source = BitmapFrame.Create(reader, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     reader.Close();
                 }
                 else

@@ -64,7 +64,7 @@ namespace DeviceSD1.Controls
             {
                 if (stream != null)
                 {
-                    imgIcon.Source = BitmapFrame.Create(stream);
+                    imgIcon.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                     return;
                 }

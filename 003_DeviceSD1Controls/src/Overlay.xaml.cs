@@ -325,7 +325,7 @@ namespace DeviceSD1.Controls
             {
                 if (stream != null)
                 {
-                    _Icon = BitmapFrame.Create(stream);
+                    _Icon = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                     return;
                 }
