@@ -449,7 +449,7 @@ namespace DeviceSD1.Controls
                     widget.Controller?.HandleErrorWarningMessages(WriteResponse);
 
 
-                    if (Dispatcher.CurrentDispatcher.CheckAccess())
+                    if (this.Dispatcher.CheckAccess())
                     { 
                         if (!widget.IsDirty && _SelectedLauncher != null)
                         {
@@ -459,7 +459,7 @@ namespace DeviceSD1.Controls
                     }
                     else
                     {
-                        Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() =>
+                        this.Dispatcher.BeginInvoke((Action)(() =>
                         {
                             if (!widget.IsDirty && _SelectedLauncher != null)
                             {
@@ -554,7 +554,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            if (Dispatcher.CurrentDispatcher.CheckAccess())
+            if (this.Dispatcher.CheckAccess())
             {
                 if (_SelectedLauncher != null)
                 {
@@ -584,7 +584,7 @@ namespace DeviceSD1.Controls
             }
             else
             {
-                Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() =>
+                this.Dispatcher.BeginInvoke((Action)(() =>
                 {
                     SetButtonEnableStatus();
                 }));

@@ -403,19 +403,20 @@ namespace DeviceSD1.Controls
                 }
                     
             _NoOfWidgetsBeingWritten++;
+            Dispatcher dispatcher = _SelectedLauncher.Dispatcher;
 
             widget.Controller.WriteHotItemsAsync(Priorities.HIGH, (DpiList<WriteResult> writeResponse) =>
             {
+                _NoOfWidgetsBeingWritten--;
                 if (writeResponse == null)
                 {
                     _Log.Error(String.Format("PopupViewModel::WriteWidgetItem: Failed to write widget items for {0}. Write response is Null", widget), LogType.FileAndEvent);
                     return;
                 }
 
-                _NoOfWidgetsBeingWritten--;
                 bool errorExist = widget.Controller.HandleErrorWarningMessages(writeResponse);
                 
-                if (Dispatcher.CurrentDispatcher.CheckAccess())
+                if (dispatcher.CheckAccess())
                 {
                     if (errorExist && _ForegroundWindowChanged != null)
                     {                        
@@ -430,7 +431,7 @@ namespace DeviceSD1.Controls
                 }
                 else
                 {
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                    dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (errorExist && _ForegroundWindowChanged != null)
                         {
@@ -556,7 +557,7 @@ namespace DeviceSD1.Controls
             IsApplyButtonEnabled = false;
             IsApplyAllButtonEnabled = false;
 
-            if (Dispatcher.CurrentDispatcher.CheckAccess())
+            if (_SelectedLauncher == null || _SelectedLauncher.Dispatcher.CheckAccess())
             {
                 if(_SelectedLauncher != null)
                 {
@@ -584,7 +585,7 @@ namespace DeviceSD1.Controls
     }
             else
             {
-                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                _SelectedLauncher.Dispatcher.BeginInvoke(new Action(() =>
                 {                    
                     SetButtonEnableStatus();
                 }));
