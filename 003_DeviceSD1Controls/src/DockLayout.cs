@@ -366,6 +366,11 @@ namespace DeviceSD1.Controls
         /// <param name="disposable">This property contains true/false value based on this the existing resource will be disposed.</param>
         private void Dispose(bool disposable)
         {
+            if (disposable && !this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(() => this.Dispose(disposable)));
+                return;
+            }
             if (disposable)
             {
                 if (Children != null)
