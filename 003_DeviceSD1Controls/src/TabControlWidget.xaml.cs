@@ -111,7 +111,7 @@ namespace DeviceSD1.Controls {
         if (childDefinition == null) { Logger.Info("TabControlWidget :: BuildWidget : WidgetDefinition is Null.", LogType.FILE); continue; }
 
         IWidget widget = Device.ControlFactory.CreateWidget(Device, childDefinition, Mode);
-        if (widget == null) { Logger.Error("TabControlWidget :: BuildWidget : widget is not loading.", LogType.FILE); return; }
+        if (widget == null) { Logger.Error("TabControlWidget :: BuildWidget : widget is not loading.", LogType.FILE); continue; }
 
         KeyboardNavigation.SetTabNavigation(widget as UIElement, KeyboardNavigationMode.Continue);
         widget.WidgetName = tabName;
@@ -187,8 +187,10 @@ namespace DeviceSD1.Controls {
     }
 
     public void Remove(string widgetName) {
-      _ActiveWidget.DeactivateWidget();
-      _ActiveWidget.Close();
+      IWidget widget = _WidgetStack.Where(W => W != null && W.Definition != null && W.Definition.Name == widgetName).FirstOrDefault();
+      if (widget == null) { Logger.Error(string.Format("TabControlWidget :: Remove : Widget {0} is not found.", widgetName), LogType.FILE); return; }
+      widget.DeactivateWidget();
+      widget.Close();
     }
 
     public void RemoveAll() {
