@@ -47,7 +47,8 @@ namespace DeviceSD1.Controls
 
                 if (application.Windows != null && application.Windows.Count > 0)
                 {
-                    this.Owner = application.Windows[0] as WindowControl;
+                    if (application.Windows[0] != this)
+                        this.Owner = application.Windows[0];
                 }
                 else
                 {
