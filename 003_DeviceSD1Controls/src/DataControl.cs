@@ -415,7 +415,7 @@ namespace DeviceSD1.Controls
 
         public virtual string GetUnitFormatterType()
         {
-            if (this.Definition != null)
+            if (this.Definition != null && this.DataItem != null)
             {
                 PropertyDefinition unit = this.DataItem.Definition.GetElement("Unit") as PropertyDefinition;
                 if (unit != null && unit.Value != null)
