@@ -392,7 +392,7 @@ namespace DeviceSD1.Controls
             LinkedListNode<PageNode> position = GetNode(beforePage);
             if (position != null)
             {
-                PageNode pageNode = GetNode(pageName).Value;
+                PageNode pageNode = CreatePageNode(pageName);
                 if (pageNode != null)
                     _PageList.AddBefore(position, pageNode);
             }
@@ -406,7 +406,7 @@ namespace DeviceSD1.Controls
                 Logger.Error(string.Format("MethodWidget::AddNextPreviousPage:Failed to get node for page {0}. position is null", pageNode.PageDefinition.Name), LogType.FileAndServer);
                 return;
             }
-            if (!string.IsNullOrEmpty(pageNode.PageDefinition.NextPage))
+            if (!string.IsNullOrEmpty(pageNode.PageDefinition.NextPage) && GetNode(pageNode.PageDefinition.NextPage) == null)
             {
                 PageNode nextPageNode = CreatePageNode(pageNode.PageDefinition.NextPage);
                 if (nextPageNode == null)
@@ -416,7 +416,7 @@ namespace DeviceSD1.Controls
                 }
                 _PageList.AddAfter(position, nextPageNode);
             }
-            if (!string.IsNullOrEmpty(pageNode.PageDefinition.PreviousPage))
+            if (!string.IsNullOrEmpty(pageNode.PageDefinition.PreviousPage) && GetNode(pageNode.PageDefinition.PreviousPage) == null)
             {
                 PageNode previousPageNode = CreatePageNode(pageNode.PageDefinition.PreviousPage);
                 if (previousPageNode == null)
