@@ -415,7 +415,7 @@ namespace DeviceSD1.Controls
 
         public virtual string GetUnitFormatterType()
         {
-            if (this.Definition != null)
+            if (this.Definition != null && this.DataItem != null)
             {
                 PropertyDefinition unit = this.DataItem.Definition.GetElement("Unit") as PropertyDefinition;
                 if (unit != null && unit.Value != null)
@@ -475,7 +475,7 @@ namespace DeviceSD1.Controls
                 {
                     BitmapImage imageSource = new BitmapImage();
                     imageSource.BeginInit();
-                    imageSource.CacheOption = BitmapCacheOption.None;
+                    imageSource.CacheOption = BitmapCacheOption.OnLoad;
                     imageSource.StreamSource = stream;
                     imageSource.EndInit();
                     imageSource.Freeze();
