@@ -38,7 +38,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            IAsyncResult abortAsyncResult = abortMethodInfo.Invoke(this, null) as IAsyncResult;
+            IAsyncResult abortAsyncResult = abortMethodInfo.Invoke(method, null) as IAsyncResult;
             if (abortAsyncResult != null)
             {
                 if (abortAsyncResult.AsyncWaitHandle != null)

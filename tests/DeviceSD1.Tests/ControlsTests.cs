@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using DeviceSD1.Controls;
 using uDPI.Configuration;
 using uDPI.UI;
@@ -81,6 +83,19 @@ namespace DeviceSD1.Tests
             controller.RegisterMediator(new Mediator(null, _Log));
 
             Assert.Equal(new[] { "Zero" }, controller.MediatorCollection.Select(m => m.Name));
+        }
+
+        [Fact]
+        public void AnAbortMethodRunsTheNamedMethodOfTheObjectItIsGivenAndReportsItsEnd()
+        {
+            bool? ended = null;
+            new AbortMethod(null, _Log).ExecuteAbortMethod(new Abortable(), "Abort", result => ended = result);
+            Assert.True(ended);
+        }
+
+        private class Abortable
+        {
+            public IAsyncResult Abort() { return Task.CompletedTask; }
         }
 
         private class Mediator : WidgetMediatorBase
