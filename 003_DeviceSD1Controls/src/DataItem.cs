@@ -265,7 +265,6 @@ namespace DeviceSD1.Controls
             ValueComparer comparer= new ValueComparer(_Definition.DataType, _Log);
             if(comparer.Comapre(_DeviceValue,value)!=0)
             {
-              OnDeviceValueChanged(this, new DataItemEventArgs(this));
               if (string.IsNullOrEmpty(_Definition.DisplayFormat)==false)
               {
                 this.DeviceValue = _Device.GetFormattedText(_Definition.Formatter,value, _Definition.DisplayFormat);
@@ -278,6 +277,7 @@ namespace DeviceSD1.Controls
               {
                 this.DeviceValue = value;
               }
+              OnDeviceValueChanged(this, new DataItemEventArgs(this));
             }
             OnReadCompleted(this, new DataItemEventArgs(this));
 
