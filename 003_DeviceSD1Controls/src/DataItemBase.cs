@@ -294,7 +294,7 @@ namespace DeviceSD1.Controls
             }
             set
             {
-                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
                 {
                     _Source = value;
                     OnPropertyChanged("Source");
@@ -519,7 +519,7 @@ namespace DeviceSD1.Controls
             {
                 imageSource = new BitmapImage();
                 imageSource.BeginInit();
-                imageSource.CacheOption = BitmapCacheOption.None;
+                imageSource.CacheOption = BitmapCacheOption.OnLoad;
                 imageSource.StreamSource = stream;
                 imageSource.EndInit();
                 imageSource.Freeze();
