@@ -146,6 +146,7 @@ namespace DeviceSD1.Controls
             if (value == null || _Definition == null)
                 return;
 
+            CurrentEnumDataValue = value as EnumItem;
             if (!(value is EnumItem))
             {
                 if (_Definition.DataType == "Bool")
@@ -191,6 +192,7 @@ namespace DeviceSD1.Controls
                 _Log.Info("EnumDataItem :: SetManualValue : value is Null.", LogType.API);
                 return;
             }
+            CurrentEnumDataValue = value as EnumItem;
             if (!(value is EnumItem))
             {
                 CurrentEnumDataValue = Enumeration.Where(E => (E.Value).ToString().Equals(value.ToString())).FirstOrDefault();
