@@ -121,7 +121,7 @@ namespace DeviceSD1.Controls
                 }
             }
 
-            if (!string.IsNullOrEmpty(control.Definition.EnableIf))
+            if (!string.IsNullOrEmpty(control.Definition.EnableIf) && control.Device != null)
             {
                 control.Enabled = control.Device.IsFeatureSetMatch(control.Definition.EnableIf);
             }
