@@ -61,7 +61,10 @@ namespace DeviceSD1.Controls
         /// <param name="eventArgs">event arguments</param>
         void OnDeviceSubscriptionEvent(object sender, ReadResultItemsEventArgs eventArgs)
         {
-            button.Dispatcher.Invoke(_DeviceSubscriptionEvent, sender, eventArgs);
+            if (_DeviceSubscriptionEvent != null)
+            {
+                button.Dispatcher.Invoke(_DeviceSubscriptionEvent, sender, eventArgs);
+            }
         }
     }
 }
