@@ -1717,12 +1717,12 @@ namespace DeviceSD1.Controls
                 {
                     this.OnAfterWrite(writeResponse);
                     this.UpdateItemsWriteResult(writeResponse);
+                    UpdateVariableCollection(valueCollection, writeResponse);
                     if (callback!=null)
                     {
-                        UpdateVariableCollection(valueCollection, writeResponse);
                         _Dispatcher.BeginInvoke(callback, writeResponse);
-                        this.OnWriteCompleted(writeResponse);
                     }
+                    this.OnWriteCompleted(writeResponse);
                 }
             }, null, null);
         }
