@@ -75,6 +75,15 @@ namespace DeviceSD1.Tests
         }
 
         [Fact]
+        public void RefreshingAWidgetsFormattedValuesRefreshesThoseOfItsChildWidgets()
+        {
+            var child = new FakeController(_Log);
+            WidgetController parent = new FakeController(_Log, new FakeWidget { Widgets = { new FakeWidget { Controller = child } } });
+            parent.RefreshFormattedValue();
+            Assert.Equal(1, child.FormattedValueRefreshes);
+        }
+
+        [Fact]
         public void AMediatorIsRegisteredOnceUnderItsNameAndNotWithoutOne()
         {
             var controller = new WidgetController(null, _Log);

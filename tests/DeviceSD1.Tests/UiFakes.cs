@@ -17,13 +17,14 @@ namespace DeviceSD1.Tests
     /// <summary>The project's widget controller, its device reads, writes and subscriptions answered by the test.</summary>
     internal class FakeController : WidgetController, IWidgetController
     {
-        public FakeController(ILogger log) : base(null, log) { }
+        public FakeController(ILogger log, IWidget widget = null) : base(null, log) { _Widget = widget; }
 
         public Queue<DpiList<ReadResult>> ReadResponses { get; } = new Queue<DpiList<ReadResult>>();
         public Queue<DpiList<WriteResult>> WriteResponses { get; } = new Queue<DpiList<WriteResult>>();
         public List<DpiList<WriteSpecifier>> Writes { get; } = new List<DpiList<WriteSpecifier>>();
         public List<IDeviceDataSubscription> Subscribed { get; } = new List<IDeviceDataSubscription>();
         public List<IDeviceDataSubscription> Unsubscribed { get; } = new List<IDeviceDataSubscription>();
+        public int FormattedValueRefreshes { get; private set; }
 
         public new IResourceProvider ResourceProvider { get; } = new Strings();
 
@@ -47,6 +48,7 @@ namespace DeviceSD1.Tests
 
         public override void Subscribe(IDeviceDataSubscription subscription) { Subscribed.Add(subscription); }
         public override void UnSubscribe(IDeviceDataSubscription subscription) { Unsubscribed.Add(subscription); }
+        public new void RefreshFormattedValue() { FormattedValueRefreshes++; }
 
         public static ReadResult Read(string name, object value, StatusCode status = StatusCode.Good)
         {
@@ -73,6 +75,24 @@ namespace DeviceSD1.Tests
         public bool Visible { get; set; }
         public void Initialize() { }
         public void Dispose() { }
+    }
+
+    /// <summary>A widget as a widget controller sees it: its child widgets.</summary>
+    internal class FakeWidget : FakeControl, IWidget
+    {
+        public FakeWidget() : base("Widget") { }
+        public string Name { get { return Definition.Name; } }
+        public string WidgetName { get; set; }
+        public bool EnableCloseWidget { get; set; }
+        public OperationMode Mode { get; set; }
+        public bool IsDirty { get { return false; } }
+        public UIWidgetCollection Widgets { get; } = new UIWidgetCollection();
+        public event WidgetHotStateChangeDelegate WidgetHotStateChanged { add { } remove { } }
+        public void SetEnableState(bool enable) { }
+        public void ClearHotItems() { }
+        public void ActivateWidget() { }
+        public void DeactivateWidget() { }
+        public void Close() { }
     }
 
     internal class FakeLog : ILogger
