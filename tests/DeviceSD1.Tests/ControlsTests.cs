@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using DeviceSD1.Controls;
 using uDPI.Configuration;
 using uDPI.UI;
@@ -73,6 +75,15 @@ namespace DeviceSD1.Tests
         }
 
         [Fact]
+        public void RefreshingAWidgetsFormattedValuesRefreshesThoseOfItsChildWidgets()
+        {
+            var child = new FakeController(_Log);
+            WidgetController parent = new FakeController(_Log, new FakeWidget { Widgets = { new FakeWidget { Controller = child } } });
+            parent.RefreshFormattedValue();
+            Assert.Equal(1, child.FormattedValueRefreshes);
+        }
+
+        [Fact]
         public void AMediatorIsRegisteredOnceUnderItsNameAndNotWithoutOne()
         {
             var controller = new WidgetController(null, _Log);
@@ -81,6 +92,19 @@ namespace DeviceSD1.Tests
             controller.RegisterMediator(new Mediator(null, _Log));
 
             Assert.Equal(new[] { "Zero" }, controller.MediatorCollection.Select(m => m.Name));
+        }
+
+        [Fact]
+        public void AnAbortMethodRunsTheNamedMethodOfTheObjectItIsGivenAndReportsItsEnd()
+        {
+            bool? ended = null;
+            new AbortMethod(null, _Log).ExecuteAbortMethod(new Abortable(), "Abort", result => ended = result);
+            Assert.True(ended);
+        }
+
+        private class Abortable
+        {
+            public IAsyncResult Abort() { return Task.CompletedTask; }
         }
 
         private class Mediator : WidgetMediatorBase
