@@ -64,6 +64,8 @@ namespace DeviceSD1.DTMBO.Jobs
             DeviceStatusConfiguration deviceStatus = new DeviceStatusConfiguration() { DtmDeviceStatus = new DtmDeviceStatus() };
             if (_Device == null || (_Device as IDeviceBase).FDADeviceConfiguration == null)
             {
+                deviceStatus.DtmDeviceStatus = deviceStatus.DtmDeviceStatus.GetDtmDeviceStatus(uDTM.DataTypes.StatusFlag.failure, BooleanType.false_, "Device", "the device or its configuration is missing");
+                ((AsyncOperation<object>)_AsyncResult).Complete(deviceStatus);
                 return;
             }
 
@@ -111,7 +113,9 @@ namespace DeviceSD1.DTMBO.Jobs
                 ReadResult deviceFaultStatusReadResult = readresults.Find(R => R.Name.Equals(deviceFaultStatus.Name));
                 if (deviceFaultStatusReadResult != null && deviceFaultStatusReadResult.GetValue() != null)
                 {
-                    deviceStatus.DtmDeviceStatus = deviceStatus.DtmDeviceStatus.GetDtmDeviceStatus(uDTM.DataTypes.StatusFlag.ok, BooleanType.false_, string.Empty, string.Empty);
+                    string faultStatus = deviceFaultStatusReadResult.GetValue().ToString();
+                    bool healthy = faultStatus == JobReadDeviceInstanceParameters.DeviceStatusType.Good || faultStatus == string.Empty;
+                    deviceStatus.DtmDeviceStatus = deviceStatus.DtmDeviceStatus.GetDtmDeviceStatus(healthy ? uDTM.DataTypes.StatusFlag.ok : uDTM.DataTypes.StatusFlag.failure, healthy ? BooleanType.false_ : BooleanType.True, string.Empty, healthy ? string.Empty : faultStatus);
                 }
                 ((AsyncOperation<object>)_AsyncResult).Complete(deviceStatus);
                 return;

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using DeviceSD1.DTMBO.DeviceModel;
+using FdtFrame;
+using uDTM.DataTypes;
+using Xunit;
+
+namespace DeviceSD1.Tests
+{
+    public class JobFaultTests
+    {
+        private static readonly string StateFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device.state");
+
+        /// <summary>A frame on the device state edited as given.</summary>
+        private static Frame FrameOn(Func<string, string> edit)
+        {
+            var state = Path.GetTempFileName();
+            File.WriteAllText(state, edit(File.ReadAllText(StateFile)));
+            return new Frame(state);
+        }
+
+        private static T Ends<T>(Func<T> job)
+        {
+            var run = Task.Run(job);
+            Assert.True(run.Wait(20000), "the job never ended");
+            return run.Result;
+        }
+
+        [Fact]
+        public void JobsOfAModelWithoutADeviceEndAsFailures()
+        {
+            var dtm = new Frame(StateFile).Dtm;
+            var model = new DeviceDtmBOModel(dtm, dtm, AppDomain.CurrentDomain.BaseDirectory, 1033);
+            Assert.Equal(StatusFlag.failure, Ends(() => model.EndGetDeviceStatus(model.BeginGetDeviceStatus(null, null))).DtmDeviceStatus.StatusFlag);
+        }
+
+        [Fact]
+        public void AFaultOrAFailedReadOfTheDeviceIsReportedAsSuch()
+        {
+            var frame = FrameOn(state => state.Replace("\n0 String Good", "\n0 String Failed").Replace("\n5 Float 0", ""));
+            frame.Execute("connect");
+            Assert.Contains("StatusFlag=\"failure\" DeviceFailure=\"True\" Tag=\"\" ErrorText=\"Failed\"", frame.Execute("status"));
+        }
+    }
+}
