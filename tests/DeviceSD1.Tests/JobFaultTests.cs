@@ -33,6 +33,16 @@ namespace DeviceSD1.Tests
             var dtm = new Frame(StateFile).Dtm;
             var model = new DeviceDtmBOModel(dtm, dtm, AppDomain.CurrentDomain.BaseDirectory, 1033);
             Assert.Equal(StatusFlag.failure, Ends(() => model.EndGetDeviceStatus(model.BeginGetDeviceStatus(null, null))).DtmDeviceStatus.StatusFlag);
+            Assert.False(Ends(() => model.EndValidateDevice(model.BeginValidateDevice(Guid.NewGuid(), _ => { }, null, null))));
+        }
+
+        [Fact]
+        public void ADeviceWithoutADeviceTypeIsRefused()
+        {
+            var frame = FrameOn(state => state.Replace("\n12 UInt16 181", ""));
+            var output = Ends(() => frame.Execute("connect"));
+            Assert.Contains("Device with invalid device type code is connected.", output);
+            Assert.EndsWith("connect failed", output);
         }
 
         [Fact]

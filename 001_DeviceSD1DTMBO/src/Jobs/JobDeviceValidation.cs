@@ -58,6 +58,7 @@ namespace DeviceSD1.DTMBO.Jobs
             if(_Device == null)
             {
                 _Log.Error("JobDeviceValidation :: Execute : _Device is nulll",LogType.Logtype);
+                (_AsyncResult as AsyncOperation<object>).Complete(false);
                 return;
             }
 
@@ -69,12 +70,13 @@ namespace DeviceSD1.DTMBO.Jobs
 
             if (deviceReadResponse == null)
             {
+                (_AsyncResult as AsyncOperation<object>).Complete(false);
                 return;
             }
 
             var readResult = deviceReadResponse.Find(I => { return I.Name.Equals("manufacturer_id"); });
 
-            if (readResult != null && readResult.Value != null)
+            if (readResult != null && readResult.GetValue() != null)
             {
                 int convertedValue = 0;
                 if (int.TryParse(readResult.GetValue().ToString(), out convertedValue))
@@ -97,7 +99,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
             readResult = deviceReadResponse.Find(I => { return I.Name.Equals("device_type"); });
 
-            if (readResult != null)
+            if (readResult != null && readResult.GetValue() != null)
             {
                 int convertedValue = 0;
                 if (int.TryParse(readResult.GetValue().ToString(), out convertedValue))
@@ -120,7 +122,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
             readResult = deviceReadResponse.Find(I => { return I.Name.Equals("software_revision"); });
 
-            if (readResult != null)
+            if (readResult != null && readResult.GetValue() != null)
             {
                 int convertedValue = -1;
                 if (int.TryParse(readResult.GetValue().ToString(), out convertedValue))
