@@ -34,6 +34,8 @@ namespace DeviceSD1.Tests
             var model = new DeviceDtmBOModel(dtm, dtm, AppDomain.CurrentDomain.BaseDirectory, 1033);
             Assert.Equal(StatusFlag.failure, Ends(() => model.EndGetDeviceStatus(model.BeginGetDeviceStatus(null, null))).DtmDeviceStatus.StatusFlag);
             Assert.False(Ends(() => model.EndValidateDevice(model.BeginValidateDevice(Guid.NewGuid(), _ => { }, null, null))));
+            Assert.False(Ends(() => model.EndUploadRequest(model.BeginUploadRequest(Guid.NewGuid(), null, null, null, null, null))));
+            Assert.False(Ends(() => model.EndDownloadRequest(model.BeginDownloadRequest(Guid.NewGuid(), null, null, null, null, null))));
         }
 
         [Fact]

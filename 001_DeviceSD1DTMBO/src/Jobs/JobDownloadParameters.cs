@@ -80,7 +80,7 @@ namespace DeviceSD1.DTMBO.Jobs
                 {
                     try
                     {
-                        downloadResult = _Device.EndDownload(_DeviceAsyncResult);
+                        downloadResult = _Device.EndDownload(resultCallback);
                     }
                     catch (DpiAsyncOperationCancelledException cancelEx)
                     {
@@ -94,7 +94,7 @@ namespace DeviceSD1.DTMBO.Jobs
             catch (Exception ex)
             {
                 _Logger.Exception(string.Format("JobDownloadParameters::Execute:Exception occured during the download operation. Exception Message => {0}", ex.Message), ex,LogType.Logtype);
-                (_AsyncResult as AsyncOperation<object>).Complete(true);
+                (_AsyncResult as AsyncOperation<object>).Complete(false);
             }
 
         }

@@ -111,7 +111,7 @@ namespace DeviceSD1.DTMBO.Jobs
             catch (Exception e)
             {
                 _Logger.Exception($"JobUploadParameter::Execute:Exception occured during the upload operations. Exception Message => {e.Message}", e);
-                (_AsyncResult as AsyncOperation<object>).Complete(uploadResult);
+                (_AsyncResult as AsyncOperation<object>).Complete(false);
             }
         }
         public override void Cancel()
