@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using DeviceSD1.DTMBO.DeviceModel;
@@ -36,6 +37,16 @@ namespace DeviceSD1.Tests
             Assert.False(Ends(() => model.EndValidateDevice(model.BeginValidateDevice(Guid.NewGuid(), _ => { }, null, null))));
             Assert.False(Ends(() => model.EndUploadRequest(model.BeginUploadRequest(Guid.NewGuid(), null, null, null, null, null))));
             Assert.False(Ends(() => model.EndDownloadRequest(model.BeginDownloadRequest(Guid.NewGuid(), null, null, null, null, null))));
+            Assert.Null(Ends(() => model.EndSingleDeviceDataRead(model.BeginSingleDeviceDataRead(new DtmItemSelectionList(), null, null))));
+        }
+
+        [Fact]
+        public void EmptyItemReadsAndWritesEnd()
+        {
+            var frame = new Frame(StateFile);
+            frame.Execute("connect");
+            Assert.Contains("<DtmItemList", Ends(() => frame.Dtm.ReadItems(new DtmItemSelectionList().ToString())));
+            Assert.Contains("<DtmItemList", Ends(() => frame.Dtm.WriteItems(new DtmItemList { DtmItem = new List<DtmItem>() }.ToString())));
         }
 
         [Fact]

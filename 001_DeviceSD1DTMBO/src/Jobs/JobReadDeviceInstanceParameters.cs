@@ -70,11 +70,13 @@ namespace DeviceSD1.DTMBO.Jobs
             if (_Device == null)
             {
                 _Log.Error("JobReadDeviceInstanceParameters:Execute:Failed to get the device instance parameters,_Device is null");
+                (_AsyncResult as AsyncOperation<object>).Complete(null);
                 return;
             }
             if (_Device?.FDADeviceConfiguration == null)
             {
                 _Log.Error("JobReadDeviceInstanceParameters:Execute:Failed to get the device instance parameters,FDADeviceConfiguration is null");
+                (_AsyncResult as AsyncOperation<object>).Complete(null);
                 return;
             }
             foreach (DtmItemSelection dtmItemSelection in _DtmSelectionItemIDs.DtmItemSelections)
@@ -170,6 +172,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
                 }, null, null).AsyncWaitHandle.WaitOne();
             }
+            (_AsyncResult as AsyncOperation<object>).Complete(dtmItemList);
         }
         public Variant GetDiagnosticVariant(string result)
         {

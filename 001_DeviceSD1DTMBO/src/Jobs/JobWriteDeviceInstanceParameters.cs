@@ -45,13 +45,15 @@ namespace DeviceSD1.DTMBO.Jobs
         /// <param name="jobManager">The reference to the job manager.The job manager is the base class for all jobs.</param>
         /// <param name="log">Reference to logger </param>
         /// <param name="serverDevice">DPI.ServerDevice reference</param>
+        /// <param name="exportItemMap">Map of the item ids to the exported parameters' names.</param>
         /// <param name="writeRequests">List of DtmItems to the write.</param>
-        public JobWriteDeviceInstanceParameters(Guid jobId, IJobManager jobManager, IServerDevice serverDevice, ILogger logger, DtmItemList writeRequests)
+        public JobWriteDeviceInstanceParameters(Guid jobId, IJobManager jobManager, Dictionary<string, string> exportItemMap, IServerDevice serverDevice, ILogger logger, DtmItemList writeRequests)
             : base(jobId, jobManager)
         {
             _Device = serverDevice;
             _Log = logger;
             _DtmItemList = writeRequests;
+            _ExportItemMap = exportItemMap;
         }
 
         protected override void Execute()
@@ -124,6 +126,7 @@ namespace DeviceSD1.DTMBO.Jobs
                     }
                 }
             }
+            (_AsyncResult as AsyncOperation<object>).Complete(item);
         }
 
         /// <summary>
