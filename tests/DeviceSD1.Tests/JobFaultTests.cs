@@ -64,6 +64,7 @@ namespace DeviceSD1.Tests
             var frame = FrameOn(state => state.Replace("\n0 String Good", "\n0 String Failed").Replace("\n5 Float 0", ""));
             frame.Execute("connect");
             Assert.Contains("StatusFlag=\"failure\" DeviceFailure=\"True\" Tag=\"\" ErrorText=\"Failed\"", frame.Execute("status"));
+            Assert.Contains("<DocumentVariable Name=\"Gas concentration\" Descriptor=\"Gas concentration\" Display=\"12.50\" StatusFlag=\"Failed\">", frame.Execute("print 100"));
         }
     }
 }

@@ -145,7 +145,7 @@ namespace DeviceSD1.DTMBO.Jobs
                         progressValue = (Int16)(((float)numOfItems / (float)printItemcount) * 100);
                         _ProgressCallBack(new uDTM.Common.DataContracts.ProgressInfo(progressValue));
                         DataReadWrite.ReadResult statusItem = readResponse.Find(R => R.IsStatusBad());
-                        docVariables.StatusFlag = (statusItem == null) ? StatusFlag.Failed : StatusFlag.Valid;
+                        docVariables.StatusFlag = (statusItem == null) ? StatusFlag.Valid : StatusFlag.Failed;
                         if (variableDefinition == null)
                         {
                             _Logger.Error("JobPrintParameters:BuildPrintReport:Unable to find the variableDefinition", LogType.FileAndEvtLog);
@@ -158,7 +158,6 @@ namespace DeviceSD1.DTMBO.Jobs
                             _Logger.Error("JobPrintParameters:BuildPrintReport:Unable to load the ItemValueResultCollection", LogType.FileAndEvtLog);
                             return;
                         }
-                        docVariables.StatusFlag = StatusFlag.Valid;
                         var itemResult = readResponse.Where(R => R.Name.Equals(variableDefinition.Name)).FirstOrDefault();
                         if (itemResult == null || itemResult.GetValue() == null)
                         {
@@ -516,7 +515,7 @@ namespace DeviceSD1.DTMBO.Jobs
                 return item;
 
             VariableDefinition unitItemDefn = _Device.FDADeviceConfiguration.GetVariableDefinition(variableDefinition.Unit);
-            if (!(unitItemDefn is FixedUnitVariableDefinition))
+            if (unitItemDefn != null && !(unitItemDefn is FixedUnitVariableDefinition))
             {
                 if (unitItemDefn is SpecialUnitVariableDefinition)
                 {
