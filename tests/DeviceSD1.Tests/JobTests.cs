@@ -82,6 +82,8 @@ namespace DeviceSD1.Tests
 
             File.WriteAllText(file, parameters.Replace("Name=\"tag\"", "Name=\"nosuch\""));
             Assert.Contains("error: Unknown Parameters are Changed", frame.Execute("set-params " + file));
+            File.WriteAllText(file, parameters.Replace("<String>SD1</String>", ""));
+            Assert.Equal("parameters not set", frame.Execute("set-params " + file));
         }
 
         [Fact]

@@ -76,6 +76,7 @@ namespace DeviceSD1.DTMBO.Jobs
             }
 
 
+            bool written = true;
             foreach (var dtmVariable in _DtmVariableCollection)
             {
                 if (dtmVariable != null && dtmVariable.Value != null && dtmVariable.Value.Variant != null)
@@ -151,12 +152,13 @@ namespace DeviceSD1.DTMBO.Jobs
                         if (writeResult != null)
                         {
                             _Logger.Error($"JobSetParameters::SetDtmVariables: Exported Variable {name} failed to write OfflineDatabase");
+                            written = false;
                         }
                     }
                     ), null, null).AsyncWaitHandle.WaitOne();
                 }
             }
-            return true;
+            return written;
         }
 
         private void GetDtmVariableCollection(DtmVariables dtmVariables)
