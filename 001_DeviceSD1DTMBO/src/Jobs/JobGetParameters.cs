@@ -134,7 +134,7 @@ namespace DeviceSD1.DTMBO.Jobs
                         }
 
                         #region create dtm variables
-                        DtmVariable dtmVariable = new DtmVariable();
+                        DtmVariable dtmVariable = null;
 
                         switch (dataType)
                         {
