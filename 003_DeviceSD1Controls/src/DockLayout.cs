@@ -401,17 +401,7 @@ namespace DeviceSD1.Controls
                         }
                     }
 
-                    if (this.Dispatcher.CheckAccess())
-                    {
-                        this.Children.Clear();
-                    }
-                    else
-                    {
-                        this.Dispatcher.Invoke(new Action(() =>
-                        {
-                            this.Children.Clear();
-                        }));
-                    }
+                    this.Children.Clear();
                 }
 
                 if (_DockDictionary != null)
