@@ -62,14 +62,14 @@ namespace DeviceSD1.DTMBO.Jobs
         protected override void Execute()
         {
             DeviceStatusConfiguration deviceStatus = new DeviceStatusConfiguration() { DtmDeviceStatus = new DtmDeviceStatus() };
-            if (_Device == null || (_Device as IDeviceBase).FDADeviceConfiguration == null)
+            if (_Device == null || _Device.FDADeviceConfiguration == null)
             {
                 deviceStatus.DtmDeviceStatus = deviceStatus.DtmDeviceStatus.GetDtmDeviceStatus(uDTM.DataTypes.StatusFlag.failure, BooleanType.false_, "Device", "the device or its configuration is missing");
                 ((AsyncOperation<object>)_AsyncResult).Complete(deviceStatus);
                 return;
             }
 
-            VariableDefinition deviceFaultStatus = (_Device as IDeviceBase)?.FDADeviceConfiguration?.GetVariableDefinition("DeviceFaultStatus");
+            VariableDefinition deviceFaultStatus = _Device?.FDADeviceConfiguration?.GetVariableDefinition("DeviceFaultStatus");
             if (deviceFaultStatus == null)
             {
                 _Log.Error("JobGetDeviceStatus::Execute::Failed to get the device status, unable to get the device status variable from dtm configuration", LogType.GUI);

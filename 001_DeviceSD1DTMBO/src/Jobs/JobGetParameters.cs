@@ -63,7 +63,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
             DtmVariables loadData = new DtmVariables() { Name = "DeviceVariables" };
             
-            if (_OfflineDevice == null || ((IDeviceBase)_OfflineDevice).FDADeviceConfiguration == null)
+            if (_OfflineDevice == null || _OfflineDevice.FDADeviceConfiguration == null)
             {
                 _Logger.Error("JobGetParameters::GetDtmVariables:Failed to get device parameters. Device object is null");
                 ((AsyncOperation<object>)_AsyncResult).Complete(loadData);
@@ -283,20 +283,20 @@ namespace DeviceSD1.DTMBO.Jobs
                 return enumeratorItems;
             }
 
-            if (_OfflineDevice == null || ((IDeviceBase)_OfflineDevice).FDADeviceConfiguration == null)
+            if (_OfflineDevice == null || _OfflineDevice.FDADeviceConfiguration == null)
             {
                 _Logger.Error("JobGetParameter::GetEnumeratorVariable:Failed to create the EnumeratorVariable, FDA Configuration is null");
                 return enumeratorItems;
             }
 
-            EnumVariableDefinition varDefinition = (_OfflineDevice as IDeviceBase).FDADeviceConfiguration.GetVariableDefinition(name) as EnumVariableDefinition;
+            EnumVariableDefinition varDefinition = _OfflineDevice.FDADeviceConfiguration.GetVariableDefinition(name) as EnumVariableDefinition;
             if (varDefinition == null || varDefinition.Enum == null)
             {
                 _Logger.Error(String.Format("JobGetParameter::GetEnumeratorVariable:Failed to create the EnumeratorVariable, unable to get variable definition (or) Enumeration for the variable {0}", name));
                 return enumeratorItems;
             }
 
-            EnumerationDefinition enumeration = (_OfflineDevice as IDeviceBase).FDADeviceConfiguration.GetEnumeration(varDefinition.Enum);
+            EnumerationDefinition enumeration = _OfflineDevice.FDADeviceConfiguration.GetEnumeration(varDefinition.Enum);
             if (enumeration == null)
             {
                 _Logger.Error(String.Format("JobGetParameter::GetEnumeratorVariable:Failed to create the EnumeratorVariable, unable to get Enumeration Definition for the variable {0}", name));

@@ -253,7 +253,7 @@ namespace DeviceSD1.DTMBO.Jobs
         {
             DpiList<ReadSpecifier> readSpecifierList = new DpiList<ReadSpecifier>();
 
-            if (_Device == null || ((IDeviceBase)_Device).FDADeviceConfiguration == null)
+            if (_Device == null || _Device.FDADeviceConfiguration == null)
             {
                 _Log.Error("JobOnlineCompare::GetParameterCollection: Failed to get Parameter Collection. FDA Configuration Object is null");
                 return readSpecifierList;
