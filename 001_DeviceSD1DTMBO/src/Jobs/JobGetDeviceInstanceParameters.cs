@@ -83,7 +83,7 @@ namespace DeviceSD1.DTMBO.Jobs
                     dtmInfoItem.Name = varDef.Name;
                     dtmInfoItem.WriteAccess = uDTM.DataTypes.BooleanType.TRUE;
                     dtmInfoItem.ReadAccess = BooleanType.TRUE;
-                    dtmInfoItem.DataType = (uDTM.DataTypes.FdtDataType)varDef.DataType.GetFdtDataType();
+                    dtmInfoItem.DataType = varDef.DataType.GetFdtDataType();
                     dtmInfoItem.ItemType = uDTM.DataTypes.ItemType.Parameter;
                     dtmInfoItem.Descriptor = _Device.ResourceProvider.GetString(varDef.Description);
                     dtmInfoItem.Label = _Device.ResourceProvider.GetString(varDef.Label);
