@@ -67,20 +67,20 @@ namespace DeviceSD1.DTMBO.Jobs
                     var monitorProgress = new ProgressInfo(progress.PercentComplete, progress.TransactionId) { Message = progress.Message };
                     if (_ProgressCallBack != null)
                         _ProgressCallBack(monitorProgress);
-                }, (abortCallback) =>
+                }, (abortMessage) =>
                 {
                     if (_AbortCallBack != null)
-                        _AbortCallBack(new AbortMessage(abortCallback.Details));
-                }, (errorCallback) =>
+                        _AbortCallBack(new AbortMessage(abortMessage.Details));
+                }, (errorMessage) =>
                 {
 
                     if (_ErrorCallback != null)
-                        _ErrorCallback(errorCallback);
-                }, (resultCallback) =>
+                        _ErrorCallback(errorMessage);
+                }, (asyncResult) =>
                 {
                     try
                     {
-                        downloadResult = _Device.EndDownload(resultCallback);
+                        downloadResult = _Device.EndDownload(asyncResult);
                     }
                     catch (DpiAsyncOperationCancelledException cancelEx)
                     {

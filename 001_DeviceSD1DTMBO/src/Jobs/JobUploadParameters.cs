@@ -85,18 +85,18 @@ namespace DeviceSD1.DTMBO.Jobs
                              Message = progress.Message
                          };
                          _ProgressCallBack?.Invoke(progressInfo);
-                     }, (AbortMessage abortCallback) =>
+                     }, (AbortMessage abortMessage) =>
                      {
-                         _AbortCallBack?.Invoke(new uDTM.Common.DataContracts.AbortMessage(abortCallback.Details));
-                     }, (string errorCallback) =>
+                         _AbortCallBack?.Invoke(new uDTM.Common.DataContracts.AbortMessage(abortMessage.Details));
+                     }, (string errorMessage) =>
                      {
-                         _ErrorCallback?.Invoke(errorCallback);
-                     }, asyncCallback =>
+                         _ErrorCallback?.Invoke(errorMessage);
+                     }, asyncResult =>
                      {
                          //Handling Exception with in this lambda itself because complete(or) abort the device operation internally the Exception is raised uDPI.Util.DpiAsyncOperationCancelledException.
                          try
                          {
-                             uploadResult = _Device.EndUpload(asyncCallback);
+                             uploadResult = _Device.EndUpload(asyncResult);
                          }
                          catch(DpiAsyncOperationCancelledException E)
                          {
