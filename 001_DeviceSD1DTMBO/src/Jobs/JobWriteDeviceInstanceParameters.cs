@@ -58,29 +58,29 @@ namespace DeviceSD1.DTMBO.Jobs
 
         protected override void Execute()
         {
-            DtmItemList item = new DtmItemList();
-            item.DtmItem = new List<DtmItem>();
+            DtmItemList resultList = new DtmItemList();
+            resultList.DtmItem = new List<DtmItem>();
 
-            foreach (DtmItem iterator in _DtmItemList.DtmItem)
+            foreach (DtmItem writeRequest in _DtmItemList.DtmItem)
             {
-                if(iterator != null)
+                if(writeRequest != null)
                 {
-                    string variableId = iterator.Id;
+                    string variableId = writeRequest.Id;
                     DateTime stamp = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
                     string name = _ExportItemMap.ContainsKey(variableId) ? _ExportItemMap[variableId] : null;
                     VariableDefinition varDefinition = _Device.FDADeviceConfiguration.GetVariableDefinition(name);
 
                     if (varDefinition == null)
                     {
-                        item.DtmItem.Add(DtmItem.GetDtmItem(variableId, new TimeData() { Time = stamp }, QualityBitsEnum.BAD_CONFIGURATION_ERROR, LimitBitsEnum.NONE, "Item not found", ItemErrorDescriptionEnum.ERROR, null));
-                        if (item.DtmItem.Count == _DtmItemList.DtmItem.Count)
+                        resultList.DtmItem.Add(DtmItem.GetDtmItem(variableId, new TimeData() { Time = stamp }, QualityBitsEnum.BAD_CONFIGURATION_ERROR, LimitBitsEnum.NONE, "Item not found", ItemErrorDescriptionEnum.ERROR, null));
+                        if (resultList.DtmItem.Count == _DtmItemList.DtmItem.Count)
                         {
-                            (_AsyncResult as AsyncOperation<object>).Complete(item);
+                            (_AsyncResult as AsyncOperation<object>).Complete(resultList);
                         }
                     }
                     else
                     {
-                        DataValue dataValue = GetDataValue(varDefinition, iterator.Variant);
+                        DataValue dataValue = GetDataValue(varDefinition, writeRequest.Variant);
 
                         IList<WriteSpecifier> writeSpecifier = new DpiList<WriteSpecifier>();
                         writeSpecifier.Add(new WriteSpecifier(varDefinition.Name, dataValue));
@@ -93,16 +93,16 @@ namespace DeviceSD1.DTMBO.Jobs
                             if (result != null && result.DiagnosticInfo != null)
                             {
                                 string errorMessage = string.Format("Device return statusCode {0}, Message {1}", result.StatusCode, result.DiagnosticInfo.ErrorText.Text);
-                                item.DtmItem.Add(DtmItem.GetDtmItem(variableId, new TimeData() { Time = stamp }, QualityBitsEnum.BAD, LimitBitsEnum.NONE, errorMessage, ItemErrorDescriptionEnum.ERROR, null));
-                                if (item.DtmItem.Count == _DtmItemList.DtmItem.Count)
+                                resultList.DtmItem.Add(DtmItem.GetDtmItem(variableId, new TimeData() { Time = stamp }, QualityBitsEnum.BAD, LimitBitsEnum.NONE, errorMessage, ItemErrorDescriptionEnum.ERROR, null));
+                                if (resultList.DtmItem.Count == _DtmItemList.DtmItem.Count)
                                 {
-                                    (_AsyncResult as AsyncOperation<object>).Complete(item);
+                                    (_AsyncResult as AsyncOperation<object>).Complete(resultList);
                                 }
                                 return;
                             }
 
                             object valueObj = dataValue == null ? null : dataValue.Value;
-                            FdtDataType dataType = iterator.Variant.DataType;
+                            FdtDataType dataType = writeRequest.Variant.DataType;
 
 
                             if (dataType == FdtDataType.Enumeration || dataType == FdtDataType.Bitstring)
@@ -112,10 +112,10 @@ namespace DeviceSD1.DTMBO.Jobs
 
                             Variant variant = Variant.GetVariant(dataType, valueObj);
 
-                            item.DtmItem.Add(DtmItem.GetDtmItem(variableId, new TimeData() { Time = stamp }, QualityBitsEnum.GOOD, LimitBitsEnum.NONE, string.Empty, ItemErrorDescriptionEnum.NONE, variant));
-                            if (item.DtmItem.Count == _DtmItemList.DtmItem.Count)
+                            resultList.DtmItem.Add(DtmItem.GetDtmItem(variableId, new TimeData() { Time = stamp }, QualityBitsEnum.GOOD, LimitBitsEnum.NONE, string.Empty, ItemErrorDescriptionEnum.NONE, variant));
+                            if (resultList.DtmItem.Count == _DtmItemList.DtmItem.Count)
                             {
-                                (_AsyncResult as AsyncOperation<object>).Complete(item);
+                                (_AsyncResult as AsyncOperation<object>).Complete(resultList);
                             }
 
                         }, null, null);
@@ -126,7 +126,7 @@ namespace DeviceSD1.DTMBO.Jobs
                     }
                 }
             }
-            (_AsyncResult as AsyncOperation<object>).Complete(item);
+            (_AsyncResult as AsyncOperation<object>).Complete(resultList);
         }
 
         /// <summary>
