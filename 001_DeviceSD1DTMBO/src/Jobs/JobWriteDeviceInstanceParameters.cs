@@ -82,12 +82,12 @@ namespace DeviceSD1.DTMBO.Jobs
                     {
                         DataValue dataValue = GetDataValue(varDefinition, writeRequest.Variant);
 
-                        IList<WriteSpecifier> writeSpecifier = new DpiList<WriteSpecifier>();
+                        DpiList<WriteSpecifier> writeSpecifier = new DpiList<WriteSpecifier>();
                         writeSpecifier.Add(new WriteSpecifier(varDefinition.Name, dataValue));
 
                         OperationContext context = new OperationContext() { Priority = Priorities.Normal, OperationMode = _OperationMode == OperationMode.Control ? uDPI.Common.OperationMode.Command : uDPI.Common.OperationMode.Auto};
 
-                        IAsyncResult asyncResult = _Device.Write(context, (DpiList<WriteSpecifier>)writeSpecifier, itemResult =>
+                        IAsyncResult asyncResult = _Device.Write(context, writeSpecifier, itemResult =>
                         {
                             WriteResult result = itemResult.Find(W => { return W.IsStatusBad(); });
                             if (result != null && result.DiagnosticInfo != null)
