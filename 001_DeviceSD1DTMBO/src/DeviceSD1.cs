@@ -280,8 +280,8 @@ namespace DeviceSD1.DTMBO
         protected override string GetDeviceIdentificationData(string protocolId)
         {
             string busCategory = string.Empty;
-            var temp = (BusProtocols)(uDTM.Common.EnumUtility.GetEnumFromDescription(protocolId.ToUpper(), typeof(BusProtocols)));
-            var busProtocols = ProtocolUtility.GetProtocol(temp);
+            var busProtocol = (BusProtocols)(uDTM.Common.EnumUtility.GetEnumFromDescription(protocolId.ToUpper(), typeof(BusProtocols)));
+            var busProtocols = ProtocolUtility.GetProtocol(busProtocol);
             FDTHartDeviceIdentification fdtDeviceIdentification = new FDTHartDeviceIdentification();
             fdtDeviceIdentification.DeviceIdentifications = new HartDeviceIdentifications();
             fdtDeviceIdentification.DeviceIdentifications.BusCategory = protocolId;
