@@ -273,8 +273,7 @@ namespace DeviceSD1.DTMBO
 
         protected override IUDeviceDtmBOModel CreateDeviceModel()
         {
-            var deviceDtmBOModel = new DeviceDtmBOModel(this, this, _DtmInfo.Path,1033);
-            return deviceDtmBOModel;
+            return new DeviceDtmBOModel(this, this, _DtmInfo.Path,1033);
         }
 
         protected override string GetDeviceIdentificationData(string protocolId)
@@ -350,15 +349,13 @@ namespace DeviceSD1.DTMBO
                 return null;
             }
 
-            var requestTransaction = new uDTM.Common.DataContracts.HartTransactionRequest
+            return new uDTM.Common.DataContracts.HartTransactionRequest
             {
                 Id = hartTransaction.Id,
                 CommandNumber = hartTransaction.CommandNumber,
                 CommunicationData = hartTransaction.CommunicationData,
                 DeviceAddress = hartTransaction.DeviceAddress
             };
-
-            return requestTransaction;
         }
 
         /// <summary>
@@ -399,7 +396,7 @@ namespace DeviceSD1.DTMBO
             }
 
 
-            var responseTransaction = new uDPI.DataTypes.Communication.HART.HartTransactionResponse
+            return new uDPI.DataTypes.Communication.HART.HartTransactionResponse
             {
                 Id = transactionResponse.Id,
                 BurstFrame = hartTransaction.BurstFrame,
@@ -409,8 +406,6 @@ namespace DeviceSD1.DTMBO
                 ServiceError = hartTransaction.ServiceError,
                 Status = hartStatus
             };
-
-            return responseTransaction;
         }
 
         internal static FdtDataType GetFdtDataType(string dtmDataType)
@@ -649,10 +644,7 @@ namespace DeviceSD1.DTMBO
                 diagnosticInformation = new uDPI.DataTypes.DiagnosticInformation(new uDPI.DataTypes.LocalizedText(writeResponse.DiagnosticInfo.ErrorText.Locale, writeResponse.DiagnosticInfo.ErrorText.Text));
             }
 
-            uDPI.DataTypes.StatusCode statusCode = writeResponse.ResultCode;
-
-
-            return new uDPI.DataTypes.WriteResult(writeResponse.Name, statusCode, diagnosticInformation);
+            return new uDPI.DataTypes.WriteResult(writeResponse.Name, writeResponse.ResultCode, diagnosticInformation);
         }
         #endregion
 
