@@ -163,7 +163,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
                 deviceInstanceParameters = readResults;
                 UInt32 index = 0;
-                bool isCompared = false;
+                bool hasDifferences = false;
                 foreach (ReadResult dtmInstanceParameter in dtmInstanceParameters)
                 {
                     if (dtmInstanceParameter != null)
@@ -205,7 +205,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
                             if (!odInstanceValue.Equals(dtmInstanceValue))
                             {
-                                isCompared = true;
+                                hasDifferences = true;
                                 String descriptor = String.Format("Dtm value = {0}, Device value = {1}", dtmInstanceValue, odInstanceValue);
                                 EnumeratorEntry enumerator = new EnumeratorEntry()
                                 {
@@ -221,7 +221,7 @@ namespace DeviceSD1.DTMBO.Jobs
                     }
                 }
 
-                if (!isCompared)
+                if (!hasDifferences)
                 {
                     onlineCompareResult.CompareResult.StatusFlag = CompareStatusFlag.equal;
                     onlineCompareResult.CompareResult.StatusInformation = null;
