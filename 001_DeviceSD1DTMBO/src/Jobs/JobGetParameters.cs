@@ -263,8 +263,7 @@ namespace DeviceSD1.DTMBO.Jobs
 
         private List<StructElement> GetStructuredItems(string itemName, object value)
         {
-            List<StructElement> structItems = new List<StructElement>();
-            return structItems;
+            return new List<StructElement>();
         }
 
         /// <summary>

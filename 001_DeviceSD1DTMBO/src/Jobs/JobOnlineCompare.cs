@@ -259,9 +259,7 @@ namespace DeviceSD1.DTMBO.Jobs
                 return readSpecifierList;
             }
 
-            readSpecifierList = _Device.FDADeviceConfiguration.GetUploadItems();
-
-            return readSpecifierList;
+            return _Device.FDADeviceConfiguration.GetUploadItems();
         }
 
         /// <summary>

@@ -550,22 +550,20 @@ namespace DeviceSD1.DTMBO.Jobs
 
         private DataReadWrite.ReadSpecifier GetLowerLimitVariable(VariableDefinition variableDefinition)
         {
-            DataReadWrite.ReadSpecifier item = null;
             if (variableDefinition == null || string.IsNullOrEmpty(variableDefinition.LowerLimit))
             {
                 _Logger.Info("JobPrintParameters :: GetLowerLimitVariable : Failed to get LowerLimit variable, VariableDefinition is null", LogType.FileAndEvtLog);
-                return item;
+                return null;
             }
             return new DataReadWrite.ReadSpecifier(variableDefinition.LowerLimit);
         }
 
         private DataReadWrite.ReadSpecifier GetUpperLimitVariable(VariableDefinition variableDefinition)
         {
-            DataReadWrite.ReadSpecifier item = null;
             if (variableDefinition == null || string.IsNullOrEmpty(variableDefinition.UpperLimit))
             {
                 _Logger.Info("JobPrintParameters :: GetUpperLimitVariable : Failed to get unit variable, VariableDefinition is null", LogType.FileAndEvtLog);
-                return item;
+                return null;
             }
             return new DataReadWrite.ReadSpecifier(variableDefinition.UpperLimit);
         }
