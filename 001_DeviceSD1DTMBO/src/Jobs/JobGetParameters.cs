@@ -184,14 +184,12 @@ namespace DeviceSD1.DTMBO.Jobs
                                     DateTime dateDiagnostic;
                                     if (DateTime.TryParse(value.ToString(), out dateDiagnostic))
                                     {
-                                        String datediagnostic = dateDiagnostic.ToShortDateString();
-                                        dtmVariable = DtmVariable.CreateStringVariable(itemName, dataType, datediagnostic);
+                                        dtmVariable = DtmVariable.CreateStringVariable(itemName, dataType, dateDiagnostic.ToShortDateString());
                                     }
                                     else
                                     {
                                         _Logger.Error("JobGetParameters::GetDtmVariables:Failed to convert DateTime value");
-                                        String dateDiagnosticDefault = DateTime.UtcNow.ToShortDateString();
-                                        dtmVariable = DtmVariable.CreateStringVariable(itemName, dataType, dateDiagnosticDefault);
+                                        dtmVariable = DtmVariable.CreateStringVariable(itemName, dataType, DateTime.UtcNow.ToShortDateString());
                                     }
                                 }
                                 break;
@@ -207,8 +205,7 @@ namespace DeviceSD1.DTMBO.Jobs
                                     else
                                     {
                                         _Logger.Error("JobGetParameters::GetDtmVariables:Failed to convert DateTime value");
-                                        DateTime timePicalTime = DateTime.UtcNow;
-                                        dtmVariable = DtmVariable.CreateDateTimeVariable(itemName, dataType, timePicalTime);
+                                        dtmVariable = DtmVariable.CreateDateTimeVariable(itemName, dataType, DateTime.UtcNow);
                                     }
                                 }
                                 break;
