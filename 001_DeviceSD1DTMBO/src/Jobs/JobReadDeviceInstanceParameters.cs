@@ -86,10 +86,10 @@ namespace DeviceSD1.DTMBO.Jobs
 
                 var id = dtmItemSelection.Id;
                 var timeStamp = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
-                string outputId = (_ExportItemMap == null || !_ExportItemMap.ContainsKey(id) ? null : _ExportItemMap[id]);
+                string variableName = (_ExportItemMap == null || !_ExportItemMap.ContainsKey(id) ? null : _ExportItemMap[id]);
 
-                var result = _Device?.FDADeviceConfiguration?.GetVariableDefinition(outputId);
-                if (result == null)
+                var variableDefinition = _Device?.FDADeviceConfiguration?.GetVariableDefinition(variableName);
+                if (variableDefinition == null)
                 {
                     dtmItemList.DtmItem.Add(DtmItem.GetDtmItem(id,
                                            new TimeData { Time = timeStamp },
@@ -105,7 +105,7 @@ namespace DeviceSD1.DTMBO.Jobs
                 }
                 //Preaparation of readspecifier for reading the parameters from device
 
-                DpiList<ReadSpecifier> readSpecifier = new DpiList<ReadSpecifier>() { new ReadSpecifier(result.Name) };                
+                DpiList<ReadSpecifier> readSpecifier = new DpiList<ReadSpecifier>() { new ReadSpecifier(variableDefinition.Name) };                
                 var context = new OperationContext() { OperationMode = OperationMode.Online };
                 _Device.Read(context, readSpecifier, (DpiList<ReadResult> readresults) =>
                 {
@@ -127,16 +127,16 @@ namespace DeviceSD1.DTMBO.Jobs
                         return;
                     }
 
-                    readResult = readresults.Find(R => R.Name.Equals(result.Name));
+                    readResult = readresults.Find(R => R.Name.Equals(variableDefinition.Name));
                     if (readResult == null)
                         return;
 
                     object value = readResult.GetValue();
-                    FdtDataType type = result.DataType.GetFdtDataType();
+                    FdtDataType type = variableDefinition.DataType.GetFdtDataType();
                     //if datatype is ENUM or BITENUM,we should create enum variable;
                     if (type == FdtDataType.Enum || type == FdtDataType.BitEnum)
                     {
-                        value = GetEnumeratorVariable(result.Name, value);
+                        value = GetEnumeratorVariable(variableDefinition.Name, value);
                     }
 
                     Variant variant = Variant.GetVariant(type, value);
