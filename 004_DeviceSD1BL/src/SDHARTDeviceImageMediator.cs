@@ -29,13 +29,13 @@ namespace DeviceSD1.BL
                 return;
             }
 
-            ReadResult result = ((List<ReadResult>)eventArgs.Response).Find(uServerDR => uServerDR.IsStatusBad());
+            ReadResult result = eventArgs.Response.Find(uServerDR => uServerDR.IsStatusBad());
             if (result != null){
                 _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Response status is bad."), LogType.ERROR_LOG);
                 return;
             }
 
-            ReadResult retResult = ((List<ReadResult>)eventArgs.Response).Find(uServerDR => uServerDR.Name.Equals("Model_data"));
+            ReadResult retResult = eventArgs.Response.Find(uServerDR => uServerDR.Name.Equals("Model_data"));
             if (retResult == null || retResult.GetValue() == null){
                 _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Model_data or Model_data value is null."), LogType.ERROR_LOG);
                 return;
