@@ -29,21 +29,21 @@ namespace DeviceSD1.BL
                 return;
             }
 
-            ReadResult result = eventArgs.Response.Find(uServerDR => uServerDR.IsStatusBad());
+            ReadResult result = eventArgs.Response.Find(readResult => readResult.IsStatusBad());
             if (result != null){
                 _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Response status is bad."), LogType.ERROR_LOG);
                 return;
             }
 
-            ReadResult retResult = eventArgs.Response.Find(uServerDR => uServerDR.Name.Equals("Model_data"));
-            if (retResult == null || retResult.GetValue() == null){
+            ReadResult modelResult = eventArgs.Response.Find(readResult => readResult.Name.Equals("Model_data"));
+            if (modelResult == null || modelResult.GetValue() == null){
                 _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Model_data or Model_data value is null."), LogType.ERROR_LOG);
                 return;
             }
 
-            string retModelStr = retResult.GetValue().ToString();
-            if (retModelStr == null){
-                _Log.Error(string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Failed to convert  Model_data value {0} ", retModelStr), LogType.ERROR_LOG);
+            string modelName = modelResult.GetValue().ToString();
+            if (modelName == null){
+                _Log.Error(string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Failed to convert  Model_data value {0} ", modelName), LogType.ERROR_LOG);
                 return;
             }
 
@@ -55,7 +55,7 @@ namespace DeviceSD1.BL
 
              if (sdGP != null && sdEC != null && sdGH != null && sdOX != null && sdRI != null)
             {
-                switch (retModelStr)
+                switch (modelName)
                 {
                     case "SD-1 (GP)":
                         {
