@@ -25,19 +25,19 @@ namespace DeviceSD1.BL
             base.OnPostReadAction(source, eventArgs);
 
             if (eventArgs == null || eventArgs.Response == null) {
-                _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : eventArgs or eventArgs.Response is Null."), LogType.ERROR_LOG);
+                _Log.Error("SDHARTDeviceImageMediator :: OnPostReadAction : eventArgs or eventArgs.Response is Null.", LogType.ERROR_LOG);
                 return;
             }
 
             ReadResult result = eventArgs.Response.Find(readResult => readResult.IsStatusBad());
             if (result != null){
-                _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Response status is bad."), LogType.ERROR_LOG);
+                _Log.Error("SDHARTDeviceImageMediator :: OnPostReadAction : Response status is bad.", LogType.ERROR_LOG);
                 return;
             }
 
             ReadResult modelResult = eventArgs.Response.Find(readResult => readResult.Name.Equals("Model_data"));
             if (modelResult == null || modelResult.GetValue() == null){
-                _Log.Error( string.Format("SDHARTDeviceImageMediator :: OnPostReadAction : Model_data or Model_data value is null."), LogType.ERROR_LOG);
+                _Log.Error("SDHARTDeviceImageMediator :: OnPostReadAction : Model_data or Model_data value is null.", LogType.ERROR_LOG);
                 return;
             }
 
