@@ -51,9 +51,9 @@ namespace DeviceSD1.BL
 					return;
 				}
 				byte mainteDataValue;
-				ReadResult item1 = response.Find(R => R.Name.Equals("mainte_data"));
-				ReadResult item2 = response.Find(R => R.Name.Equals("alarm_test_data"));
-				if (item1 == null || item1.GetValue() == null)
+				ReadResult mainteData = response.Find(R => R.Name.Equals("mainte_data"));
+				ReadResult alarmTestData = response.Find(R => R.Name.Equals("alarm_test_data"));
+				if (mainteData == null || mainteData.GetValue() == null)
 				{
 					if (Controller != null && Controller.ResourceProvider != null)
 					{
@@ -65,7 +65,7 @@ namespace DeviceSD1.BL
 						return;
 					}
 				}
-				if (item2 == null || item2.GetValue() == null)
+				if (alarmTestData == null || alarmTestData.GetValue() == null)
 				{
 					if (Controller != null && Controller.ResourceProvider != null)
 					{
@@ -76,7 +76,7 @@ namespace DeviceSD1.BL
 						return;
 					}
 				}
-				if (!byte.TryParse(item1.GetValue().ToString(), out mainteDataValue))
+				if (!byte.TryParse(mainteData.GetValue().ToString(), out mainteDataValue))
 				{
 					_Log.Error("ExcecuteMethod :: OnNext :Failed to TryParse the object mainte_data", LogType.EXCEPTION);
 					Wizard.AddMethodPage("MethodCancelledPage");
@@ -84,7 +84,7 @@ namespace DeviceSD1.BL
 					return;
 				}
 				byte alarmTestDataValue;
-				if (!byte.TryParse(item2.GetValue().ToString(), out alarmTestDataValue))
+				if (!byte.TryParse(alarmTestData.GetValue().ToString(), out alarmTestDataValue))
 				{
 					_Log.Error("ExcecuteMethod :: OnNext :Failed to TryParse the object mainte_data", LogType.EXCEPTION);
 					Wizard.AddMethodPage("MethodCancelledPage");
@@ -218,7 +218,7 @@ namespace DeviceSD1.BL
 			});
         }
 
-		private void ReadZeroSpanValue(DpiList<ReadSpecifier> itemcollection, ReadResultCallback readResult)
+		private void ReadZeroSpanValue(DpiList<ReadSpecifier> itemcollection, ReadResultCallback readCallback)
 		{
 			if (Controller == null || itemcollection == null)
             {
@@ -227,7 +227,7 @@ namespace DeviceSD1.BL
 			}
 
 			Controller.ReadAsync(new OperationContext { OperationMode = OperationMode.Normal },
-				itemcollection, (readResponse => readResult(readResponse)));
+				itemcollection, (readResponse => readCallback(readResponse)));
 		}
     }
 }
