@@ -101,7 +101,7 @@ namespace DeviceSD1.BL
 				if (mainteDataValue != 1 && alarmTestDataValue != 1)
 					itemValues.Add(new WriteSpecifier("mainte_data", new ByteValue(1)));
 
-				if (!(Controller != null))
+				if (Controller == null)
 				{
 					_Log.Error("ExcecuteMethod :: OnNext : Controller is Null", LogType.EXCEPTION);
 					return;
