@@ -57,10 +57,10 @@ namespace DeviceSD1.BL
 				{
 					if (Controller != null && Controller.ResourceProvider != null)
 					{
-						string str = Controller.ResourceProvider.GetString("Maitenance_respose_string");
+						string errorMessage = Controller.ResourceProvider.GetString("Maitenance_respose_string");
 						//Null value in response is considered as Bad
 						_Log.Error("ExcecuteMethod :: OnNext : Read Response status code is null Or Responce is bad", LogType.EXCEPTION);
-						Wizard.LoadAbortOrErrorPageAfterReadFail(response, str, "MethodCancelledPage",
+						Wizard.LoadAbortOrErrorPageAfterReadFail(response, errorMessage, "MethodCancelledPage",
 							"ErrorPage", callback);
 						return;
 					}
@@ -69,10 +69,10 @@ namespace DeviceSD1.BL
 				{
 					if (Controller != null && Controller.ResourceProvider != null)
 					{
-						string str = Controller.ResourceProvider.GetString("Alarm_respose_string");
+						string errorMessage = Controller.ResourceProvider.GetString("Alarm_respose_string");
 						//Null value in response is considered as Bad
 						_Log.Error("ExcecuteMethod :: OnNext : Read Response status code is null Or Responce is bad", LogType.EXCEPTION);
-						Wizard.LoadAbortOrErrorPageAfterReadFail(response, str,"MethodCancelledPage","ErrorPage",callback);
+						Wizard.LoadAbortOrErrorPageAfterReadFail(response, errorMessage,"MethodCancelledPage","ErrorPage",callback);
 						return;
 					}
 				}
@@ -132,9 +132,9 @@ namespace DeviceSD1.BL
 						{
 							if (Controller != null && Controller.ResourceProvider != null)
 							{
-								string str = Controller.ResourceProvider.GetString("Alarm_respose_string");
+								string errorMessage = Controller.ResourceProvider.GetString("Alarm_respose_string");
 								_Log.Error("ExcecuteMethod :: OnNext : Write response status code is null Or Response is bad", LogType.EXCEPTION);
-                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 								return;
 							}
 						}
@@ -143,9 +143,9 @@ namespace DeviceSD1.BL
 						{
 							if (Controller != null && Controller.ResourceProvider != null)
 							{
-								string str = Controller.ResourceProvider.GetString("Maitenance_respose_string");
+								string errorMessage = Controller.ResourceProvider.GetString("Maitenance_respose_string");
 								_Log.Error("ExcecuteMethod :: OnNext : Write response status code is null Or Response is bad", LogType.EXCEPTION);
-                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 								return;
 							}
 						}
@@ -157,9 +157,9 @@ namespace DeviceSD1.BL
 						{
 							if (Controller != null && Controller.ResourceProvider != null)
 							{
-								string str = Controller.ResourceProvider.GetString("Maitenance_respose_string");
+								string errorMessage = Controller.ResourceProvider.GetString("Maitenance_respose_string");
 								_Log.Error("ExcecuteMethod :: OnNext : Write response status code is null Or Response is bad", LogType.EXCEPTION);
-                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 								return;
 							}
 						}
@@ -169,10 +169,10 @@ namespace DeviceSD1.BL
 					{
 						if (Controller != null && Controller.ResourceProvider != null)
 						{
-							string str = Controller.ResourceProvider.GetString("Zerospan_respose_string");
+							string errorMessage = Controller.ResourceProvider.GetString("Zerospan_respose_string");
 							// Write in response is null Or Bad
 							_Log.Error("ExcecuteMethod :: OnNext : Write Writeresponse status code is null Or Response is bad", LogType.EXCEPTION);
-							Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+							Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 							return;
 						}
 					}
@@ -203,10 +203,10 @@ namespace DeviceSD1.BL
 							{
 								if (Controller != null && Controller.ResourceProvider != null)
 								{
-									string str = Controller.ResourceProvider.GetString("Zerospan_respose_string");
+									string errorMessage = Controller.ResourceProvider.GetString("Zerospan_respose_string");
 									//Null value in response is considered as Bad
 									_Log.Error("ExcecuteMethod :: OnNext : Read Response status code is null Or Responce is bad", LogType.EXCEPTION);
-									Wizard.LoadAbortOrErrorPageAfterReadFail(zeroSpanReadResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+									Wizard.LoadAbortOrErrorPageAfterReadFail(zeroSpanReadResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 									return;
 								}
 							}
