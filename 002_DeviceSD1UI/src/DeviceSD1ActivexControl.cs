@@ -48,7 +48,7 @@ namespace DeviceSD1.UI
 
         private UIDeviceModel _UIDeviceModel;
 
-        private OperationMode _OpreationMode;
+        private OperationMode _OperationMode;
 
         private System.ComponentModel.IContainer components;
 
@@ -95,7 +95,7 @@ namespace DeviceSD1.UI
                 return false;
             }
 
-            _OpreationMode = (OperationMode)Enum.Parse(typeof(OperationMode), mode.ToString());
+            _OperationMode = (OperationMode)Enum.Parse(typeof(OperationMode), mode.ToString());
             string strDtmInfo = _DtmUIConnector.GetDtmInfo();
             if ((strDtmInfo == null))
             {
@@ -103,7 +103,7 @@ namespace DeviceSD1.UI
                 return false;
             }
             _DtmInfo = Serializer<DtmInfo>.Deserialize(strDtmInfo);
-            _UIDeviceModel.OperationMode = _OpreationMode;
+            _UIDeviceModel.OperationMode = _OperationMode;
 
 
             DispatcherFrame loadFrame = new DispatcherFrame();
@@ -158,14 +158,14 @@ namespace DeviceSD1.UI
 
             asyncResult.AsyncWaitHandle.WaitOne();
 
-            bool uselt = _UIDeviceModel.EndUnloadDeviceUI(asyncResult);
+            bool unloaded = _UIDeviceModel.EndUnloadDeviceUI(asyncResult);
 
-            if ((uselt))
+            if ((unloaded))
             {
                 _DtmUIConnector.OnActiveXRelease(_InvokeID);
             }
 
-            return uselt;
+            return unloaded;
         }
 
 
