@@ -124,7 +124,7 @@ namespace DeviceSD1.UI
 
                 _View.Close += OnClose;
             },
-            callback =>
+            loadResult =>
             {
                 loadFrame.Continue = false;
             }, null);
@@ -152,7 +152,7 @@ namespace DeviceSD1.UI
             }
 
 
-            IAsyncResult asyncResult = _UIDeviceModel.BeginUnloadDeviceUI(Guid.NewGuid(), response =>
+            IAsyncResult asyncResult = _UIDeviceModel.BeginUnloadDeviceUI(Guid.NewGuid(), unloadResult =>
             {
             }, null);
 
