@@ -67,12 +67,12 @@ namespace DeviceSD1.UI
 
             _UIDeviceModel = new UIDeviceModel(_DtmUIConnector);
             _Log = _UIDeviceModel.InitializeLogger();
-            if ((_Log == null))
+            if (_Log == null)
             {
                 return result;
             }
 
-            if ((dtm == null))
+            if (dtm == null)
             {
                 _Log.Error("DeviceSD1ActivexControl::Init: IDtm is null");
                 return result;
@@ -97,7 +97,7 @@ namespace DeviceSD1.UI
 
             _OperationMode = (OperationMode)Enum.Parse(typeof(OperationMode), mode.ToString());
             string strDtmInfo = _DtmUIConnector.GetDtmInfo();
-            if ((strDtmInfo == null))
+            if (strDtmInfo == null)
             {
                 _Log.Error("DeviceSD1ActivexControl::Init:DtmInfo is null");
                 return false;
@@ -145,7 +145,7 @@ namespace DeviceSD1.UI
             {
                 IDeviceUIView view = _ElementHost.Child as IDeviceUIView;
 
-                if ((view != null))
+                if (view != null)
                 {
                     view.PrepareToRelease();
                 }
@@ -160,7 +160,7 @@ namespace DeviceSD1.UI
 
             bool unloaded = _UIDeviceModel.EndUnloadDeviceUI(asyncResult);
 
-            if ((unloaded))
+            if (unloaded)
             {
                 _DtmUIConnector.OnActiveXRelease(_InvokeID);
             }
@@ -178,7 +178,7 @@ namespace DeviceSD1.UI
             {
                 // Dispose the view
                 _ElementHost = null;
-                if ((_View != null))
+                if (_View != null)
                 {
                     _View.Dispose();
                     _View = null;
@@ -194,13 +194,13 @@ namespace DeviceSD1.UI
 
         private void OnClose()
         {
-            if ((_FdtContainer == null))
+            if (_FdtContainer == null)
             {
                 _Log.Error($"DeviceSD1ActivexControl::OnActivexClose:Frame Container pointer is Null.Unable to release the ActivexControl {_InvokeID}");
                 return;
             }
             IFdtActiveX fdtActiveX = _FdtContainer as IFdtActiveX;
-            if ((fdtActiveX == null))
+            if (fdtActiveX == null)
             {
                 _Log.Error("DeviceSD1ActivexControl::OnActivexClose : IFdtActiveX is NULL. Not able to close the ActiveX control.");
                 return;

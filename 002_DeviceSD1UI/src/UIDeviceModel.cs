@@ -54,12 +54,12 @@ namespace DeviceSD1.UI
 
         public void OnlineStateChanged(bool result)
         {
-            if ((_View != null))
+            if (_View != null)
             {
                 _View.OnOnlineStateChanged(result);
             }
 
-            if ((_Device != null))
+            if (_Device != null)
             {
                 _Device.OnOnlineStateChange(result);
             }
@@ -67,23 +67,23 @@ namespace DeviceSD1.UI
 
         public bool LanguageChanged(int languageId)
         {
-            if ((((_Device == null)
-                        || (_Device.ResourceProvider == null))
-                        || (_Device.DeviceDefinition == null)))
+            if (_Device == null
+                        || _Device.ResourceProvider == null
+                        || _Device.DeviceDefinition == null)
             {
                 _Log.Error("UIDeviceMode::LanguageChanged: Failed to update the language, Device instance is null");
                 return false;
             }
 
-            if ((((_Device.DeviceDefinition.SupportedLanguages == null)
-                        || (_Device.DeviceDefinition.SupportedLanguages.Lanuguages == null))))
+            if (_Device.DeviceDefinition.SupportedLanguages == null
+                        || _Device.DeviceDefinition.SupportedLanguages.Lanuguages == null)
             {
                 _Log.Error("UIDeviceMode::LanguageChanged: Failed to update the language, Supported language is not defined for loaded device dtm");
                 return false;
             }
 
             Language seletedLanguage = _Device.DeviceDefinition?.SupportedLanguages.Lanuguages.Find(L => L.Code.Equals(languageId.ToString()));
-            if ((seletedLanguage == null) || ((seletedLanguage.Culture == null)))
+            if (seletedLanguage == null || seletedLanguage.Culture == null)
             {
                 _Log.Error($"UIDeviceMode::LanguageChanged: Failed to update the language, Unable to get the Culture code for language Id {languageId}");
                 return false;
@@ -100,7 +100,7 @@ namespace DeviceSD1.UI
 
         public void OnUploadFinished(bool uploadSuccess)
         {
-            if ((_View != null))
+            if (_View != null)
             {
                 _View.Refresh();
             }
@@ -164,7 +164,7 @@ namespace DeviceSD1.UI
         {
             Func<bool> worker = new Func<bool>(() =>
             {
-                if ((_Device != null))
+                if (_Device != null)
                 {
                     _Device.Dispose();
                     _Device = null;
@@ -197,7 +197,7 @@ namespace DeviceSD1.UI
 
 
             _Device = DeviceFactory.CreateDevice(_DtmInfo.LanguageID, _DtmInfo?.Name, assemblyPackageInfo, deviceFrameUI);
-            if ((_Device == null))
+            if (_Device == null)
             {
                 _Log.Error("UIDeviceModel::IntializeDevice:Failed to create the IClient Device instance, devicefactory return null");
                 return false;
