@@ -52,16 +52,16 @@ namespace DeviceSD1.UI
             return _Log;
         }
 
-        public void OnlineStateChanged(bool result)
+        public void OnlineStateChanged(bool state)
         {
             if (_View != null)
             {
-                _View.OnOnlineStateChanged(result);
+                _View.OnOnlineStateChanged(state);
             }
 
             if (_Device != null)
             {
-                _Device.OnOnlineStateChange(result);
+                _Device.OnOnlineStateChange(state);
             }
         }
 
@@ -82,14 +82,14 @@ namespace DeviceSD1.UI
                 return false;
             }
 
-            Language seletedLanguage = _Device.DeviceDefinition?.SupportedLanguages.Lanuguages.Find(L => L.Code.Equals(languageId.ToString()));
-            if (seletedLanguage == null || seletedLanguage.Culture == null)
+            Language selectedLanguage = _Device.DeviceDefinition?.SupportedLanguages.Lanuguages.Find(L => L.Code.Equals(languageId.ToString()));
+            if (selectedLanguage == null || selectedLanguage.Culture == null)
             {
                 _Log.Error($"UIDeviceMode::LanguageChanged: Failed to update the language, Unable to get the Culture code for language Id {languageId}");
                 return false;
             }
 
-            _Device.ResourceProvider.LoadLanguageCulture(seletedLanguage.Culture);
+            _Device.ResourceProvider.LoadLanguageCulture(selectedLanguage.Culture);
             return true;
         }
 
@@ -120,7 +120,7 @@ namespace DeviceSD1.UI
                 _ProgressBar.Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() =>
                 {
                     // Intialize the Device object for the requestd invokeId
-                    IntializeDevice(dtmInfo);
+                    InitializeDevice(dtmInfo);
 
                     if (menu == "About")
                     {
@@ -188,7 +188,7 @@ namespace DeviceSD1.UI
             return new AssemblyPackageInformation("DeviceSD1.Package", "1.0.4.0", "a0dc82c0906bc0ae", _DtmInfo.Path);
         }
 
-        private bool IntializeDevice(DtmInfo dtmInfo)
+        private bool InitializeDevice(DtmInfo dtmInfo)
         {
             _DtmInfo = dtmInfo;
 
@@ -215,12 +215,12 @@ namespace DeviceSD1.UI
 
         public void Dispose()
         {
-            Disposable(true);
+            Dispose(true);
         }
 
-        private void Disposable(bool IsDisposable)
+        private void Dispose(bool isDisposable)
         {
-            if (IsDisposable)
+            if (isDisposable)
             {
                 if (_View != null)
                 {
