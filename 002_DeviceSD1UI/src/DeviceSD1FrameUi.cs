@@ -77,13 +77,13 @@ namespace DeviceSD1.UI
                 var dtmInfo = _UDtmUIConnector.GetDtmInfo();
                 if (null == dtmInfo)
                 {
-                    _Log.Error(String.Format("DeviceDtmSD1FrameUi:DtmInfo is null"), LogType.VerboseLog);
+                    _Log.Error("DeviceDtmSD1FrameUi:DtmInfo is null", LogType.VerboseLog);
                     return;
                 }
                 _DtmInfo = Serializer<DtmInfo>.Deserialize(dtmInfo);
                 if (_DtmInfo == null)
                 {
-                    _Log.Error(String.Format("DeviceDtmSD1FrameUi:DtmInfo is null.Failed to get DTM State"), LogType.VerboseLog);
+                    _Log.Error("DeviceDtmSD1FrameUi:DtmInfo is null.Failed to get DTM State", LogType.VerboseLog);
                     return;
                 }
             }
@@ -362,13 +362,13 @@ namespace DeviceSD1.UI
             var dtmInfo = _UDtmUIConnector.GetDtmInfo();
             if (null == dtmInfo)
             {
-                _Log.Error(String.Format("DeviceDtmSD1FrameUi::LaunchPopup:DtmInfo is null"), LogType.VerboseLog);
+                _Log.Error("DeviceDtmSD1FrameUi::LaunchPopup:DtmInfo is null", LogType.VerboseLog);
                 return;
             }
             DtmInfo _dtmInfo = Serializer<DtmInfo>.Deserialize(dtmInfo);
             if (_dtmInfo == null)
             {
-                _Log.Error(String.Format("DeviceDtmSD1FrameUi::LaunchPopup:DtmInfo is null.Failed to get DTM State"), LogType.VerboseLog);
+                _Log.Error("DeviceDtmSD1FrameUi::LaunchPopup:DtmInfo is null.Failed to get DTM State", LogType.VerboseLog);
                 return;
             }
             if (_dtmInfo.StateMachine == DTMState.Online || _dtmInfo.StateMachine == DTMState.Connected)
@@ -391,13 +391,13 @@ namespace DeviceSD1.UI
             var dtmInfo = _UDtmUIConnector.GetDtmInfo();
             if (null == dtmInfo)
             {
-                _Log.Error(String.Format("DeviceDtmSD1FrameUi::LaunchMethod:DtmInfo is null"), LogType.VerboseLog);
+                _Log.Error("DeviceDtmSD1FrameUi::LaunchMethod:DtmInfo is null", LogType.VerboseLog);
                 return;
             }
             DtmInfo _dtmInfo = Serializer<DtmInfo>.Deserialize(dtmInfo);
             if (_dtmInfo == null)
             {
-                _Log.Error(String.Format("DeviceDtmSD1FrameUi::LaunchMethod:DtmInfo is null.Failed to get DTM State"), LogType.VerboseLog);
+                _Log.Error("DeviceDtmSD1FrameUi::LaunchMethod:DtmInfo is null.Failed to get DTM State", LogType.VerboseLog);
                 return;
             }
             if (_dtmInfo.StateMachine == DTMState.Online)
