@@ -365,19 +365,19 @@ namespace DeviceSD1.UI
                 _Log.Error("DeviceDtmSD1FrameUi::LaunchPopup:DtmInfo is null", LogType.VerboseLog);
                 return;
             }
-            DtmInfo _dtmInfo = Serializer<DtmInfo>.Deserialize(dtmInfo);
-            if (_dtmInfo == null)
+            DtmInfo currentDtmInfo = Serializer<DtmInfo>.Deserialize(dtmInfo);
+            if (currentDtmInfo == null)
             {
                 _Log.Error("DeviceDtmSD1FrameUi::LaunchPopup:DtmInfo is null.Failed to get DTM State", LogType.VerboseLog);
                 return;
             }
-            if (_dtmInfo.StateMachine == DTMState.Online || _dtmInfo.StateMachine == DTMState.Connected)
+            if (currentDtmInfo.StateMachine == DTMState.Online || currentDtmInfo.StateMachine == DTMState.Connected)
             { 
                 _ShowPopup(popupName);
             }
             else
             {
-                _Log.Info(String.Format("DeviceDtmSD1FrameUi::LaunchPopup:current dtm state is {0}", _dtmInfo.StateMachine), LogType.VerboseLog);
+                _Log.Info(String.Format("DeviceDtmSD1FrameUi::LaunchPopup:current dtm state is {0}", currentDtmInfo.StateMachine), LogType.VerboseLog);
             }
         }
 
@@ -394,19 +394,19 @@ namespace DeviceSD1.UI
                 _Log.Error("DeviceDtmSD1FrameUi::LaunchMethod:DtmInfo is null", LogType.VerboseLog);
                 return;
             }
-            DtmInfo _dtmInfo = Serializer<DtmInfo>.Deserialize(dtmInfo);
-            if (_dtmInfo == null)
+            DtmInfo currentDtmInfo = Serializer<DtmInfo>.Deserialize(dtmInfo);
+            if (currentDtmInfo == null)
             {
                 _Log.Error("DeviceDtmSD1FrameUi::LaunchMethod:DtmInfo is null.Failed to get DTM State", LogType.VerboseLog);
                 return;
             }
-            if (_dtmInfo.StateMachine == DTMState.Online)
+            if (currentDtmInfo.StateMachine == DTMState.Online)
             {
                 _ShowMethod(methodName);
             }
             else
             {
-                _Log.Info(String.Format("DeviceDtmSD1FrameUi::LaunchMethod:current dtm state is {0}", _dtmInfo.StateMachine), LogType.VerboseLog);
+                _Log.Info(String.Format("DeviceDtmSD1FrameUi::LaunchMethod:current dtm state is {0}", currentDtmInfo.StateMachine), LogType.VerboseLog);
             }
         }
 
@@ -428,10 +428,10 @@ namespace DeviceSD1.UI
             }
             string replyData = string.Empty;
             this._UDtmUIConnector.Read(operationContext, dataList, ref replyData);
-            object obj = Serializer<DpiList<ReadResult>>.Deserialize(replyData);
-            if (obj is DpiList<ReadResult>)
+            object deserializedReply = Serializer<DpiList<ReadResult>>.Deserialize(replyData);
+            if (deserializedReply is DpiList<ReadResult>)
             {
-                readResults = (obj as DpiList<ReadResult>);
+                readResults = (deserializedReply as DpiList<ReadResult>);
             }
             else
             {
@@ -460,10 +460,10 @@ namespace DeviceSD1.UI
                 return;
             }
             _UDtmUIConnector?.Write(operationContext, DataList, ref writeResults);
-            object obj = Serializer<DpiList<WriteResult>>.Deserialize(writeResults);
-            if (obj is DpiList<WriteResult>)
+            object deserializedReply = Serializer<DpiList<WriteResult>>.Deserialize(writeResults);
+            if (deserializedReply is DpiList<WriteResult>)
             {
-                resultCollection = (obj as DpiList<WriteResult>);
+                resultCollection = (deserializedReply as DpiList<WriteResult>);
             }
             else
             {
