@@ -52,44 +52,44 @@ namespace DeviceSD1.UI
             return _Log;
         }
 
-        public void OnlineStateChanged(bool result)
+        public void OnlineStateChanged(bool state)
         {
-            if ((_View != null))
+            if (_View != null)
             {
-                _View.OnOnlineStateChanged(result);
+                _View.OnOnlineStateChanged(state);
             }
 
-            if ((_Device != null))
+            if (_Device != null)
             {
-                _Device.OnOnlineStateChange(result);
+                _Device.OnOnlineStateChange(state);
             }
         }
 
         public bool LanguageChanged(int languageId)
         {
-            if ((((_Device == null)
-                        || (_Device.ResourceProvider == null))
-                        || (_Device.DeviceDefinition == null)))
+            if (_Device == null
+                        || _Device.ResourceProvider == null
+                        || _Device.DeviceDefinition == null)
             {
                 _Log.Error("UIDeviceMode::LanguageChanged: Failed to update the language, Device instance is null");
                 return false;
             }
 
-            if ((((_Device.DeviceDefinition.SupportedLanguages == null)
-                        || (_Device.DeviceDefinition.SupportedLanguages.Lanuguages == null))))
+            if (_Device.DeviceDefinition.SupportedLanguages == null
+                        || _Device.DeviceDefinition.SupportedLanguages.Lanuguages == null)
             {
                 _Log.Error("UIDeviceMode::LanguageChanged: Failed to update the language, Supported language is not defined for loaded device dtm");
                 return false;
             }
 
-            Language seletedLanguage = _Device.DeviceDefinition?.SupportedLanguages.Lanuguages.Find(L => L.Code.Equals(languageId.ToString()));
-            if ((seletedLanguage == null) || ((seletedLanguage.Culture == null)))
+            Language selectedLanguage = _Device.DeviceDefinition?.SupportedLanguages.Lanuguages.Find(L => L.Code.Equals(languageId.ToString()));
+            if (selectedLanguage == null || selectedLanguage.Culture == null)
             {
                 _Log.Error($"UIDeviceMode::LanguageChanged: Failed to update the language, Unable to get the Culture code for language Id {languageId}");
                 return false;
             }
 
-            _Device.ResourceProvider.LoadLanguageCulture(seletedLanguage.Culture);
+            _Device.ResourceProvider.LoadLanguageCulture(selectedLanguage.Culture);
             return true;
         }
 
@@ -100,7 +100,7 @@ namespace DeviceSD1.UI
 
         public void OnUploadFinished(bool uploadSuccess)
         {
-            if ((_View != null))
+            if (_View != null)
             {
                 _View.Refresh();
             }
@@ -120,7 +120,7 @@ namespace DeviceSD1.UI
                 _ProgressBar.Dispatcher.Invoke(DispatcherPriority.Background, (Action)(() =>
                 {
                     // Intialize the Device object for the requestd invokeId
-                    IntializeDevice(dtmInfo);
+                    InitializeDevice(dtmInfo);
 
                     if (menu == "About")
                     {
@@ -164,7 +164,7 @@ namespace DeviceSD1.UI
         {
             Func<bool> worker = new Func<bool>(() =>
             {
-                if ((_Device != null))
+                if (_Device != null)
                 {
                     _Device.Dispose();
                     _Device = null;
@@ -188,7 +188,7 @@ namespace DeviceSD1.UI
             return new AssemblyPackageInformation("DeviceSD1.Package", "1.0.4.0", "a0dc82c0906bc0ae", _DtmInfo.Path);
         }
 
-        private bool IntializeDevice(DtmInfo dtmInfo)
+        private bool InitializeDevice(DtmInfo dtmInfo)
         {
             _DtmInfo = dtmInfo;
 
@@ -197,7 +197,7 @@ namespace DeviceSD1.UI
 
 
             _Device = DeviceFactory.CreateDevice(_DtmInfo.LanguageID, _DtmInfo?.Name, assemblyPackageInfo, deviceFrameUI);
-            if ((_Device == null))
+            if (_Device == null)
             {
                 _Log.Error("UIDeviceModel::IntializeDevice:Failed to create the IClient Device instance, devicefactory return null");
                 return false;
@@ -215,12 +215,12 @@ namespace DeviceSD1.UI
 
         public void Dispose()
         {
-            Disposable(true);
+            Dispose(true);
         }
 
-        private void Disposable(bool IsDisposable)
+        private void Dispose(bool isDisposable)
         {
-            if (IsDisposable)
+            if (isDisposable)
             {
                 if (_View != null)
                 {

@@ -51,32 +51,32 @@ namespace DeviceSD1.BL
 					return;
 				}
 				byte mainteDataValue;
-				ReadResult item1 = response.Find(R => R.Name.Equals("mainte_data"));
-				ReadResult item2 = response.Find(R => R.Name.Equals("alarm_test_data"));
-				if (item1 == null || item1.GetValue() == null)
+				ReadResult mainteData = response.Find(R => R.Name.Equals("mainte_data"));
+				ReadResult alarmTestData = response.Find(R => R.Name.Equals("alarm_test_data"));
+				if (mainteData == null || mainteData.GetValue() == null)
 				{
 					if (Controller != null && Controller.ResourceProvider != null)
 					{
-						string str = Controller.ResourceProvider.GetString("Maitenance_respose_string");
+						string errorMessage = Controller.ResourceProvider.GetString("Maitenance_respose_string");
 						//Null value in response is considered as Bad
 						_Log.Error("ExcecuteMethod :: OnNext : Read Response status code is null Or Responce is bad", LogType.EXCEPTION);
-						Wizard.LoadAbortOrErrorPageAfterReadFail(response, str, "MethodCancelledPage",
+						Wizard.LoadAbortOrErrorPageAfterReadFail(response, errorMessage, "MethodCancelledPage",
 							"ErrorPage", callback);
 						return;
 					}
 				}
-				if (item2 == null || item2.GetValue() == null)
+				if (alarmTestData == null || alarmTestData.GetValue() == null)
 				{
 					if (Controller != null && Controller.ResourceProvider != null)
 					{
-						string str = Controller.ResourceProvider.GetString("Alarm_respose_string");
+						string errorMessage = Controller.ResourceProvider.GetString("Alarm_respose_string");
 						//Null value in response is considered as Bad
 						_Log.Error("ExcecuteMethod :: OnNext : Read Response status code is null Or Responce is bad", LogType.EXCEPTION);
-						Wizard.LoadAbortOrErrorPageAfterReadFail(response, str,"MethodCancelledPage","ErrorPage",callback);
+						Wizard.LoadAbortOrErrorPageAfterReadFail(response, errorMessage,"MethodCancelledPage","ErrorPage",callback);
 						return;
 					}
 				}
-				if (!byte.TryParse(item1.GetValue().ToString(), out mainteDataValue))
+				if (!byte.TryParse(mainteData.GetValue().ToString(), out mainteDataValue))
 				{
 					_Log.Error("ExcecuteMethod :: OnNext :Failed to TryParse the object mainte_data", LogType.EXCEPTION);
 					Wizard.AddMethodPage("MethodCancelledPage");
@@ -84,7 +84,7 @@ namespace DeviceSD1.BL
 					return;
 				}
 				byte alarmTestDataValue;
-				if (!byte.TryParse(item2.GetValue().ToString(), out alarmTestDataValue))
+				if (!byte.TryParse(alarmTestData.GetValue().ToString(), out alarmTestDataValue))
 				{
 					_Log.Error("ExcecuteMethod :: OnNext :Failed to TryParse the object mainte_data", LogType.EXCEPTION);
 					Wizard.AddMethodPage("MethodCancelledPage");
@@ -101,7 +101,7 @@ namespace DeviceSD1.BL
 				if (mainteDataValue != 1 && alarmTestDataValue != 1)
 					itemValues.Add(new WriteSpecifier("mainte_data", new ByteValue(1)));
 
-				if (!(Controller != null))
+				if (Controller == null)
 				{
 					_Log.Error("ExcecuteMethod :: OnNext : Controller is Null", LogType.EXCEPTION);
 					return;
@@ -132,9 +132,9 @@ namespace DeviceSD1.BL
 						{
 							if (Controller != null && Controller.ResourceProvider != null)
 							{
-								string str = Controller.ResourceProvider.GetString("Alarm_respose_string");
+								string errorMessage = Controller.ResourceProvider.GetString("Alarm_respose_string");
 								_Log.Error("ExcecuteMethod :: OnNext : Write response status code is null Or Response is bad", LogType.EXCEPTION);
-                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 								return;
 							}
 						}
@@ -143,9 +143,9 @@ namespace DeviceSD1.BL
 						{
 							if (Controller != null && Controller.ResourceProvider != null)
 							{
-								string str = Controller.ResourceProvider.GetString("Maitenance_respose_string");
+								string errorMessage = Controller.ResourceProvider.GetString("Maitenance_respose_string");
 								_Log.Error("ExcecuteMethod :: OnNext : Write response status code is null Or Response is bad", LogType.EXCEPTION);
-                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 								return;
 							}
 						}
@@ -157,9 +157,9 @@ namespace DeviceSD1.BL
 						{
 							if (Controller != null && Controller.ResourceProvider != null)
 							{
-								string str = Controller.ResourceProvider.GetString("Maitenance_respose_string");
+								string errorMessage = Controller.ResourceProvider.GetString("Maitenance_respose_string");
 								_Log.Error("ExcecuteMethod :: OnNext : Write response status code is null Or Response is bad", LogType.EXCEPTION);
-                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+                                Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 								return;
 							}
 						}
@@ -169,10 +169,10 @@ namespace DeviceSD1.BL
 					{
 						if (Controller != null && Controller.ResourceProvider != null)
 						{
-							string str = Controller.ResourceProvider.GetString("Zerospan_respose_string");
+							string errorMessage = Controller.ResourceProvider.GetString("Zerospan_respose_string");
 							// Write in response is null Or Bad
 							_Log.Error("ExcecuteMethod :: OnNext : Write Writeresponse status code is null Or Response is bad", LogType.EXCEPTION);
-							Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+							Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 							return;
 						}
 					}
@@ -203,10 +203,10 @@ namespace DeviceSD1.BL
 							{
 								if (Controller != null && Controller.ResourceProvider != null)
 								{
-									string str = Controller.ResourceProvider.GetString("Zerospan_respose_string");
+									string errorMessage = Controller.ResourceProvider.GetString("Zerospan_respose_string");
 									//Null value in response is considered as Bad
 									_Log.Error("ExcecuteMethod :: OnNext : Read Response status code is null Or Responce is bad", LogType.EXCEPTION);
-									Wizard.LoadAbortOrErrorPageAfterReadFail(zeroSpanReadResponse, str, "MethodCancelledPage", "ErrorPage", callback);
+									Wizard.LoadAbortOrErrorPageAfterReadFail(zeroSpanReadResponse, errorMessage, "MethodCancelledPage", "ErrorPage", callback);
 									return;
 								}
 							}
@@ -218,7 +218,7 @@ namespace DeviceSD1.BL
 			});
         }
 
-		private void ReadZeroSpanValue(DpiList<ReadSpecifier> itemcollection, ReadResultCallback readResult)
+		private void ReadZeroSpanValue(DpiList<ReadSpecifier> itemcollection, ReadResultCallback readCallback)
 		{
 			if (Controller == null || itemcollection == null)
             {
@@ -227,7 +227,7 @@ namespace DeviceSD1.BL
 			}
 
 			Controller.ReadAsync(new OperationContext { OperationMode = OperationMode.Normal },
-				itemcollection, (readResponse => readResult(readResponse)));
+				itemcollection, (readResponse => readCallback(readResponse)));
 		}
     }
 }
