@@ -162,7 +162,7 @@ namespace DeviceSD1.Controls
                 {
                     return false;
                 }
-                if (_BindableItemCollection.Where(D => D.IsHot).FirstOrDefault() != null)
+                if (_BindableItemCollection.Where(item => item.IsHot).FirstOrDefault() != null)
                 {
                     return true;
                 }
@@ -266,19 +266,19 @@ namespace DeviceSD1.Controls
                 return result;
             }
             result = true;
-            IConfigurationElement subscriptionCollection = Definition.Children.Where(C => C.GetType() == typeof(SubscriptionCollctionDefinition)).FirstOrDefault();
+            IConfigurationElement subscriptionCollection = Definition.Children.Where(child => child.GetType() == typeof(SubscriptionCollctionDefinition)).FirstOrDefault();
 
             if (subscriptionCollection != null)
             {
-                SubscriptionCollctionDefinition subscriptioDefinitionCollection = subscriptionCollection as SubscriptionCollctionDefinition;
+                SubscriptionCollctionDefinition subscriptionDefinitionCollection = subscriptionCollection as SubscriptionCollctionDefinition;
 
-                if (subscriptioDefinitionCollection == null)
+                if (subscriptionDefinitionCollection == null)
                 {
                     _Log.Info(string.Format("WidgetController :: InitializeSubscriptions : Subscription is not available for {0} widget",this.Definition.Name));
                     return result;
                 }
 
-                foreach (SubscriptionDefinition subscriptionElement in subscriptioDefinitionCollection.Children)
+                foreach (SubscriptionDefinition subscriptionElement in subscriptionDefinitionCollection.Children)
                 {
                     if (subscriptionElement != null)
                     {
@@ -338,11 +338,11 @@ namespace DeviceSD1.Controls
             if (subscription != null)
             {
 
-                foreach (IConfigurationElement itemName in subscriptionDefintion.Children)
+                foreach (IConfigurationElement itemElement in subscriptionDefintion.Children)
                 {
-                    if (itemName != null)
+                    if (itemElement != null)
                     {
-                        ReadSpecifier readSpec = new ReadSpecifier(itemName.Name);
+                        ReadSpecifier readSpec = new ReadSpecifier(itemElement.Name);
                         SubscribeItem(readSpec, ref subscription);
                     }
                 }
@@ -543,20 +543,20 @@ namespace DeviceSD1.Controls
                     {
                         foreach (ReadSpecifier relatedItem in bindableItem.GetRelatedDataItems())
                         {
-                            List<IDataItem> tempList = null ;
+                            List<IDataItem> bindableItems = null ;
                             if (_RelatedItemToBindableItemMap!=null)
                             {
                                 if (_RelatedItemToBindableItemMap.ContainsKey(relatedItem.Name))
                                 {
-                                    tempList = _RelatedItemToBindableItemMap[relatedItem.Name];
+                                    bindableItems = _RelatedItemToBindableItemMap[relatedItem.Name];
                                 }
                                 else
                                 {
-                                    tempList = new List<IDataItem>();
-                                    _RelatedItemToBindableItemMap[relatedItem.Name] = tempList;
+                                    bindableItems = new List<IDataItem>();
+                                    _RelatedItemToBindableItemMap[relatedItem.Name] = bindableItems;
                                 }
                             }
-                            tempList.Add(bindableItem);
+                            bindableItems.Add(bindableItem);
                         }
                     }   
                     subscription.DeviceSubscriptionEvent += new DeviceSubscriptionEventDelegate(OnDeviceSubscriptionEvent);
@@ -660,10 +660,10 @@ namespace DeviceSD1.Controls
                 return;
             }
             subscription.AddItem(item);
-            IDataItem tempDataItem = GetItem(item.Name);
-            if (tempDataItem != null)
+            IDataItem dataItem = GetItem(item.Name);
+            if (dataItem != null)
             {
-                foreach (ReadSpecifier relatedItem in tempDataItem.GetRelatedDataItems())
+                foreach (ReadSpecifier relatedItem in dataItem.GetRelatedDataItems())
                 {
                     SubscribeItem(relatedItem , ref subscription);
                 }
@@ -814,7 +814,7 @@ namespace DeviceSD1.Controls
                 _Log.Debug("WidgetController :: InitializeMediators : WidgetConfiguration is null ");
                 return result;
             }
-            IConfigurationElement mediatorCollection = Definition.Children.Where(M => M.GetType() == typeof(WidgetMediatorsDefinition)).FirstOrDefault();
+            IConfigurationElement mediatorCollection = Definition.Children.Where(child => child.GetType() == typeof(WidgetMediatorsDefinition)).FirstOrDefault();
             if (mediatorCollection == null)
             {
                 return result;
@@ -895,11 +895,11 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            (from LV in _ControlDictionary.Values select LV).ToList().ForEach(LV =>
+            (from controls in _ControlDictionary.Values select controls).ToList().ForEach(controls =>
             {
-                if (LV != null && LV.Count > 0)
+                if (controls != null && controls.Count > 0)
                 {
-                    foreach (IControl control in LV)
+                    foreach (IControl control in controls)
                     {
                         if (control == null || control.Definition == null)
                         {
@@ -1225,11 +1225,11 @@ namespace DeviceSD1.Controls
                 _Log.Warning("WidgetController :: IsIncludedInSubscription : Failed to check condition, itemName (argument) is null");
                 return includeStatus;
             }
-            foreach (IDeviceDataSubscription subcription in _SubscriptionCollection)
+            foreach (IDeviceDataSubscription subscription in _SubscriptionCollection)
             {
-                if (subcription != null)
+                if (subscription != null)
                 {
-                    includeStatus = subcription.ContainsItem(itemName);
+                    includeStatus = subscription.ContainsItem(itemName);
                     if (includeStatus)
                     {
                         break;
@@ -1245,11 +1245,11 @@ namespace DeviceSD1.Controls
             {
                 return;
             }
-            foreach(ReadResult readRsult in valueResultCollection)
+            foreach(ReadResult readResult in valueResultCollection)
             {
-                if(readRsult!=null)
+                if(readResult!=null)
                 {
-                    UpdateReadItemValue(readRsult);
+                    UpdateReadItemValue(readResult);
                 }                
             }
         }
@@ -1779,7 +1779,7 @@ namespace DeviceSD1.Controls
                     continue;
                 }
 
-                WriteSpecifier writeSpecifier = itemsToWrite.Find(I => I.Name.Equals(itemResult.Name));
+                WriteSpecifier writeSpecifier = itemsToWrite.Find(specifier => specifier.Name.Equals(itemResult.Name));
                 if (writeSpecifier != null && writeSpecifier.GetValue() != null)
                 {
                     object value = writeSpecifier.GetValue();
@@ -1803,20 +1803,20 @@ namespace DeviceSD1.Controls
             {
                 foreach (ReadSpecifier relatedItem in item.GetRelatedDataItems())
                 {
-                    List<IDataItem> tempList = null;
+                    List<IDataItem> bindableItems = null;
                     if (_RelatedItemToBindableItemMap != null)
                     {
                         if (_RelatedItemToBindableItemMap.ContainsKey(relatedItem.Name))
                         {
-                            tempList = _RelatedItemToBindableItemMap[relatedItem.Name];
+                            bindableItems = _RelatedItemToBindableItemMap[relatedItem.Name];
                         }
                         else
                         {
-                            tempList = new List<IDataItem>();
-                            _RelatedItemToBindableItemMap[relatedItem.Name] = tempList;
+                            bindableItems = new List<IDataItem>();
+                            _RelatedItemToBindableItemMap[relatedItem.Name] = bindableItems;
                         }
                     }
-                    tempList.Add(item);
+                    bindableItems.Add(item);
                 }
             }
             _ReadSubscription = new uDPI.Subscription.DeviceDataSubscription(Guid.NewGuid().ToString(), _Device);
@@ -2213,21 +2213,21 @@ namespace DeviceSD1.Controls
                 _Log.Error(String.Format("WidgetController :: ExecuteEvent :  Failed to typecast Event definition as IConfigurationElement for event {0}, Event Definition is null",eventName));
                 return result;
             }
-            EventDefinition eventDefintion = null;
+            EventDefinition eventDefinition = null;
             if (eventElement is EventDefinition)
             {
-                eventDefintion = eventElement as EventDefinition;
+                eventDefinition = eventElement as EventDefinition;
             }
             if (this._Device == null)
             {
                 _Log.Error(String.Format("WidgetController :: ExecuteEvent : Failed to execute the event for {0}, Device is null" , eventName));
                 return result;
             }
-            if(!String.IsNullOrEmpty(eventDefintion.IncludeIf) && (!_Device.IsFeatureSetMatch(eventDefintion.IncludeIf)))
+            if(!String.IsNullOrEmpty(eventDefinition.IncludeIf) && (!_Device.IsFeatureSetMatch(eventDefinition.IncludeIf)))
             {
                 return result;
             }
-            foreach (IConfigurationElement operationElement in eventDefintion.Children)
+            foreach (IConfigurationElement operationElement in eventDefinition.Children)
             {
                 OperationDefinition operationDefinition = (OperationDefinition)operationElement;
                 if (operationDefinition != null)
