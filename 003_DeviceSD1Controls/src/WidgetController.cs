@@ -1502,7 +1502,7 @@ namespace DeviceSD1.Controls
             {
                 if (_BindableItemCollection.Contains(itemName))
                 {
-                    IDataItem item = (IDataItem)_BindableItemCollection[itemName];
+                    IDataItem item = _BindableItemCollection[itemName];
                     if (item != null)
                     {
                         return item.Visible;
@@ -1523,7 +1523,7 @@ namespace DeviceSD1.Controls
             {
                 if (_BindableItemCollection.Contains(itemName))
                 {
-                    IDataItem item = (IDataItem)_BindableItemCollection[itemName];
+                    IDataItem item = _BindableItemCollection[itemName];
                     if (item != null)
                     {
                         return item.Enabled;
@@ -1969,24 +1969,23 @@ namespace DeviceSD1.Controls
                 _Log.Error(String.Format("WidgetController :: GetorCreateBindableDataItem : Error while creating BindableDataItem {0}", dataItemName));
                 return null;
             }
-            IDataItem item = bindableDataItem;
-            if (item != null)
+            if (bindableDataItem != null)
             {
-                item.UserChangedDataItem += new DataItemValueChangedEventDelegate(OnItemValueUserChanged);
-                item.DeviceValueChanged += new DataItemValueChangedEventDelegate(OnItemValueDeviceChanged);
-                this.AddDataItem(item);
+                bindableDataItem.UserChangedDataItem += new DataItemValueChangedEventDelegate(OnItemValueUserChanged);
+                bindableDataItem.DeviceValueChanged += new DataItemValueChangedEventDelegate(OnItemValueDeviceChanged);
+                this.AddDataItem(bindableDataItem);
             }
-            uDPI.Common.VariableDefinition varDefn = this.Device.FDADeviceConfiguration.GetVariableDefinition(item.Name);
+            uDPI.Common.VariableDefinition varDefn = this.Device.FDADeviceConfiguration.GetVariableDefinition(bindableDataItem.Name);
             if(varDefn != null)
             {
                 if(varDefn.Source=="Local" && !string.IsNullOrEmpty(varDefn.DefaultValue))
                 {
-                    item.SetValue(varDefn.DefaultValue);
+                    bindableDataItem.SetValue(varDefn.DefaultValue);
                 }
             }
             else
             {
-                _Log.Error(String.Format("WidgetController::GetOrCreateBindableDataItem: FDAVariable definition is not found for the item {0}", item.Name));
+                _Log.Error(String.Format("WidgetController::GetOrCreateBindableDataItem: FDAVariable definition is not found for the item {0}", bindableDataItem.Name));
             }
             this.Widget.SetEnableState(false);
             return bindableDataItem;
