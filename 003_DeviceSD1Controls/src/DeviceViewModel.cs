@@ -957,8 +957,8 @@ namespace DeviceSD1.Controls
             // Show invalid items if widget contains invalid items.
             if (IsInvalidHotItemsExist(widgets, out sbErrorItems))
             {
-                string invalitItems = sbErrorItems.ToString();
-                ShowInvalidItems(invalitItems);
+                string invalidItems = sbErrorItems.ToString();
+                ShowInvalidItems(invalidItems);
             }
 
             // Validate for dirty widgets and write them into database.
@@ -994,8 +994,8 @@ namespace DeviceSD1.Controls
                 // Show invalid items if widget contains invalid items.
                 if (IsInvalidHotItemsExist(widgets, out sbErrorItems))
                 {
-                    string invalitItems = sbErrorItems.ToString();
-                    ShowInvalidItems(invalitItems);
+                    string invalidItems = sbErrorItems.ToString();
+                    ShowInvalidItems(invalidItems);
                 }
 
                 // Validate for dirty widget and write them into database.
@@ -1050,14 +1050,14 @@ namespace DeviceSD1.Controls
                     {
                         dtmWidget.Controller.ClearHotItems(writeResponse);
 
-                        List<string> list = (from W in writeResponse
-                                             select W.Name).ToList();
+                        List<string> writtenNames = (from writeResult in writeResponse
+                                             select writeResult.Name).ToList();
 
-                        if (dtmWidget.Controller.BindableItemCollection != null && (list != null))
+                        if (dtmWidget.Controller.BindableItemCollection != null && (writtenNames != null))
                         {
                             foreach (IDataItem item in dtmWidget.Controller.BindableItemCollection)
                             {
-                                if (item != null && item.IsInvalidData && (list.Contains(item.Name)))
+                                if (item != null && item.IsInvalidData && (writtenNames.Contains(item.Name)))
                                 {
                                     item.IsInvalidData = false;
                                 }
@@ -1092,9 +1092,9 @@ namespace DeviceSD1.Controls
             {
                 if (widget != null && widget.Controller != null && widget.Controller.BindableItemCollection != null)
                 {
-                    var query = (from D in widget.Controller.BindableItemCollection
-                                 where ((D is DataItem) && (D as DataItem).IsInvalidData)
-                                 select D).ToList();
+                    var query = (from item in widget.Controller.BindableItemCollection
+                                 where ((item is DataItem) && (item as DataItem).IsInvalidData)
+                                 select item).ToList();
 
                     if (query != null)
                     {
@@ -1103,13 +1103,13 @@ namespace DeviceSD1.Controls
                             if (dataItem != null)
                             {
                                 String messageBoxMsg = "res_Parameter";
-                                String lable = dataItem.Definition == null ? dataItem.Name : dataItem.Definition.Label;
+                                String label = dataItem.Definition == null ? dataItem.Name : dataItem.Definition.Label;
                                 if ((_Device != null) && (_Device.ResourceProvider != null))
                                 {
                                     messageBoxMsg = _Device.ResourceProvider.GetString(messageBoxMsg);
-                                    lable = _Device.ResourceProvider.GetString(lable);
+                                    label = _Device.ResourceProvider.GetString(label);
                                 }
-                                errorMsg.Append(string.Format("{0} : {1} \n", messageBoxMsg, lable));
+                                errorMsg.Append(string.Format("{0} : {1} \n", messageBoxMsg, label));
                                 if (!(invalidItemsExist))
                                     invalidItemsExist = true;
                             }
@@ -1195,11 +1195,11 @@ namespace DeviceSD1.Controls
                     this._WidgetSetLauncherMap = null;
                 }
 
-                IWidgetLauncher DtmUIPlaceHolderObj = HeaderContent as IWidgetLauncher;
-                if (DtmUIPlaceHolderObj != null)
+                IWidgetLauncher headerLauncher = HeaderContent as IWidgetLauncher;
+                if (headerLauncher != null)
                 {
-                    DtmUIPlaceHolderObj.Dispose();
-                    DtmUIPlaceHolderObj = null;
+                    headerLauncher.Dispose();
+                    headerLauncher = null;
                     HeaderContent = null;
                 }
 

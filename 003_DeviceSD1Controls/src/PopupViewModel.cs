@@ -482,7 +482,7 @@ namespace DeviceSD1.Controls
                     continue;
                 }
 
-                var invalidHotItems = widget.Controller.BindableItemCollection.Where(D => (D is DataItem && (D as DataItem).IsInvalidData)).ToList();
+                var invalidHotItems = widget.Controller.BindableItemCollection.Where(item => (item is DataItem && (item as DataItem).IsInvalidData)).ToList();
 
                 if (invalidHotItems == null)
                 {
