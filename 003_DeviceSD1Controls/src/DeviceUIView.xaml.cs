@@ -215,11 +215,11 @@ namespace DeviceSD1.Controls
             ViewModel.IsEnabled = state;
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                foreach (TabControlWidget wset in ViewModel.WidgetSetLauncherMap)
+                foreach (TabControlWidget widgetSet in ViewModel.WidgetSetLauncherMap)
                 {
-                    if (wset != null)
+                    if (widgetSet != null)
                     {
-                        wset.SetControlState(state);
+                        widgetSet.SetControlState(state);
                     }
                 }
 
@@ -229,13 +229,13 @@ namespace DeviceSD1.Controls
                     {
                         if (widgetController != null && widgetController.Widget != null)
                         {
-                            var widgetOBJ = widgetController.Widget as IWidget;
-                            if (widgetOBJ == null)
+                            var widget = widgetController.Widget as IWidget;
+                            if (widget == null)
                             {
                                 _Log.Error("DeviceView::OnOnlineStateChanged: Failed to typecast widget as IWidget. Widget is Null");
                                 continue;
                             }
-                            widgetOBJ.SetEnableState(state);
+                            widget.SetEnableState(state);
                         }
                     }
                 }
@@ -356,26 +356,26 @@ namespace DeviceSD1.Controls
                         {
                             if (!_CheckNavigation)
                             {
-                                MenuDefinitionData rule = tree.SelectedItem as MenuDefinitionData;
-                                if (rule != null)
+                                MenuDefinitionData currentMenu = tree.SelectedItem as MenuDefinitionData;
+                                if (currentMenu != null)
                                 {
-                                    if (rule.IsMenuItem)
+                                    if (currentMenu.IsMenuItem)
                                     {
-                                        _MenuSelected(rule);
+                                        _MenuSelected(currentMenu);
                                     }
                                     else
                                     {
-                                        if (rule.Children.Count > 0 && _CheckTreeNavigation)
+                                        if (currentMenu.Children.Count > 0 && _CheckTreeNavigation)
                                         {
                                             _CheckTreeNavigation = false;
-                                            rule.Children.ForEach(C => { C.IsLauncher = false; });
-                                            rule.Children[0].IsLauncher = true;
+                                            currentMenu.Children.ForEach(child => { child.IsLauncher = false; });
+                                            currentMenu.Children[0].IsLauncher = true;
                                             ViewModel.SelectedMenu.IsLauncher = false;
                                             return;
                                         }
-                                        if (!rule.IsMenuItem)
+                                        if (!currentMenu.IsMenuItem)
                                         {
-                                            _MenuSelected(rule.Children[0]);
+                                            _MenuSelected(currentMenu.Children[0]);
                                         }
                                     }
                                 }
@@ -411,20 +411,20 @@ namespace DeviceSD1.Controls
         {
             _SelectedIndex = navigatorBar.SelectedIndex;
             _CheckNavigation = false;
-            TabControl rule = e.Source as TabControl;
+            TabControl tabControl = e.Source as TabControl;
 
-            if (rule != null)
+            if (tabControl != null)
             {
-                if (rule.SelectedContent != null)
+                if (tabControl.SelectedContent != null)
                 {
                     if (ViewModel != null)
                     {
                         if (!_CheckNavigation)
                         {
-                            MenuDefinitionData ro = rule.SelectedContent as MenuDefinitionData;
-                            if (ro != null)
+                            MenuDefinitionData selectedMenu = tabControl.SelectedContent as MenuDefinitionData;
+                            if (selectedMenu != null)
                             {
-                                ro.IsMenuItem = true;
+                                selectedMenu.IsMenuItem = true;
                             }
                         
                         }
@@ -452,20 +452,20 @@ namespace DeviceSD1.Controls
 
         private void OnNavigatorBarSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TabControl rule = e.Source as TabControl;
+            TabControl tabControl = e.Source as TabControl;
 
-            if (rule != null)
+            if (tabControl != null)
             {
-                if (rule.SelectedContent != null)
+                if (tabControl.SelectedContent != null)
                 {
                     if (ViewModel != null)
                     {
                         if (!_CheckNavigation)
                         {
-                            MenuDefinitionData ro = rule.SelectedContent as MenuDefinitionData;
-                            if (ro != null)
+                            MenuDefinitionData selectedMenu = tabControl.SelectedContent as MenuDefinitionData;
+                            if (selectedMenu != null)
                             {
-                                ro.IsMenuItem = false;
+                                selectedMenu.IsMenuItem = false;
                             }
                         }
                     }
@@ -481,24 +481,24 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            TreeViewItem fistTreeItem = (TreeViewItem)treeView.ItemContainerGenerator.ContainerFromIndex(0);
-            if (fistTreeItem == null)
+            TreeViewItem firstTreeItem = (TreeViewItem)treeView.ItemContainerGenerator.ContainerFromIndex(0);
+            if (firstTreeItem == null)
             {
                 return;
             }
 
-            foreach (object item in fistTreeItem.Items)
+            foreach (object item in firstTreeItem.Items)
             {
-                TreeViewItem treeItem = fistTreeItem.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                TreeViewItem treeItem = firstTreeItem.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
                 if (treeItem != null && treeItem.Items.Count > 0)
                 {
-                    foreach (object mitem in treeItem.Items)
+                    foreach (object menuItem in treeItem.Items)
                     {
-                        TreeViewItem childItem = treeItem.ItemContainerGenerator.ContainerFromItem(mitem) as TreeViewItem;
-                        if (childItem != null && ((mitem as MenuDefinitionData).IsFirstInGroup))
+                        TreeViewItem childItem = treeItem.ItemContainerGenerator.ContainerFromItem(menuItem) as TreeViewItem;
+                        if (childItem != null && ((menuItem as MenuDefinitionData).IsFirstInGroup))
                         {
                             childItem.IsSelected = true;
-                            _MenuSelected(mitem as MenuDefinitionData);
+                            _MenuSelected(menuItem as MenuDefinitionData);
                         }
                     }
                 }
