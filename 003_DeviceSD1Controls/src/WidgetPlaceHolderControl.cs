@@ -24,15 +24,15 @@ namespace DeviceSD1.Controls
     {
         if(Device!=null)
         {
-          WidgetDefinition wDef = Device.UIConfiguration.GetWidgetDefinition(widgetName) as WidgetDefinition;
-          if(wDef==null)
+          WidgetDefinition widgetDefinition = Device.UIConfiguration.GetWidgetDefinition(widgetName) as WidgetDefinition;
+          if(widgetDefinition==null)
           {
               return;
           }
 
           uDPI.Common.OperationMode operationMode = mode == "Online" ? uDPI.Common.OperationMode.AdvancedOnline : uDPI.Common.OperationMode.AdvancedOffline;
 
-          IWidget widget = Device.ControlFactory.CreateWidget(Device, wDef, operationMode);
+          IWidget widget = Device.ControlFactory.CreateWidget(Device, widgetDefinition, operationMode);
 
 
           if(widget!=null)
@@ -69,13 +69,13 @@ namespace DeviceSD1.Controls
         {
             if(this.Items != null)
             {
-               System.Collections.IEnumerator ie = Items.SourceCollection.GetEnumerator();
-               while (ie.MoveNext())
+               System.Collections.IEnumerator enumerator = Items.SourceCollection.GetEnumerator();
+               while (enumerator.MoveNext())
                     {
-                    IWidget widget = ie.Current as IWidget;
+                    IWidget widget = enumerator.Current as IWidget;
                         if (widget != null)
                         {
-                        ((IDisposable)widget).Dispose();
+                        widget.Dispose();
                         widget = null;
                     }
                    }

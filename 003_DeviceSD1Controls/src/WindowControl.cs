@@ -32,15 +32,15 @@ namespace DeviceSD1.Controls
 
             if (application != null)
             {
-                object obj = application.TryFindResource("ApplicationIcon");
+                object icon = application.TryFindResource("ApplicationIcon");
 
-                if (obj == null)
+                if (icon == null)
                 {
                     _Logger.Error("WindowControl :: Application could not find Application Icon");
                 }
                 else
                 {
-                    this.Icon = obj as ImageSource;
+                    this.Icon = icon as ImageSource;
                 }
 
 
