@@ -866,19 +866,18 @@ namespace DeviceSD1.Controls
                 return;
             if (SelectedMethodLanucher != null && SelectedMethodLanucher is Overlay
                     && ((SelectedMethodLanucher as Overlay).SelectedLauncher) != null
-                    && (((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget as IControl) != null
-                    && (((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget as IControl).Controller != null)
+                    && ((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget != null
+                    && ((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget.Controller != null)
             {
                 // Setting Widget Controller Active.
-                ((SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget as IControl).Controller.Activate();
+                (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget.Controller.Activate();
             }
             else if (SelectedLauncher is TabControlWidget
                 && (SelectedLauncher as TabControlWidget).ActiveWidget != null
-                && ((SelectedLauncher as TabControlWidget).ActiveWidget as IControl) != null
-                && ((SelectedLauncher as TabControlWidget).ActiveWidget as IControl).Controller != null)
+                && (SelectedLauncher as TabControlWidget).ActiveWidget.Controller != null)
             {
                 // Setting Widget Controller Active
-                ((SelectedLauncher as TabControlWidget).ActiveWidget as IControl).Controller.Activate();
+                (SelectedLauncher as TabControlWidget).ActiveWidget.Controller.Activate();
             }
         }
 
@@ -920,19 +919,18 @@ namespace DeviceSD1.Controls
 
             if (SelectedMethodLanucher != null && SelectedMethodLanucher is Overlay
                     && ((SelectedMethodLanucher as Overlay).SelectedLauncher) != null
-                    && (((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget as IControl) != null
-                    && (((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget as IControl).Controller != null)
+                    && ((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget != null
+                    && ((SelectedMethodLanucher as Overlay).SelectedLauncher).ActiveWidget.Controller != null)
             {
                 // Setting Widget Controller Active.
-                ((SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget as IControl).Controller.Activate();
+                (SelectedMethodLanucher as Overlay).SelectedLauncher.ActiveWidget.Controller.Activate();
             }
             else if (SelectedLauncher is TabControlWidget
                     && (SelectedLauncher as TabControlWidget).ActiveWidget != null
-                    && ((SelectedLauncher as TabControlWidget).ActiveWidget as IControl) != null
-                    && ((SelectedLauncher as TabControlWidget).ActiveWidget as IControl).Controller != null)
+                    && (SelectedLauncher as TabControlWidget).ActiveWidget.Controller != null)
             {
                 // Setting Widget Controller Active
-                ((SelectedLauncher as TabControlWidget).ActiveWidget as IControl).Controller.Activate();
+                (SelectedLauncher as TabControlWidget).ActiveWidget.Controller.Activate();
             }
         }
 
