@@ -337,8 +337,8 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            ChartControlDefinition obj = Definition as ChartControlDefinition;
-            if (obj == null || DataItem == null)
+            ChartControlDefinition chartDefinition = Definition as ChartControlDefinition;
+            if (chartDefinition == null || DataItem == null)
             {
                 _Log.Error(string.Format("MultilineChart:: Initialize : Failed to initialize chart. Chart Control Definition {0} or DataItem is Null", Definition.Name), LogType.FileOnly);
                 return;
@@ -346,7 +346,7 @@ namespace DeviceSD1.Controls
 
             // Binds the main plotted item named by the definition before the first source is
             // subscribed and the unit item is set.
-            SetDataItem(obj.DataItem);
+            SetDataItem(chartDefinition.DataItem);
 
             SetSourceData();
 
@@ -365,15 +365,15 @@ namespace DeviceSD1.Controls
 
             // if controller or resource provider is null, then labels are shown directly without translation
 
-            if (Controller != null && Controller.ResourceProvider != null && !string.IsNullOrEmpty(obj.Label))
+            if (Controller != null && Controller.ResourceProvider != null && !string.IsNullOrEmpty(chartDefinition.Label))
             {
                 // A non-empty label is treated as a resource key and translated; without a
                 // controller or resource provider the raw label is shown as it is.
-                Title.Text = Controller.ResourceProvider.GetString(obj.Label);
+                Title.Text = Controller.ResourceProvider.GetString(chartDefinition.Label);
             }
             else
             {
-                Title.Text = obj.Label;
+                Title.Text = chartDefinition.Label;
             }
             Title.Font = new Font("Arial Bold", 10, System.Drawing.FontStyle.Bold);
             if (Device != null)
@@ -389,8 +389,8 @@ namespace DeviceSD1.Controls
             
             // The definition's limit item names are handed to the base class; OnDataItemRead later
             // parses LowerLimitDataItemValue and UpperLimitDataItemValue for every sample.
-            SetUpperLimitItem(obj.UpperLimit);
-            SetLowerLimitItem(obj.LowerLimit);
+            SetUpperLimitItem(chartDefinition.UpperLimit);
+            SetLowerLimitItem(chartDefinition.LowerLimit);
             // Chart setup runs last because it makes the host visible and triggers the first draw,
             // which needs the data items, unit item and limits set above.
             InitChartViewer();
@@ -730,10 +730,10 @@ namespace DeviceSD1.Controls
         /// <param name="e">The EventArgs</param>
         private void OnZoomInBtnCheckedChanged(object sender, EventArgs e)
         {
-            System.Windows.Forms.RadioButton objButton = sender as System.Windows.Forms.RadioButton;
+            System.Windows.Forms.RadioButton button = sender as System.Windows.Forms.RadioButton;
             // In zoom-in mode the mouse narrows the x range, bounded by the ZoomInWidthLimit set
             // in InitChartViewer.
-            if (objButton != null && objButton.Checked)
+            if (button != null && button.Checked)
             {
                 //when zoomin(maginifier) button is clicked, chart viewer's mouse usage mode is configured to select zoom mode
                 chartViewer.MouseUsage = WinChartMouseUsage.ZoomIn;
@@ -753,10 +753,10 @@ namespace DeviceSD1.Controls
         /// <param name="e">The EventArgs</param>
         private void OnZoomOutBtnCheckedChanged(object sender, EventArgs e)
         {
-            System.Windows.Forms.RadioButton objButton = sender as System.Windows.Forms.RadioButton;
+            System.Windows.Forms.RadioButton button = sender as System.Windows.Forms.RadioButton;
             // Zoom-out keeps zoom and scroll horizontal, so mouse zooming never changes the y
             // window set by SetYAxisLimit.
-            if (objButton != null && objButton.Checked)
+            if (button != null && button.Checked)
             {
                 //when zoom out button is clicked, chart viewer's mouse usage mode is configured to select zoom out mode
                 chartViewer.MouseUsage = WinChartMouseUsage.ZoomOut;
@@ -776,16 +776,16 @@ namespace DeviceSD1.Controls
         /// <param name="e">The EventArgs</param>
         private void OnHomeBtnCheckedChanged(object sender, EventArgs e)
         {
-            System.Windows.Forms.RadioButton objButton = sender as System.Windows.Forms.RadioButton;
-            if (objButton != null && objButton.Checked)
+            System.Windows.Forms.RadioButton button = sender as System.Windows.Forms.RadioButton;
+            if (button != null && button.Checked)
             {
                 // The home button returns the mouse to the default mode and jumps back to the
                 // configured period ending at the latest data.
                 chartViewer.MouseUsage = WinChartMouseUsage.Default;
 
-                ChartControlDefinition cCD_Home = Definition as ChartControlDefinition;           
+                ChartControlDefinition chartDefinition = Definition as ChartControlDefinition;           
                 //chart viewer configured to the defined minute ViewPortWidth
-                double minToSec = cCD_Home.MinutesToShow * 60;
+                double minToSec = chartDefinition.MinutesToShow * 60;
                 
                 // Restores the configured width, e.g. 10 minutes gives 0.06, then places the
                 // window at the far right of the full range; the next OnViewPortChanged pulls it
@@ -1404,21 +1404,21 @@ namespace DeviceSD1.Controls
 
 
             // Same margin rule as InitChartViewer, using the current top fill limit.
-            int ploatAreaMarginleft = 70;
-            int ploatAreaMarginRight = 120;
+            int plotAreaMarginLeft = 70;
+            int plotAreaMarginRight = 120;
             if (_TopFillAreaLimit > 1E14)
             {
-                ploatAreaMarginleft = 120;
-                ploatAreaMarginRight = 150;
+                plotAreaMarginLeft = 120;
+                plotAreaMarginRight = 150;
             }
             else if (_TopFillAreaLimit > 1E6)
             {
-                ploatAreaMarginleft = 90;
+                plotAreaMarginLeft = 90;
             }
             // The chart is rebuilt from scratch on every draw, so every layer, legend and axis
             // setting below is added again each time.
             _XYChart = new XYChart(700, 460, 0xF4F4F4, 0, 0);
-            _XYChart.setPlotArea(ploatAreaMarginleft, 40, _XYChart.getWidth() - ploatAreaMarginRight, _XYChart.getHeight() - 90, 0xffffff, -1, -1, 0xcccccc, -16777216);
+            _XYChart.setPlotArea(plotAreaMarginLeft, 40, _XYChart.getWidth() - plotAreaMarginRight, _XYChart.getHeight() - 90, 0xffffff, -1, -1, 0xcccccc, -16777216);
 
             //At the bottom of the yAxis scale, the line layer is hidden under an area layer. We need to use clipping mode so that
             //the line layer will not visually go beyond the plot area.
@@ -1463,14 +1463,14 @@ namespace DeviceSD1.Controls
 
             // The legend lists the main series and, when drawn, the first source under their
             // translated labels.
-            LegendBox e = _XYChart.addLegend(55, 5, false, "Arial", 8);
-            if (e == null)
+            LegendBox legend = _XYChart.addLegend(55, 5, false, "Arial", 8);
+            if (legend == null)
             {
                 _Log.Error(string.Format("MultiLineChart:: DrawChart : Failed to draw chart. Legend Box is Null", Definition.DataItem), LogType.FileOnly);
                 return;
             }
-            e.setBackground(-16777216);
-            e.setRoundedCorners();
+            legend.setBackground(-16777216);
+            legend.setRoundedCorners();
 
             _Layer = _XYChart.addLineLayer2();
             if (_Layer == null)
