@@ -1497,9 +1497,9 @@ namespace DeviceSD1.Controls
             // The first source line appears only after its item has reported a value; every chart
             // child gets Visible from its color and IncludeIf check, but only the child at index 0
             // can be plotted.
-            if (_IsFirstValueRead && Definition != null && (((ConfigurationElement)Definition).Children != null))
+            if (_IsFirstValueRead && Definition != null && Definition.Children != null)
             {
-                foreach (var item in ((ConfigurationElement)Definition).Children.Select((value, index) => new { value, index }))
+                foreach (var item in Definition.Children.Select((value, index) => new { value, index }))
                 {
                     if (item != null)
                     {
