@@ -155,7 +155,7 @@ namespace DeviceSD1.Controls
 
         private void InvokeNonConditionPage(MethodPageDefinition pageDefinition)
         {
-            IMethodPage method = null;
+            IMethodPage methodPage = null;
             if (_MethodWidgetDefinition == null)
             {
                 Logger.Error("MethodWidget::InvokeNonConditionPage:Failed to launch the method, MethodWidgetDefinition or DefaultMethodPage is empty", LogType.FileAndServer);
@@ -170,19 +170,19 @@ namespace DeviceSD1.Controls
             }
             try
             {
-                method = Activator.CreateInstance(pageType, new object[] { Device.Logger }) as IMethodPage;
+                methodPage = Activator.CreateInstance(pageType, new object[] { Device.Logger }) as IMethodPage;
             }
             catch (Exception ex)
             {
-                Logger.Exception(string.Format("MethodWidget::InvokeNonConditionPage:Failed to create Page Type instance for the type {0}", method), ex);
+                Logger.Exception(string.Format("MethodWidget::InvokeNonConditionPage:Failed to create Page Type instance for the type {0}", methodPage), ex);
                 return;
             }
-            if (method == null)
+            if (methodPage == null)
             {
-                Logger.Error(string.Format("MethodWidget::InvokeNonConditionPage:Failed to create Page Type instance for the type {0}", method), LogType.FileAndServer);
+                Logger.Error(string.Format("MethodWidget::InvokeNonConditionPage:Failed to create Page Type instance for the type {0}", methodPage), LogType.FileAndServer);
                 return;
             }
-            method.Controller = Controller;
+            methodPage.Controller = Controller;
             BuildMethodPageLayout(methodName);
         }
 
@@ -262,12 +262,12 @@ namespace DeviceSD1.Controls
         public void RemoveAllPages()
         {
             if (_PageList != null)
-                _PageList.ToList().ForEach(P =>
+                _PageList.ToList().ForEach(page =>
                 {
-                    if (P != null && P != _CurrentPage.Value)
+                    if (page != null && page != _CurrentPage.Value)
                     {
-                        P.Dispose();
-                        _PageList.Remove(P);
+                        page.Dispose();
+                        _PageList.Remove(page);
                     }
                 });
             if (Controller != null)
@@ -324,7 +324,7 @@ namespace DeviceSD1.Controls
                 Logger.Error(string.Format("MethodWidget::AddFirst:Failed to create page node for {0}. Page Node is null", pageName), LogType.FileAndServer);
                 return;
             }
-            PageNode pageExists = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
+            PageNode pageExists = _PageList.Where(node => node.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
             if (pageExists != null)
                 _PageList.Remove(pageExists);
             _PageList.AddFirst(page);
@@ -339,7 +339,7 @@ namespace DeviceSD1.Controls
                 Logger.Error(string.Format("MethodWidget::AddLast:Failed to create page node for {0}. Page Node is null", pageName), LogType.FileAndServer);
                 return;
             }
-            PageNode pageExists = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
+            PageNode pageExists = _PageList.Where(node => node.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
             if (pageExists != null)
                 _PageList.Remove(pageExists);
             _PageList.AddLast(pageNode);
@@ -368,7 +368,7 @@ namespace DeviceSD1.Controls
                 Logger.Error(string.Format("MethodWidget :: AddPageAfter : Failed to create page node after {0} for page {1}. position is null", afterPage, pageName), LogType.FileAndServer);
                 return;
             }
-            PageNode isPageExist = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
+            PageNode isPageExist = _PageList.Where(node => node.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
             if (isPageExist != null)
             {
                 AddNextPreviousPage(isPageExist);
@@ -555,7 +555,7 @@ namespace DeviceSD1.Controls
                 LoadAbortPage(resultCallback, abortPage);
                 return;
             }
-            if (readResponse.Find(I => I.IsStatusBad() || I.IsStatusWarning()) == null)
+            if (readResponse.Find(result => result.IsStatusBad() || result.IsStatusWarning()) == null)
             {
                 LoadAbortPage(resultCallback, abortPage);
                 return;
@@ -608,7 +608,7 @@ namespace DeviceSD1.Controls
                 LoadAbortPage(resultCallback, abortPage);
                 return;
             }
-            if (writeResponse.Find(I => I.IsStatusBad() || I.IsStatusWarning()) == null)
+            if (writeResponse.Find(result => result.IsStatusBad() || result.IsStatusWarning()) == null)
             {
                 LoadAbortPage(resultCallback, abortPage);
                 return;
@@ -775,7 +775,7 @@ namespace DeviceSD1.Controls
                     if (_AbortMethodCollection.Count > 0)
                     {
                         _IsMethodCancelled = true;
-                        ProcessAbortMethods((methodCallback) => { return; });
+                        ProcessAbortMethods((result) => { return; });
                         return;
                     }
                     MethodPageDefinition cancelPage = GetCancelPageDefinition();
@@ -809,7 +809,7 @@ namespace DeviceSD1.Controls
                 Logger.Error("MethodWidget::LoadCancelCallbackHandler:Failed to load Cancel Page. Unable to type cast ConfigurationElement to MethodPagesDefintion", LogType.FileAndServer);
                 return cancelPage;
             }
-            cancelPage = pathsDefinition.Children.Where(PD => (PD is MethodPageDefinition) ? (PD as MethodPageDefinition).IsCancelPage : false).FirstOrDefault() as MethodPageDefinition;
+            cancelPage = pathsDefinition.Children.Where(child => (child is MethodPageDefinition) ? (child as MethodPageDefinition).IsCancelPage : false).FirstOrDefault() as MethodPageDefinition;
             if (cancelPage == null)
             {
                 Logger.Error("MethodWidget::LoadCancelCallbackHandler:Failed to load Cancel Page. CancelPage is not defined for the method", LogType.FileAndServer);
@@ -847,11 +847,11 @@ namespace DeviceSD1.Controls
             {
                 string methodName = _AbortMethodCollection.Keys.First();
                 bool hasGUI = _AbortMethodCollection[methodName];
-                ProcessAbortMethod(methodName, hasGUI, (resultCallback) =>
+                ProcessAbortMethod(methodName, hasGUI, (result) =>
                 {
                     if (_AbortMethodCollection != null)
                         _AbortMethodCollection.Remove(methodName);
-                    if (resultCallback)
+                    if (result)
                     {
                         if (_AbortMethodCollection.Count > 0)
                         {
@@ -899,13 +899,13 @@ namespace DeviceSD1.Controls
                     Logger.Error("MethodWidget::ProcessAbortMethods:Failed to process the abort methods, MethodWidgetDefinition or AbortMethodType is empty", LogType.FileAndServer);
                     return;
                 }
-                var pageType = Device.TypeLoader.LoadType(_MethodWidgetDefinition.AbortMethodType);
-                if (pageType == null)
+                var abortMethodType = Device.TypeLoader.LoadType(_MethodWidgetDefinition.AbortMethodType);
+                if (abortMethodType == null)
                 {
                     Logger.Error(string.Format("MethodWidget::ProcessAbortMethods:Failed to initialize the type {0}", _MethodWidgetDefinition.AbortMethodType), LogType.FileAndServer);
                     return;
                 }
-                _AbortMethod = Activator.CreateInstance(pageType, new object[] { Controller, Logger });
+                _AbortMethod = Activator.CreateInstance(abortMethodType, new object[] { Controller, Logger });
                 if (_AbortMethod == null)
                 {
                     Logger.Error("MethodWidget::ProcessAbortMethods:Failed to create instance of DTMAbortMethods", LogType.FileAndServer);
@@ -915,7 +915,7 @@ namespace DeviceSD1.Controls
                 {
                     ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(Object state)
                   {
-                      (_AbortMethod as AbortMethod).ExecuteAbortMethod(_AbortMethod, name, (resultCallback) =>
+                      (_AbortMethod as AbortMethod).ExecuteAbortMethod(_AbortMethod, name, (result) =>
                             {
                                 if (_AbortMethodCollection != null)
                                     _AbortMethodCollection.Remove(name);
@@ -946,11 +946,11 @@ namespace DeviceSD1.Controls
                     btnNext.Click -= new RoutedEventHandler(OnNextClick);
                 if (_PageList != null)
                 {
-                    foreach (var pages in _PageList)
+                    foreach (var page in _PageList)
                     {
-                        if (pages != null)
+                        if (page != null)
                         {
-                            pages.Dispose();
+                            page.Dispose();
                         }
                     }
                     _PageList.Clear();
