@@ -79,14 +79,14 @@ namespace DeviceSD1.Controls
                 Logger.Error($"MethodOverlayWidget :: LaunchMethodWidget : Failed to launch method widget for {widgetName}. Device or Configuration is Null");
                 return;
             }
-            MethodWidgetDefinition def = _Device.UIConfiguration.GetWidgetDefinition(widgetName) as MethodWidgetDefinition;
-            if (def == null)
+            MethodWidgetDefinition definition = _Device.UIConfiguration.GetWidgetDefinition(widgetName) as MethodWidgetDefinition;
+            if (definition == null)
             {
                 Logger.Error($"MethodOverlayWidget :: LaunchMethodWidget : Failed to create MethodWidgetDefinition.");
                 return;
             }
             OperationMode opMode = mode == "Online"? OperationMode.Online : OperationMode.Offline;
-            MethodWidget widget = _Device.ControlFactory.CreateWidget(_Device, def, opMode) as MethodWidget;
+            MethodWidget widget = _Device.ControlFactory.CreateWidget(_Device, definition, opMode) as MethodWidget;
             if (widget == null)
             {
                 Logger.Error($"MethodOverlayWidget :: LaunchMethodWidget : Failed to create method widget.");
@@ -99,7 +99,7 @@ namespace DeviceSD1.Controls
             this.popupContent.Content = widget;
             widget.Launch();
             widget.ActivateWidget();
-            title = def.Label;
+            title = definition.Label;
             this.SetTitle(title);
         }
         private void SetTitle(string title)

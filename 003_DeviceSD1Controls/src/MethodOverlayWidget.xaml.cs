@@ -75,8 +75,8 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            OperationMode Mode = mode == "Online" ? OperationMode.Online : OperationMode.Offline;
-            MethodWidget methodWidget = _Device.ControlFactory.CreateWidget(_Device, definition, Mode) as MethodWidget;
+            OperationMode operationMode = mode == "Online" ? OperationMode.Online : OperationMode.Offline;
+            MethodWidget methodWidget = _Device.ControlFactory.CreateWidget(_Device, definition, operationMode) as MethodWidget;
             if (methodWidget == null)
             {
                 Logger.Error("MethodOverlayWidget :: LaunchMethodWidget : Failed to create method widget.");
@@ -118,14 +118,14 @@ namespace DeviceSD1.Controls
             }
             if(this.popupContent.Content is MethodWidget)
             {
-                MethodWidget method = this.popupContent.Content as MethodWidget;
-                if(method != null)
+                MethodWidget methodWidget = this.popupContent.Content as MethodWidget;
+                if(methodWidget != null)
                 {
-                    method.FinishMethodClicked -= OnMethodFinish;
-                    if(method.Controller != null)
+                    methodWidget.FinishMethodClicked -= OnMethodFinish;
+                    if(methodWidget.Controller != null)
                     {
-                        method.Dispose();
-                        method = null;
+                        methodWidget.Dispose();
+                        methodWidget = null;
                     }
                 }
             }
