@@ -86,7 +86,7 @@ namespace DeviceSD1.Controls
             methodWidget.Logger = Logger;
             methodWidget.WidgetName = widgetName;
             methodWidget.EnableCloseWidget = true;
-            this.popupContent.Content = methodWidget as MethodWidget;
+            this.popupContent.Content = methodWidget;
             methodWidget.Launch();
             SetTitle(definition.Label);
         }
