@@ -414,10 +414,10 @@ namespace DeviceSD1.Controls
             }
             _NoOfWidgetsBeingWritten++;
 
-            widget.Controller.WriteHotItemsAsync(Priorities.HostService, (WriteResponse) =>
+            widget.Controller.WriteHotItemsAsync(Priorities.HostService, (writeResponse) =>
             {
                 _NoOfWidgetsBeingWritten--;
-                if (WriteResponse == null)
+                if (writeResponse == null)
                 {
                     _Log.Error(string.Format("Overlay::WriteWidgetItem: Failed to write widget items for {0}. Write response is Null", widget));
                     return;
@@ -425,9 +425,9 @@ namespace DeviceSD1.Controls
                 
                 if (widget != null && widget.Controller != null)
                 {
-                    widget.Controller?.ClearHotItems(WriteResponse);
+                    widget.Controller?.ClearHotItems(writeResponse);
 
-                    var widgetResponses = WriteResponse.Select(W => W.Name).ToList();
+                    var widgetResponses = writeResponse.Select(result => result.Name).ToList();
 
                         
                         if (widget.Controller.BindableItemCollection != null && widgetResponses != null)
@@ -446,7 +446,7 @@ namespace DeviceSD1.Controls
                         }
 
 
-                    widget.Controller?.HandleErrorWarningMessages(WriteResponse);
+                    widget.Controller?.HandleErrorWarningMessages(writeResponse);
 
 
                     if (this.Dispatcher.CheckAccess())
@@ -491,7 +491,7 @@ namespace DeviceSD1.Controls
                     continue;
                 }
 
-                List<IDataItem> invalidItems = widget.Controller.BindableItemCollection.Where(D => D is DataItem && (D as DataItem).IsInvalidData).ToList();
+                List<IDataItem> invalidItems = widget.Controller.BindableItemCollection.Where(item => item is DataItem && (item as DataItem).IsInvalidData).ToList();
                 if (invalidItems == null)
                 {
                     _Log.Error(string.Format("Overlay::IsInvalidHotItemsExist: Failed to get invalid items from widget {0}. Invalid Items is Null", widget));

@@ -83,13 +83,13 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            Object vewModelObject = Activator.CreateInstance(viewModelType);
-            if(vewModelObject == null)
+            Object viewModelObject = Activator.CreateInstance(viewModelType);
+            if(viewModelObject == null)
             {
                 _Log.Error("OverLayPopup::Launch :Failed to create instance of viewmodel, View Model is Null");
                 return;
             }
-            _ViewModel = vewModelObject as PopupViewModel;
+            _ViewModel = viewModelObject as PopupViewModel;
             if(_ViewModel == null)
             {
                 _Log.Error(string.Format("OverLayPopup::Launch :Failed to launch widget {0}, View Model is Null", widgetName));
