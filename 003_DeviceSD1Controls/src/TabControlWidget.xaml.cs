@@ -65,7 +65,7 @@ namespace DeviceSD1.Controls {
     public bool IsDirty {
         get {
           if (_WidgetStack != null) {
-            if (_WidgetStack.Where(W => W.IsDirty).FirstOrDefault() != null) return true;
+            if (_WidgetStack.Where(widget => widget.IsDirty).FirstOrDefault() != null) return true;
             else return false;
           }
           return false;
@@ -134,15 +134,15 @@ namespace DeviceSD1.Controls {
       bool isVisible = string.IsNullOrEmpty(widgetControl.Definition.IncludeIf) || Device.IsFeatureSetMatch(widgetControl.Definition.IncludeIf);
       widget.WidgetHotStateChanged += new WidgetHotStateChangeDelegate(OnWidgetHotStateChanged);
 
-      TabItem _TabItem = new TabItem() {
+      TabItem tabItem = new TabItem() {
         Header = (Device.ResourceProvider != null) ? Device.ResourceProvider.GetString(widgetControl.Definition.Label) : widgetControl.Definition.Label,
         Content = widget,
         Visibility = isVisible ? Visibility.Visible : Visibility.Collapsed
       };
 
-      KeyboardNavigation.SetTabNavigation(_TabItem, KeyboardNavigationMode.Continue);
+      KeyboardNavigation.SetTabNavigation(tabItem, KeyboardNavigationMode.Continue);
       _WidgetStack.Add(widget); //keep track of all widget on this tabwidget
-      this.Items.Add(_TabItem);
+      this.Items.Add(tabItem);
     }
 
     private void OnWidgetHotStateChanged() {
@@ -187,7 +187,7 @@ namespace DeviceSD1.Controls {
     }
 
     public void Remove(string widgetName) {
-      IWidget widget = _WidgetStack.Where(W => W != null && W.Definition != null && W.Definition.Name == widgetName).FirstOrDefault();
+      IWidget widget = _WidgetStack.Where(candidate => candidate != null && candidate.Definition != null && candidate.Definition.Name == widgetName).FirstOrDefault();
       if (widget == null) { Logger.Error(string.Format("TabControlWidget :: Remove : Widget {0} is not found.", widgetName), LogType.FILE); return; }
       widget.DeactivateWidget();
       widget.Close();
@@ -254,16 +254,16 @@ namespace DeviceSD1.Controls {
     /// </summary>
     private void UpdateActiveWidget() {
       if (_ActiveWidget != null) {
-        TabItem OldTabItem = Items.Cast<TabItem>().Where(T => T.Content == _ActiveWidget).SingleOrDefault();
-        if (OldTabItem != null) {
-            OldTabItem.Background = _ActiveWidget.IsDirty ? Brushes.Yellow : GetBrush();
+        TabItem oldTabItem = Items.Cast<TabItem>().Where(tabItem => tabItem.Content == _ActiveWidget).SingleOrDefault();
+        if (oldTabItem != null) {
+            oldTabItem.Background = _ActiveWidget.IsDirty ? Brushes.Yellow : GetBrush();
         }
         _ActiveWidget.DeactivateWidget();
       }
       if (this.SelectedItem == null) return;
-      TabItem _ActiveTabItem = this.SelectedItem as TabItem;
-      if (_ActiveTabItem == null) { Logger.Info("TabControlWidget :: UpdateActiveWidget : Selected TabItem is null.", LogType.FILE); return; }
-      _ActiveWidget = _ActiveTabItem.Content as IWidget;
+      TabItem activeTabItem = this.SelectedItem as TabItem;
+      if (activeTabItem == null) { Logger.Info("TabControlWidget :: UpdateActiveWidget : Selected TabItem is null.", LogType.FILE); return; }
+      _ActiveWidget = activeTabItem.Content as IWidget;
       if (_ActiveWidget == null) { Logger.Info("TabControlWidget :: UpdateActiveWidget : ActiveWidget is null.", LogType.FILE); return; }
       _ActiveWidget.ActivateWidget();
       if (Device == null) { Logger.Debug("TabControlWidget :: UpdateActiveWidget : Device is null", LogType.FILE); return; }
