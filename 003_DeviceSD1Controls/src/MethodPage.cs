@@ -161,7 +161,7 @@ namespace DeviceSD1.Controls
 
             if (PageDefinition != null && PageDefinition.Children != null)
             {
-                var mediatorCollection = PageDefinition.Children.Where(M => M.GetType() == typeof(WidgetMediatorsDefinition)).FirstOrDefault();
+                var mediatorCollection = PageDefinition.Children.Where(child => child.GetType() == typeof(WidgetMediatorsDefinition)).FirstOrDefault();
                 if (mediatorCollection == null) {
                     return;
                 }
@@ -195,7 +195,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            var pageSubscriptionCollection = PageDefinition.Children.Where(C => C.GetType() == typeof(SubscriptionCollctionDefinition)).FirstOrDefault();
+            var pageSubscriptionCollection = PageDefinition.Children.Where(child => child.GetType() == typeof(SubscriptionCollctionDefinition)).FirstOrDefault();
             if (pageSubscriptionCollection != null)
             {
                 //Subscription Collection
