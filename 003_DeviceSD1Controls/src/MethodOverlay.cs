@@ -73,7 +73,6 @@ namespace DeviceSD1.Controls
         }
         public void LaunchMethodWidget(string widgetName, string mode)
         {
-            string title = null;
             if (_Device == null || _Device.ResourceProvider == null || _Device.UIConfiguration == null || _Device.ControlFactory == null)
             {
                 Logger.Error($"MethodOverlayWidget :: LaunchMethodWidget : Failed to launch method widget for {widgetName}. Device or Configuration is Null");
@@ -99,8 +98,7 @@ namespace DeviceSD1.Controls
             this.popupContent.Content = widget;
             widget.Launch();
             widget.ActivateWidget();
-            title = definition.Label;
-            this.SetTitle(title);
+            this.SetTitle(definition.Label);
         }
         private void SetTitle(string title)
         {
