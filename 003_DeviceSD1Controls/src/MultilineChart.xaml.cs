@@ -192,12 +192,12 @@ namespace DeviceSD1.Controls
         /// <summary>
         /// The Old value for the Y-Axis minimum value
         /// </summary>    
-        private double _OldValueLowervalue;
+        private double _OldYAxisLowerLimit;
 
         /// <summary>
         /// The Old value for the Y-Axis maximum value
         /// </summary>
-        private double _OldValueUpperLimt;
+        private double _OldYAxisUpperLimit;
 
         /// <summary>
         /// The Data Value double type variable
@@ -1184,14 +1184,14 @@ namespace DeviceSD1.Controls
                 if (lowerLimitValue != null && upperLimitValue != null)
                 {
                     double lowerLimitDataValue;
-                    double upperLimitDatavalue = 0;
+                    double upperLimitDataValue = 0;
 
                     if (!double.TryParse(lowerLimitValue.ToString(), out lowerLimitDataValue))
                     {
                         _Log.Error(String.Format("MultilineChart::DrawDynamicChart: Failed to set chart limit. Chart Definition {0} lowerlimit value is not able to convert to double type", Definition.DataItem), LogType.FileOnly);
                         return;
                     }
-                    if (!double.TryParse(upperLimitValue.ToString(), out upperLimitDatavalue))
+                    if (!double.TryParse(upperLimitValue.ToString(), out upperLimitDataValue))
                     {
                         _Log.Error(String.Format("MultilineChart::DrawDynamicChart: Failed to set chart limit. Chart Definition {0} upperlimit value is not able to convert to double type", Definition.DataItem), LogType.FileOnly);
                         return;
@@ -1200,7 +1200,7 @@ namespace DeviceSD1.Controls
                     // Dynamic range: the lower bound is the lower limit times -0.2 and the upper
                     // bound the upper limit times 1.2, e.g. limits 10 and 50 give -2 and 60.
                     var lowerLimit = lowerLimitDataValue * -0.2;
-                    var upperLimit = upperLimitDatavalue * 1.2;
+                    var upperLimit = upperLimitDataValue * 1.2;
                     // An empty, inverted or infinite range falls back to -20..120: limits 0 and 0
                     // give 0 >= 0, and limits -100 and 10 give 20 >= 12.
                     if (lowerLimit >= upperLimit || double.IsInfinity(lowerLimit) || double.IsInfinity(upperLimit))
@@ -1220,11 +1220,11 @@ namespace DeviceSD1.Controls
                         // Reapplying only on change avoids a redundant updateViewPort and redraw
                         // for each notification with the same limits; the fallback branch above
                         // always reapplies.
-                        if (_OldValueLowervalue != _YAxisLowerLimit || _OldValueUpperLimt != _YAxisUpperLimit)
+                        if (_OldYAxisLowerLimit != _YAxisLowerLimit || _OldYAxisUpperLimit != _YAxisUpperLimit)
                         {
                             SetYAxisLimit(_YAxisLowerLimit, _YAxisUpperLimit);
-                            _OldValueLowervalue = _YAxisLowerLimit;
-                            _OldValueUpperLimt = _YAxisUpperLimit;
+                            _OldYAxisLowerLimit = _YAxisLowerLimit;
+                            _OldYAxisUpperLimit = _YAxisUpperLimit;
                         }                       
                     }
                 }
