@@ -73,20 +73,19 @@ namespace DeviceSD1.Controls
         }
         public void LaunchMethodWidget(string widgetName, string mode)
         {
-            string title = null;
             if (_Device == null || _Device.ResourceProvider == null || _Device.UIConfiguration == null || _Device.ControlFactory == null)
             {
                 Logger.Error($"MethodOverlayWidget :: LaunchMethodWidget : Failed to launch method widget for {widgetName}. Device or Configuration is Null");
                 return;
             }
-            MethodWidgetDefinition def = _Device.UIConfiguration.GetWidgetDefinition(widgetName) as MethodWidgetDefinition;
-            if (def == null)
+            MethodWidgetDefinition definition = _Device.UIConfiguration.GetWidgetDefinition(widgetName) as MethodWidgetDefinition;
+            if (definition == null)
             {
                 Logger.Error($"MethodOverlayWidget :: LaunchMethodWidget : Failed to create MethodWidgetDefinition.");
                 return;
             }
             OperationMode opMode = mode == "Online"? OperationMode.Online : OperationMode.Offline;
-            MethodWidget widget = _Device.ControlFactory.CreateWidget(_Device, def, opMode) as MethodWidget;
+            MethodWidget widget = _Device.ControlFactory.CreateWidget(_Device, definition, opMode) as MethodWidget;
             if (widget == null)
             {
                 Logger.Error($"MethodOverlayWidget :: LaunchMethodWidget : Failed to create method widget.");
@@ -99,8 +98,7 @@ namespace DeviceSD1.Controls
             this.popupContent.Content = widget;
             widget.Launch();
             widget.ActivateWidget();
-            title = def.Label;
-            this.SetTitle(title);
+            this.SetTitle(definition.Label);
         }
         private void SetTitle(string title)
         {
