@@ -245,7 +245,7 @@ namespace DeviceSD1.Controls
                 _Log.Error("DataItem :: SetDeviceValue : ItemValueResult is Null.", LogType.FileAndConsole);
                 return;
             }
-            SetDeviceValue((object)readResult.GetValue());
+            SetDeviceValue(readResult.GetValue());
 
             if(this.IsHot==false)
             {
@@ -291,7 +291,7 @@ namespace DeviceSD1.Controls
 
                 return;
             }
-            this.Value=(itemResult.GetValue());
+            this.Value=itemResult.GetValue();
             SetDeviceValue(this.Value);
         }
 
