@@ -119,7 +119,7 @@ namespace DeviceSD1.Controls {
                     CheckBoxText.IsChecked = false;
                 }
                 DataItem.Checked = value;
-                DataItem.Value = (object)value;
+                DataItem.Value = value;
                 return;
             }
 
@@ -168,8 +168,8 @@ namespace DeviceSD1.Controls {
                 // Checked or Unchecked handler runs before Value and DeviceValue get the same flag
                 // on the next lines.
                 CheckBoxText.IsChecked = DataItem.Checked = value;
-                DataItem.Value = (object)value;
-                DataItem.DeviceValue = (object)value;
+                DataItem.Value = value;
+                DataItem.DeviceValue = value;
                 return;
             }
 
@@ -476,16 +476,16 @@ namespace DeviceSD1.Controls {
             
             // Only a CheckBoxDefinition carries AutoWrite, so any other definition stops here
             // after Checked is updated.
-            var checkbox = Definition as CheckBoxDefinition;
+            var checkBoxDefinition = Definition as CheckBoxDefinition;
 
-            if (checkbox == null)
+            if (checkBoxDefinition == null)
             {
                 _Log.Error(String.Format("CheckBox:: OnDataChanged : Failed to typecast Control definition {0} to CheckBox Definition. CheckBox Definition is Null", Definition));
                 return;
             }
 
             //If autowrite is false turn red background if a change is made to UI
-            if (checkbox.AutoWrite == false && Definition.IsDefault==false)
+            if (checkBoxDefinition.AutoWrite == false && Definition.IsDefault==false)
             {
                 // Without auto-write and with IsDefault false, nothing is sent: the device and UI
                 // values are compared and the label is highlighted when they differ. A true
