@@ -14,7 +14,7 @@ namespace DeviceSD1.Controls
 {
     public partial class SelectControl: DataControl
     {
-        private ComboBoxItemStyleSelector _TempStyleSelector = new ComboBoxItemStyleSelector();
+        private ComboBoxItemStyleSelector _StyleSelector = new ComboBoxItemStyleSelector();
 
         public object SelectedItem
         {
@@ -42,10 +42,10 @@ namespace DeviceSD1.Controls
 
         protected void SetStyleSelector()
         {
-            _TempStyleSelector = new ComboBoxItemStyleSelector();
-            _TempStyleSelector.DataItem = DataItem as EnumDataItem;
-            _TempStyleSelector.Combo = Combo;
-            Combo.ItemContainerStyleSelector = _TempStyleSelector;
+            _StyleSelector = new ComboBoxItemStyleSelector();
+            _StyleSelector.DataItem = DataItem as EnumDataItem;
+            _StyleSelector.Combo = Combo;
+            Combo.ItemContainerStyleSelector = _StyleSelector;
         }
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
@@ -214,9 +214,9 @@ namespace DeviceSD1.Controls
                 this.Combo.ToolTip = Controller.ResourceProvider.GetString(DataItem.Definition.Description);
                 return;
             }
-            var d = new ToolTip();
-            d.Visibility = Visibility.Collapsed;
-            Combo.ToolTip = d;
+            var toolTip = new ToolTip();
+            toolTip.Visibility = Visibility.Collapsed;
+            Combo.ToolTip = toolTip;
             
         }
 
@@ -341,13 +341,13 @@ namespace DeviceSD1.Controls
         {
             this.Dispatcher.Invoke(() =>
                 {
-                    var EnumDataitem = DataItem as EnumDataItem;
+                    var enumDataItem = DataItem as EnumDataItem;
                     
-                    if (EnumDataitem != null)
+                    if (enumDataItem != null)
                     {
-                        EnumDataitem.RemoveAllEnumItems();
-                        EnumDataitem.RefreshEnumItems();
-                        EnumDataitem.SetManualValue(EnumDataitem.Enumeration[0].Value, setHot:false);
+                        enumDataItem.RemoveAllEnumItems();
+                        enumDataItem.RefreshEnumItems();
+                        enumDataItem.SetManualValue(enumDataItem.Enumeration[0].Value, setHot:false);
                     }
                 });
         }
@@ -357,11 +357,11 @@ namespace DeviceSD1.Controls
             {
                 if (Combo != null && Combo.Items != null)
                 {
-                    foreach (EnumItem EI in Combo.Items)
+                    foreach (EnumItem enumItem in Combo.Items)
                     {
-                        if (EI != null)
+                        if (enumItem != null)
                         {
-                            var item = (ComboBoxItem)Combo.ItemContainerGenerator.ContainerFromItem(EI);
+                            var item = (ComboBoxItem)Combo.ItemContainerGenerator.ContainerFromItem(enumItem);
                             if (item != null)
                             {
                                 if (DataItem.DeviceValue != null)
@@ -376,7 +376,7 @@ namespace DeviceSD1.Controls
                                             intVal = (short)1;
                                         }
                                         
-                                        if ((EI.Value.ToString().ToLower() == booVal.ToLower()) || (EI.Value.ToString().ToLower() == intVal.ToString().ToLower()))
+                                        if ((enumItem.Value.ToString().ToLower() == booVal.ToLower()) || (enumItem.Value.ToString().ToLower() == intVal.ToString().ToLower()))
                                         {
                                             item.Background =
                                                 new SolidColorBrush(Colors.White);
@@ -401,7 +401,7 @@ namespace DeviceSD1.Controls
                                     }
                                     else
                                     {
-                                        if (EI.Value.ToString() == DataItem.DeviceValue.ToString())
+                                        if (enumItem.Value.ToString() == DataItem.DeviceValue.ToString())
                                         {
                                             item.Background =
                                                 new SolidColorBrush(Colors.White);
@@ -417,7 +417,7 @@ namespace DeviceSD1.Controls
                                 }
                                 else if ((DataItem.DeviceValue == null) && (DataItem.UserValue != null))
                                 {
-                                    item.Background = (EI.Value.ToString() == DataItem.UserValue.ToString()) ?
+                                    item.Background = (enumItem.Value.ToString() == DataItem.UserValue.ToString()) ?
                                                         new SolidColorBrush(Colors.White) :
                                                         new SolidColorBrush(Colors.Yellow);
                                 }
@@ -441,7 +441,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            var temp = Combo.Text;
+            var comboText = Combo.Text;
 
             if (DataItem.DeviceValue.ToString().Trim() == Combo.Text.Trim())
             {
@@ -451,13 +451,13 @@ namespace DeviceSD1.Controls
 
             Combo.ForceCursor = true;
 
-            var EnumDitem = DataItem as EnumDataItem;
-            if (EnumDitem != null)
+            var enumDataItem = DataItem as EnumDataItem;
+            if (enumDataItem != null)
             {
 
-                EnumDitem.SetDataItemValue(temp);
-                Combo.ItemsSource = EnumDitem.Enumeration.Where(EI => EI.EnumItemDefinition.Visible).ToList();
-                Combo.Text = temp;
+                enumDataItem.SetDataItemValue(comboText);
+                Combo.ItemsSource = enumDataItem.Enumeration.Where(enumItem => enumItem.EnumItemDefinition.Visible).ToList();
+                Combo.Text = comboText;
                 
                 Combo.ForceCursor = true;
             }
@@ -492,9 +492,9 @@ namespace DeviceSD1.Controls
 
         private void ProcessPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var c = sender as DataItem;
-            var EnumDataitem = sender as EnumDataItem;
-            if (c == null || Definition == null || EnumDataitem == null)
+            var dataItem = sender as DataItem;
+            var enumDataItem = sender as EnumDataItem;
+            if (dataItem == null || Definition == null || enumDataItem == null)
             {
                 _Log.Error("SelectControl:: ProcessPropertyChanged : Failed to typecast as sender as dataItem or EnumDataItem. DataItem or EnumDataItem is Null", LogType.FILE);
                 return;
@@ -504,7 +504,7 @@ namespace DeviceSD1.Controls
                 if (Combo.SelectedIndex < 0 && Definition.IsDefault)
                 {
                     Combo.SelectedIndex = 0;
-                    c.IsHot = false;
+                    dataItem.IsHot = false;
                 }
             }
             switch (e.PropertyName)
@@ -512,13 +512,13 @@ namespace DeviceSD1.Controls
                 case "Enumeration":
                 case "Value":
                     SetStyleSelector();
-                    SetCurrentEnumItem(EnumDataitem.CurrentEnumDataValue);
+                    SetCurrentEnumItem(enumDataItem.CurrentEnumDataValue);
                     break;
                 case "Visible":
-                    Visible = c.Visible;
+                    Visible = dataItem.Visible;
                     break;
                 case "Enabled":
-                    Enabled = c.Enabled;
+                    Enabled = dataItem.Enabled;
                     break;
                 default:
                     SetStyleSelector();
@@ -540,8 +540,8 @@ namespace DeviceSD1.Controls
 
         private void OnComboSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var c = sender as ComboBox;
-            if (c == null || c.SelectedItem == null || DataItem==null)
+            var comboBox = sender as ComboBox;
+            if (comboBox == null || comboBox.SelectedItem == null || DataItem==null)
             {
                 _Log.Error("SelectControl:: OnComboSelectionChanged : Failed to typecast as sender as ComboBox. ComboBox is Null", LogType.FILE);
                 return;
