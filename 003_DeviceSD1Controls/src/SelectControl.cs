@@ -369,11 +369,11 @@ namespace DeviceSD1.Controls
                                     if (((DataItem.Definition.DataType.ToLower() == "bool") || (DataItem.DeviceValue.ToString().ToLower() == "true")) || (DataItem.DeviceValue.ToString().ToLower() == "false"))
                                     {
                                         string booVal = "false";
-                                        short intVal = (short)0;
+                                        short intVal = 0;
                                         if (DataItem.DeviceValue.ToString().ToLower() == "1" || DataItem.DeviceValue.ToString().ToLower() == "true")
                                         {
                                             booVal = "true";
-                                            intVal = (short)1;
+                                            intVal = 1;
                                         }
                                         
                                         if ((enumItem.Value.ToString().ToLower() == booVal.ToLower()) || (enumItem.Value.ToString().ToLower() == intVal.ToString().ToLower()))
