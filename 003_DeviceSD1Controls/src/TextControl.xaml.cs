@@ -854,9 +854,9 @@ namespace DeviceSD1.Controls
         {
             if (this.Definition != null && !string.IsNullOrEmpty(this.Definition.Background))
             {
-                var col = new System.Windows.Media.BrushConverter();
-                Brush b = (Brush)col.ConvertFrom(this.Definition.Background);
-                this.Text.Background = b;
+                var brushConverter = new System.Windows.Media.BrushConverter();
+                Brush background = (Brush)brushConverter.ConvertFrom(this.Definition.Background);
+                this.Text.Background = background;
             }
         }
 
@@ -1037,10 +1037,10 @@ namespace DeviceSD1.Controls
                 return validCharacter;
             }
 
-            long num = 0;
-            if (long.TryParse(this.Text.Text.Insert(caretIndex, text), out num))
+            long newValue = 0;
+            if (long.TryParse(this.Text.Text.Insert(caretIndex, text), out newValue))
             {
-                if (num == 0)
+                if (newValue == 0)
                 {
                     if (this.Text.Text.Contains("-") || text.Equals("-"))
                     {
