@@ -753,11 +753,7 @@ namespace DeviceSD1.Controls
                 if (_DataItem != null)
                 {
                     this._DataItem.PropertyChanged -= new PropertyChangedEventHandler(this.OnDataItemPropertyChanged);
-                    IDisposable dataItem = _DataItem;
-                    if (dataItem != null)
-                    {
-                        dataItem.Dispose();
-                    }
+                    _DataItem.Dispose();
                     _DataItem = null;
 
                 }
