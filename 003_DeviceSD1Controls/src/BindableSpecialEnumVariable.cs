@@ -150,11 +150,11 @@ namespace DeviceSD1.Controls
                     if (!string.IsNullOrEmpty(_EnumerationDefinition.RememberableItem))
                     {
                         DpiList<WriteSpecifier> rememberDevice = new DpiList<WriteSpecifier>();
-                        var compression = _Device.FDADeviceConfiguration.GetVariableDefinition(_EnumerationDefinition.RememberableItem);
-                        if (compression == null)
+                        var rememberableItemDefinition = _Device.FDADeviceConfiguration.GetVariableDefinition(_EnumerationDefinition.RememberableItem);
+                        if (rememberableItemDefinition == null)
                             return;
 
-                        uDPI.DataTypes.DataValues.DataValue newValue = uDPI.DataTypes.DataValues.DataValue.GetDataValue(uDPI.Util.DPIUtility.GetDataType(compression.DataType), rememberableItemValue);
+                        uDPI.DataTypes.DataValues.DataValue newValue = uDPI.DataTypes.DataValues.DataValue.GetDataValue(uDPI.Util.DPIUtility.GetDataType(rememberableItemDefinition.DataType), rememberableItemValue);
                         rememberDevice.Add(new WriteSpecifier(_EnumerationDefinition.RememberableItem, newValue));
                         _Device.Write(new OperationContext()
                                       {
