@@ -77,9 +77,9 @@ namespace DeviceSD1.Controls
                     _Text = "None";
                     return;
                 }
-                DateTime dt1 = new DateTime(1996, 1, 1);
+                DateTime baseDate = new DateTime(1996, 1, 1);
                 DateTime dt = new DateTime(timeSpan.Ticks);
-                dt = dt1 + timeSpan;
+                dt = baseDate + timeSpan;
                 if (string.IsNullOrEmpty(_Format) == true)
                 {
                     return;
