@@ -420,10 +420,10 @@ namespace DeviceSD1.Controls
 
             if (_Definition.IsSort)
             {
-                foreach (EnumItem variable in Enumeration.OrderBy((variable => variable.Text)))
+                foreach (EnumItem enumItem in Enumeration.OrderBy(item => item.Text))
                 {
-                    Enumeration.Remove(variable);
-                    Enumeration.Add(variable);
+                    Enumeration.Remove(enumItem);
+                    Enumeration.Add(enumItem);
                 }
             }
         }
