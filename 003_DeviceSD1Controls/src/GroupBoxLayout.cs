@@ -108,7 +108,7 @@ namespace DeviceSD1.Controls
             this.MinWidth = Definition.MinWidth != -1 ? Definition.MinWidth : this.MinWidth;
             SetMargin(layout);
             System.Windows.Input.KeyboardNavigation.SetTabNavigation(this, System.Windows.Input.KeyboardNavigationMode.Local);
-            (Device as IDeviceBase).ResourceProvider.LanguageChanged += new uDPI.Localization.LanguageChangedDelegate(OnLanguageChanged);
+            Device.ResourceProvider.LanguageChanged += new uDPI.Localization.LanguageChangedDelegate(OnLanguageChanged);
             this.IsEnabled = Definition.Enabled;
         }
         
@@ -153,13 +153,13 @@ namespace DeviceSD1.Controls
 
         private void OnLanguageChanged(string culture)
         {
-            if (Device == null || (Device as IDeviceBase).ResourceProvider == null)
+            if (Device == null || Device.ResourceProvider == null)
             {
                 Logger.Error("GroupBoxLayout::OnResourceProviderLanguageChanged: Failed to Get Resource String. Device object is null", LogType.FileOnly);
                 return;
             }
 
-            Header = (Device as IDeviceBase).ResourceProvider.GetString(Definition.Label);
+            Header = Device.ResourceProvider.GetString(Definition.Label);
         }
         /// <summary>
         /// Populates controls
@@ -189,7 +189,7 @@ namespace DeviceSD1.Controls
             {
                 TextBlock headerObject = new TextBlock()
                 {
-                    Text = (Device as uDPI.Device.IDeviceBase).ResourceProvider.GetString(layout.Label)
+                    Text = Device.ResourceProvider.GetString(layout.Label)
                 };
                 this.Header = headerObject;
             }
@@ -231,9 +231,9 @@ namespace DeviceSD1.Controls
                         disposablectrl = null;
                     }
                 }
-                if (Device != null && (Device as IDeviceBase).ResourceProvider != null)
+                if (Device != null && Device.ResourceProvider != null)
                 {
-                    (Device as IDeviceBase).ResourceProvider.LanguageChanged -= new uDPI.Localization.LanguageChangedDelegate(OnLanguageChanged);
+                    Device.ResourceProvider.LanguageChanged -= new uDPI.Localization.LanguageChangedDelegate(OnLanguageChanged);
                     Device = null;
                 }
                 Header = null;

@@ -128,7 +128,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            (Device as IDeviceBase).ResourceProvider.LanguageChanged += OnResourceProviderLanguageChanged;
+            Device.ResourceProvider.LanguageChanged += OnResourceProviderLanguageChanged;
             ApplyLabels();
             foreach (var configElementChild in Definition.Children)
             {
@@ -172,7 +172,7 @@ namespace DeviceSD1.Controls
 
         private void ApplyLabels()
         {
-            if (Device == null || (Device as IDeviceBase).ResourceProvider == null)
+            if (Device == null || Device.ResourceProvider == null)
             {
                 Logger.Error("GroupLayout::ApplyLabels: Failed to Get Resource String. Device object is null", LogType.FileOnly);
             }
@@ -183,7 +183,7 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            this.Header = (Device as IDeviceBase).ResourceProvider.GetString(Definition.Label);
+            this.Header = Device.ResourceProvider.GetString(Definition.Label);
 
             return;
         }
@@ -221,7 +221,7 @@ namespace DeviceSD1.Controls
                 }
                 if (Device != null)
                 {
-                    (Device as IDeviceBase).ResourceProvider.LanguageChanged -= OnResourceProviderLanguageChanged;
+                    Device.ResourceProvider.LanguageChanged -= OnResourceProviderLanguageChanged;
                     Device = null;
                 }
                 Controller = null;
