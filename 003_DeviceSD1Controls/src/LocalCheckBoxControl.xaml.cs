@@ -375,7 +375,7 @@ namespace DeviceSD1.Controls
                     {
                         return;
                     }
-                    WriteResult writeResult = writeResponse.Find(W => ((WriteResult)W).IsStatusBad());
+                    WriteResult writeResult = writeResponse.Find(W => W.IsStatusBad());
                     if (writeResult == null)
                     {
                         this.DataItem.IsHot = false;

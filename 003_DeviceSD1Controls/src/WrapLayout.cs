@@ -375,7 +375,7 @@ namespace DeviceSD1.Controls
 
                             if (control != null)
                             {
-                                ((IDisposable)control).Dispose();
+                                control.Dispose();
                                 control = null;
                             }
                         }
