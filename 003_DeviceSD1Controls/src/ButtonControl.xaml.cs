@@ -85,8 +85,6 @@ namespace DeviceSD1.Controls
                 return;
             }
 
-            object data = this.DataItem;
-
             VariableDefinition varDef = Device.FDADeviceConfiguration.GetVariableDefinition(Definition.Name);
 
             if (!string.IsNullOrEmpty(Definition.Description))
