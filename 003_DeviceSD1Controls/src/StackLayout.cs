@@ -229,26 +229,24 @@ namespace DeviceSD1.Controls
 
             foreach(ControlDefinition controlDefinition in layout.Children)
             {
-                var control = controlDefinition;
-
-                if(control == null)
+                if(controlDefinition == null)
                 {
                     Logger.Error(string.Format("StackLayout::BuildLayout: Failed to build Stack Layout. Children control definition is null"));
                     return;
                 }
 
-                AddControl(control);
+                AddControl(controlDefinition);
 
-                if(control.TypeOf == "WaveOptionSet" && control.Children.Count > 0)
+                if(controlDefinition.TypeOf == "WaveOptionSet" && controlDefinition.Children.Count > 0)
                 {
-                    var waveOptionSetDefinition = control as WaveOptionSetDefinition;
+                    var waveOptionSetDefinition = controlDefinition as WaveOptionSetDefinition;
 
                     if(waveOptionSetDefinition != null && waveOptionSetDefinition.Height != -1)
                     {
                         Height = waveOptionSetDefinition.Height;
                     }
 
-                    foreach(var definition in control.Children)
+                    foreach(var definition in controlDefinition.Children)
                     {
                         var ctrlDefinition = definition as ControlDefinition;
                         AddControl(ctrlDefinition);
