@@ -127,10 +127,10 @@ namespace DeviceSD1.Controls
 
         private static void ChangingFrameIndex(DependencyObject obj, DependencyPropertyChangedEventArgs ev)
         {
-            AnimatedImageControl AnimatedImageControl = obj as AnimatedImageControl;
-            if (AnimatedImageControl != null)
+            AnimatedImageControl control = obj as AnimatedImageControl;
+            if (control != null)
             {
-                AnimatedImageControl.ChangeFrameIndex((int)ev.NewValue);
+                control.ChangeFrameIndex((int)ev.NewValue);
             }
         }
         private void ChangeFrameIndex(int index)
@@ -142,10 +142,10 @@ namespace DeviceSD1.Controls
         }
         private static void GifSourceChanged(DependencyObject obj, DependencyPropertyChangedEventArgs ev)
         {
-            AnimatedImageControl AnimatedImageControl = obj as AnimatedImageControl;
-            if (AnimatedImageControl != null)
+            AnimatedImageControl control = obj as AnimatedImageControl;
+            if (control != null)
             {
-                AnimatedImageControl.GifSourceChanged(ev.NewValue.ToString());
+                control.GifSourceChanged(ev.NewValue.ToString());
             }
         }
         private void GifSourceChanged(string newSource)
