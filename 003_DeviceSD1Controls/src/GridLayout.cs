@@ -216,7 +216,7 @@ namespace DeviceSD1.Controls
 
             this.RowDefinitions.Add(rowDefn);
 
-            int row = 0, col1 = 0;
+            int row = 0, column = 0;
             // iterate through the children of container
             foreach (IConfigurationElement configElementChild in gridDefinition.Children)
             {
@@ -238,26 +238,26 @@ namespace DeviceSD1.Controls
                 {
                     TextBlock lblprepend = new TextBlock();
 
-                    Layout.SetColumn(lblprepend, col1);
+                    Layout.SetColumn(lblprepend, column);
                     Layout.SetRow(lblprepend, row);// move this to its respective row
                     Layout.SetColumnSpan(lblprepend, childControlDefinition.Prepend);
-                    col1 = col1 + childControlDefinition.Prepend;
+                    column = column + childControlDefinition.Prepend;
                 }
 
-                Layout.SetColumn(ctrl, col1);
+                Layout.SetColumn(ctrl, column);
                 Layout.SetRow(ctrl, row);
                 Layout.SetColumnSpan(ctrl, childControlDefinition.Span);
                 this.Children.Add(ctrl);
 
-                col1 = col1 + childControlDefinition.Span;
+                column = column + childControlDefinition.Span;
 
                 if (childControlDefinition.Append > 0)
                 {
                     TextBlock lblAppend = new TextBlock();
-                    Layout.SetColumn(lblAppend, col1);
+                    Layout.SetColumn(lblAppend, column);
                     Layout.SetRow(lblAppend, row);// move this to its respective row
                     Layout.SetColumnSpan(lblAppend, childControlDefinition.Append);
-                    col1 = col1 + childControlDefinition.Append;
+                    column = column + childControlDefinition.Append;
                 }
 
 
@@ -267,7 +267,7 @@ namespace DeviceSD1.Controls
                     rowDefn1.Height = new GridLength(1, GridUnitType.Auto);
                     RowDefinitions.Add(rowDefn1);
                     row = row + 1;
-                    col1 = 0;
+                    column = 0;
 
                 }
             }
