@@ -372,14 +372,14 @@ namespace DeviceSD1.Controls
             var selectedDate = (sender as DatePickerControl).SelectedDate;
             // A cleared selection or a missing data item changes nothing, including the status.
             if (DataItem == null || !selectedDate.HasValue) { return; }
-            var selectedTime = ((DateDataItem)DataItem).GetCurrentDataItem();
+            var currentDate = ((DateDataItem)DataItem).GetCurrentDataItem();
             // The block runs when a date is recorded on the item and the picked date differs from
             // it; otherwise the else branch records the pick as the current date.
-            if (selectedTime != DateTime.MinValue && selectedDate != selectedTime)
+            if (currentDate != DateTime.MinValue && selectedDate != currentDate)
             {
                 // When no device value has been read yet but a user value exists, a new pick
                 // becomes the user value directly.
-                if (DataItem.DeviceValue == null && DataItem.UserValue != null && selectedDate != selectedTime)
+                if (DataItem.DeviceValue == null && DataItem.UserValue != null && selectedDate != currentDate)
                 {
                     DataItem.SetUserValue(selectedDate);
                 }
@@ -393,13 +393,13 @@ namespace DeviceSD1.Controls
                 }
 
                 //CS Sorting
-                if (!DateTime.TryParse(DataItem.Value.ToString(), out DateTime ValueforSort))
+                if (!DateTime.TryParse(DataItem.Value.ToString(), out DateTime valueDate))
                 {
                     _Log.Error(string.Format("Date :: OnComboSelectionChanged : Combo Selection changed event failed. Failed to convert Date value to DateTime format.", DataItem.Value), LogType.FILE);
                 }
                 // Both values are parsed from their ToString text. A failed parse leaves the out
                 // value at DateTime.MinValue, so two unparsable values count as equal below.
-                if (!DateTime.TryParse(DataItem.DeviceValue.ToString(), out DateTime DeviceValueforSort))
+                if (!DateTime.TryParse(DataItem.DeviceValue.ToString(), out DateTime deviceValueDate))
                 {
                     _Log.Error(string.Format("Date :: OnComboSelectionChanged : Combo Selection changed event failed. Failed to convert Date device value to DateTime format.", DataItem.DeviceValue), LogType.FILE);
                 }
@@ -407,7 +407,7 @@ namespace DeviceSD1.Controls
                 // The value is back at the device's date, so the edit is dropped. For example,
                 // Value and DeviceValue parsing to the same day while IsHot is true gives IsHot
                 // false and Status IN.
-                if (selectedDate.HasValue && ValueforSort == DeviceValueforSort && DataItem.IsHot)
+                if (selectedDate.HasValue && valueDate == deviceValueDate && DataItem.IsHot)
                 {
                     DataItem.IsHot = false;
                     DataItem.Status = uDPI.Common.IOStatus.IN;
@@ -415,14 +415,14 @@ namespace DeviceSD1.Controls
 
                 // A pick that differs from the recorded date marks the item hot and passes the
                 // picker text on as the user's change.
-                if (selectedDate.HasValue && selectedDate != selectedTime)
+                if (selectedDate.HasValue && selectedDate != currentDate)
                 {
                     DataItem.IsHot = true;
                     DataItem.SetUserChangedValue(DateText.Text);
                 }
                 // While the item's value still differs from the device value, the picked date is
                 // also stored as the user value.
-                if (ValueforSort != DeviceValueforSort)
+                if (valueDate != deviceValueDate)
                 {
                     DataItem.SetUserValue(selectedDate);
                 }
@@ -548,10 +548,10 @@ namespace DeviceSD1.Controls
             // The toolkit DatePicker keeps its inner text box in the non-public field _textBox,
             // which is read by reflection on every render; if the field is absent, TextBox stays
             // null and only the picker itself is coloured.
-            var textBoxTypeInfo = typeof(Microsoft.Windows.Controls.DatePicker).GetField("_textBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            if (textBoxTypeInfo != null)
+            var textBoxField = typeof(Microsoft.Windows.Controls.DatePicker).GetField("_textBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            if (textBoxField != null)
             {
-                TextBox = (Microsoft.Windows.Controls.Primitives.DatePickerTextBox)textBoxTypeInfo.GetValue(this);
+                TextBox = (Microsoft.Windows.Controls.Primitives.DatePickerTextBox)textBoxField.GetValue(this);
 
                 var watermarkInfo = typeof(Microsoft.Windows.Controls.Primitives.DatePickerTextBox).GetProperty("Watermark", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 // Sets the non-public Watermark property to empty, so an empty field shows no
