@@ -45,7 +45,7 @@ namespace DeviceSD1.Controls
         /// Determines the font weight of the label .
         /// </summary>
         [ConfigXMLField("fontWeight")]
-        public String dFontWeight
+        public String FontWeight
         {
             get { return _FontWeight; }
             set { _FontWeight = value; }
