@@ -326,7 +326,7 @@ namespace DeviceSD1.UI
                 _Log.Error("DeviceDtmSD1FrameUi::UpdateProgress:Failed to update progress, TransactionId is mismatched", LogType.VerboseLog);
                 return;
             }
-            _UDtmUIConnector.DisplayProgressBar(progressInfo.PercentComplete, progressInfo.Message, true /* isShow */);
+            _UDtmUIConnector.DisplayProgressBar((short)progressInfo.PercentComplete, progressInfo.Message, true /* isShow */);
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace DeviceSD1.UI
                 _Log.Error("DeviceDtmSD1FrameUi::EndShowProgress:Failed to update progress, TransactionId is mismatched", LogType.VerboseLog);
                 return;
             }
-            _UDtmUIConnector.DisplayProgressBar(progressInfo.PercentComplete, progressInfo.Message, false /* isShow */);
+            _UDtmUIConnector.DisplayProgressBar((short)progressInfo.PercentComplete, progressInfo.Message, false /* isShow */);
         }
 
         /// <summary>
