@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using FdtFrame;
 using Jigfdt.Fdt100;
+using uDTMBase.DeviceDtm;
 using Xunit;
 
 namespace DeviceSD1.Tests
@@ -59,6 +61,9 @@ namespace DeviceSD1.Tests
             frame.Dtm.SetCommunication(channel);
             var upload = Task.Run(() => frame.Execute("upload"));
             Assert.True(channel.Entered.Wait(10000));
+            // The job may reach the device before the DTM has taken note of the running transfer.
+            var transfer = typeof(UDeviceDtm2).GetField("_Transfer", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(SpinWait.SpinUntil(() => transfer.GetValue(frame.Dtm) != null, 10000));
             frame.Dtm.CancelTransfer();
             channel.Release.Set();
             Assert.Contains("error: Upload cancelled", upload.Result);
