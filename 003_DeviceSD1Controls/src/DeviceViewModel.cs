@@ -251,7 +251,7 @@ namespace DeviceSD1.Controls
         {
             get
             {
-                return _IsOnlineStateChangeFired; ;
+                return _IsOnlineStateChangeFired;
             }
             set
             {
@@ -648,7 +648,7 @@ namespace DeviceSD1.Controls
             foreach (IConfigurationElement childElement in menuCollection)
             {
                 MenuItemDefinition menuDef = (MenuItemDefinition)childElement;
-                MenuDefinitionData subMenuObject = new MenuDefinitionData(); ;
+                MenuDefinitionData subMenuObject = new MenuDefinitionData();
 
                 subMenuObject.Name = menuDef.Name;
                 subMenuObject.Label = _ResourceProvider.GetString(menuDef.Label);
