@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using DeviceSD1.Controls;
 
 using uDPI;
