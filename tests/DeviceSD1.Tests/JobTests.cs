@@ -1,11 +1,12 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using FdtFrame;
 using Jigfdt.Fdt100;
-using uDTMBase.DeviceDtm;
 using Xunit;
 
 namespace DeviceSD1.Tests
@@ -61,9 +62,10 @@ namespace DeviceSD1.Tests
             frame.Dtm.SetCommunication(channel);
             var upload = Task.Run(() => frame.Execute("upload"));
             Assert.True(channel.Entered.Wait(10000));
-            // The job may reach the device before the DTM has taken note of the running transfer.
-            var transfer = typeof(UDeviceDtm2).GetField("_Transfer", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True(SpinWait.SpinUntil(() => transfer.GetValue(frame.Dtm) != null, 10000));
+            // The device may reach the channel before the DTM and the job have taken note of the running upload.
+            var jobs = (IDictionary)Field(Field(Field(frame.Dtm, "_DeviceModel"), "_JobManager"), "_Jobs");
+            Assert.True(SpinWait.SpinUntil(() => Field(frame.Dtm, "_Transfer") != null
+                && jobs.Values.Cast<object>().All(job => Field(job, "_DeviceAsyncResult") != null), 10000));
             frame.Dtm.CancelTransfer();
             channel.Release.Set();
             Assert.Contains("error: Upload cancelled", upload.Result);
@@ -123,6 +125,16 @@ namespace DeviceSD1.Tests
             var before = frame.Device[1];
             Assert.Contains("QualityBits=\"BAD\"", frame.Execute("item-write 1=ABC"));
             Assert.Equal(before, frame.Device[1]);
+        }
+
+        private static object Field(object target, string name)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                if (field != null) return field.GetValue(target);
+            }
+            return null;
         }
 
         private class GatedChannel : IFdtCommunication
